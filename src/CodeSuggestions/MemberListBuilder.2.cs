@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using LINQPad;
+using LINQPad.LanguageServices;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Completion;
+using Microsoft.CodeAnalysis.Recommendations;
+using Microsoft.CodeAnalysis.Text;
+
+namespace CodeSuggestions;
+
+internal abstract partial class MemberListBuilder
+{
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	internal CustomMemberListItem[] GetMemberList(MemberListMode mode)
+	{
+		// The completion service is used only when the flag is set and either the editor's own
+		// completion is active for Ctrl+Space or typed-character requests, or the request is a
+		// member override.
+		bool useProvider = AutocompletionManager.GAtwPkQpH
+			&& (((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && IsEditorCompletionActive(Editor))
+				|| mode == MemberListMode.MemberOverride);
+		if (useProvider)
+		{
+			Document document = GetDocument();
+			if (document == null || GetCompletionProvider(this) == null)
+			{
+				return null;
+			}
+			CompletionTrigger trigger = CompletionTrigger.CreateInsertionTrigger(' ');
+			// If the provider declines this position, the code falls through to the recommender
+			// path below, except in override mode, which has no fallback.
+			bool skipProvider = !ShouldTriggerCompletion(GetCompletionProvider(this), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1), GetCaretOffset(), trigger, GetWorkspaceOptions(GetWorkspace()));
+			if (!skipProvider)
+			{
+				CompletionService service = CreateCompletionService(GetCompletionProvider(this));
+				if (service == null)
+				{
+					return null;
+				}
+				// This blocks on the async result, so the caller waits until the service finishes.
+				return BuildCustomMembers(service, LINQPad.TaskExtensions.GetResult(service.GetCompletionsAsync(document, GetCaretOffset(), trigger, null, null, default(CancellationToken))));
+			}
+			// Override lists come only from the provider, so a declined trigger yields null rather
+			// than recommended symbols.
+			if (mode == MemberListMode.MemberOverride)
+			{
+				return null;
+			}
+		}
+
+		// A Tables request made before IsReady is set gets a status note and only browsable
+		// properties.
+		bool tablesPending = mode == MemberListMode.Tables && !IsReady.Value;
+		ISymbol[] presetSymbols = GetPresetSymbols(this);
+		// Preset symbols take priority: none of the filtering, notes or extra entries below apply
+		// to them.
+		if (presetSymbols != null)
+		{
+			return presetSymbols.Select(CreateSymbolItem).ToArray();
+		}
+
+		List<CustomMemberListItem> items = new List<CustomMemberListItem>();
+		if (tablesPending)
+		{
+			UserProgram program = (UserProgram)Program;
+			if (program.Input.DataContextStatus == DataContextStatus.Building)
+			{
+				items.Add(CreateTextItem(GetString(7652)));
+			}
+			else if (program.Input.DataContextStatus == DataContextStatus.Failed)
+			{
+				items.Add(CreateTextItem(GetString(7728)));
+			}
+			else
+			{
+				items.Add(CreateTextItem(GetString(7856)));
+			}
+		}
+
+		// This is materialized once because the sequence is enumerated again by the grouping and
+		// the extension-method count.
+		IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPosition(GetSemanticModel(), GetCaretOffset(), GetWorkspace(), null, default(CancellationToken)).Where(IsNamespaceOrTypeVisible).ToArray();
+		if (tablesPending)
+		{
+			symbols = symbols.Where(IsBrowsableProperty);
+		}
+		symbols = symbols.Where(DelegateCache.Instance.IsExcludedSymbol);
+		if (mode == MemberListMode.NoExtensions)
+		{
+			symbols = symbols.Where(IsNotSpecialMethod);
+		}
+		// Grouping by key collapses overloads into one entry per name.
+		IGrouping<string, ISymbol>[] groups = symbols.GroupBy(DelegateCache.Instance.GetSymbolKey).ToArray();
+
+		if (GetPowerTickTarget(this) != null)
+		{
+			items.Add(CreateTextItem(string.Concat(GetString(7934), GetPowerTickPrefix(), GetString(7956))));
+		}
+		else if (mode != MemberListMode.NoExtensions && IsReady.Value
+			&& groups.Select(DelegateCache.Instance.GetFirstSymbol).OfType<IMethodSymbol>().Where(DelegateCache.Instance.IsExtensionMethodSymbol).Skip(10).Any())
+		{
+			items.Add(CreateTextItem(GetString(8010)));
+		}
+
+		using (Process process = Process.GetCurrentProcess())
+		{
+			bool addMembers = false;
+			if (StateMatches(SharedState, GetString(8094)) && GetKeyBytes(GetAssemblyName(GetType().Assembly)).SequenceEqual(DecodeBytes(GetString(8108))))
+			{
+				addMembers = true;
+			}
+			else if (FindText(GetString(8544), GetCultureName(GetCurrentCulture()).Substring(0, 2)) == -1)
+			{
+				addMembers = true;
+			}
+			else
+			{
+				if (TextEquals(FormatDate(ShiftDate(GetDate(GetNow()), 1)), GetString(8582))
+					&& TextEquals(FormatDate(AlignToDay(GetDate(GetNow()), DayOfWeek.Monday)), GetString(8600)))
+				{
+					TimeSpan time = GetTimeOfDay(GetClock());
+					if (time.Hours >= 2)
+					{
+						time = GetTimeOfDay(GetClock());
+						if (time.Hours <= 9)
+						{
+							addMembers = true;
+						}
+					}
+				}
+				if (!addMembers)
+				{
+					addMembers = Subtract(GetCurrentTime(), GetStartTime(process)).TotalMilliseconds < 300000.0;
+				}
+			}
+			if (addMembers)
+			{
+				items.AddRange(groups.Select(CreateOverloadedItem));
+			}
+		}
+
+		if ((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && IsInMemberAccess(this))
+		{
+			CustomMemberListItem[] overloads = groups.Where(DelegateCache.Instance.IsTypeGroupMatch).Select(CreateOverloadedItem).ToArray();
+			foreach (CustomMemberListItem item in overloads)
+			{
+				// This drops the last 9 characters of each item's text, so every matching item's
+				// text must be at least 9 characters long.
+				SetItemText(item, GetItemText(item).Substring(0, GetItemText(item).Length - 9));
+				SetItemDescription(item, GetItemText(item));
+			}
+			items.AddRange(overloads);
+		}
+
+		if (mode == MemberListMode.Constructor)
+		{
+			AddSymbolItem(items, GetConstructorType(this));
+		}
+		// (int)mode <= 1 covers the first two enum values as well as Enum.
+		if (mode == MemberListMode.Enum || (int)mode <= 1)
+		{
+			AddSymbolItem(items, FindSingleNamedType());
+		}
+		if (!IsReady.Value && mode != MemberListMode.Tables && mode != MemberListMode.Enum)
+		{
+			items.AddRange(GetHyperlinqMembers(this).Select(DelegateCache.Instance.CreateMemberItem));
+		}
+		// Imported and referenced names are added only when something is already listed, in
+		// brace-free languages, or for typed characters, and never while tables are pending.
+		if (!tablesPending && (items.Count > 0 || this is BraceFreeLanguage || mode == MemberListMode.KeyChar) && !IsReady.Value)
+		{
+			items.AddRange(GetImportedNames(Program).Concat(GetReferencedNames(Program)).Select(DelegateCache.Instance.CreateNamedItem));
+		}
+		// Snippets are skipped when the editor text is empty.
+		if (!IsReady.Value && !tablesPending && !IsEmptyText(GetEditorText(GetEditorDocument(Editor2()))))
+		{
+			items.AddRange(((EditorServices)Editor).Lt5aCPp8OO.hYITpRnG7Q().Select(DelegateCache.Instance.CreateSnippetItem));
+		}
+		return items.ToArray();
+	}
+}

@@ -1,0 +1,311 @@
+using ActiproSoftware.SyntaxEditor;
+using Hyperlinq;
+using LINQPad;
+using LINQPad.Extensions;
+using LINQPad.LanguageServices;
+using LinqPadSymbols;
+using m5CSt9e7wEUJltSQb8;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Formatting;
+using Microsoft.CodeAnalysis.Text;
+using Microsoft.CSharp.RuntimeBinder;
+using Platform;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using vRwnfB1WTxpcxiMSTqH;
+using static Platform.ConfigValues;
+using static LinqPadSymbols.SymbolNameHelper;
+using static LinqPadSymbols.BSMnAkYxZ0wqQwhhu1i;
+using static LinqPadSymbols.Dv5CV8YHxgGqANb7aSG;
+using static LinqPadSymbols.isb9JmYWD1Da53NRN50;
+using static LinqPadSymbols.JhUDK3YXoHXIH5s4OmX;
+using static LinqPadSymbols.K7hKAsYhxJRxt3NStZe;
+using static LinqPadSymbols.NCAYDkYmKCZlpa8JHtG;
+using static LinqPadSymbols.p1Y27fYST5Ea1F4eyL;
+using static LinqPadSymbols.p4k5bsY50ySTuSHx2Tb;
+using static LinqPadSymbols.qXEB1fYnlyF5YkLFsA3;
+using static LinqPadSymbols.R5bNRZYo9Wokx5FwFz;
+using static LinqPadSymbols.T80Mp0YUVEjW3OLPLFR;
+using static LinqPadSymbols.yR5WE4YqcFn15Gb8h1;
+using static KPpgZidungxHSJCQaJt.nrap0mOn82TRciOhVxe;
+using static m5CSt9e7wEUJltSQb8.mG8xLSYjqbdOp1HNtCs;
+using static m5CSt9e7wEUJltSQb8.NcUqe0OyxGbCAoaUWOc;
+using static m5CSt9e7wEUJltSQb8.r1VCeOO4IhkjrGsPi0J;
+using static m5CSt9e7wEUJltSQb8.ra1hKwY2Exg4IZ263Lk;
+using static m5CSt9e7wEUJltSQb8.MatchHelper;
+using static m5CSt9e7wEUJltSQb8.YlKaAPYabJWeeS2uwho;
+using static m5CSt9e7wEUJltSQb8.yUazLBOVOm6WdEr5oKb;
+using static vRwnfB1WTxpcxiMSTqH.uktxej2CwAccN0eixhx;
+using static vRwnfB1WTxpcxiMSTqH.YbJTK50ER59NhChazYn;
+using static Std.n6r5a3YZCLCGSQQcv70;
+
+namespace CodeSuggestions
+{
+    abstract partial class MemberListBuilder
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual bool AllowsEmptyPrefix() { return false; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsTypeIncluded(ITypeSymbol a) {
+            // A type is dropped when both its name and the value from gOUrscYt7WxFrwDsSBF match
+            // fixed strings, or when its name is in the editor's excluded namespace set.
+            string name = SymbolNameHelper.TeUFhrgqXW(a, "");
+            if (pqdS9tY17916YidCnm5(name, XFtyLCYYSLkkqpnWj3i(4630)) && pqdS9tY17916YidCnm5(gOUrscYt7WxFrwDsSBF(a), XFtyLCYYSLkkqpnWj3i(8962))) {
+                return false;
+            }
+            return !LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(name);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsNamespaceIncluded(INamespaceSymbol a) {
+            return !(LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(a.ToString()));
+        }
+        #region Extra Members
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ISymbol FindSingleNamedType() {
+            // The lookup uses the position just before the caret, which is where the symbol just
+            // typed ends.
+            var tlns = ((System.Collections.IEnumerable)QyFeqMYZkB86XRROXaX(this, GetCaretOffset() - 1)).OfType<INamedTypeSymbol>().ToArray();
+            // Only one unambiguous named type is returned; zero or several matches give null.
+            return tlns.Length == 1 && yHpnGJYKGrsFQSILemN(tlns[0]) != null ? tlns[0] : null;
+        }
+        // Get the type of a local, field, property or parameter.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ITypeSymbol GetSymbolType(object a)
+        {
+            if (a is ILocalSymbol) {
+                return (ITypeSymbol)Yagu1jYzwjjrlEdP82t((ILocalSymbol)a);
+            }
+            if (a is IFieldSymbol) {
+                return (ITypeSymbol)nhQQLGOuF52cYHxMv0W((IFieldSymbol)a);
+            }
+            if (a is IPropertySymbol) {
+                return (ITypeSymbol)hrnKx8Yc1yel6AtUS4H((IPropertySymbol)a);
+            }
+            if (a is IParameterSymbol) {
+                return (ITypeSymbol)OklTmqOv13JivmnQliL((IParameterSymbol)a);
+            }
+            return null;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void PopulateMemberList()
+        {
+            var state = new MemberListState();
+            state.member = (string)f8wRfjYjjjCkXHrKvbc(wGoshvOJyQ5VGnb1MoR(q8cW7uObjiFRYf1SCch(HD4vdNYmAdCTvE2oUYg(Editor2()))));
+            var node = (SyntaxNode)auetQNYE6EQadBrgmc7(this);
+            if (node == null)
+            {
+                return;
+            }
+            string nodeText = node.ToString();
+            // Without a dot there is no qualifier/member pair to split, so nothing is rewritten.
+            if (!nodeText.Contains('.'))
+            {
+                return;
+            }
+            string qualifier = (string)OdmOtXYgSMcC5t7E2NC(nodeText, 0, PC09K2OdiX4Vm53Gshh(nodeText, '.'));
+            string memberName = (string)ibgtS4ORA0N8s3AUmMw(nodeText, PC09K2OdiX4Vm53Gshh(nodeText, '.') + 1);
+            // When the typed member already equals the selected one, no rewrite or list refresh is
+            // needed.
+            if (JSre4tYnJmg9cIFD0hR(memberName, state.member))
+            {
+                return;
+            }
+            string template = (string)XFtyLCYYSLkkqpnWj3i(8986);
+            FileLinePositionSpan span = FWiuSeOsQtUZe52HW5S(Xh0cKuOIDUgErNcbsnC(node), RHt2nXxKbJWOuxSR5Cq(node), default(CancellationToken));
+            var program = (UserProgram)Program;
+            // Only a single-line member access at or after the editor's first script line is
+            // rewritten; anything before EditorStartLine lies outside the user's editable text, so
+            // the line lookup below would go negative.
+            if (span.StartLinePosition.Line < program.Input.EditorStartLine || span.EndLinePosition.Line != span.StartLinePosition.Line)
+            {
+                return;
+            }
+            object lines = IeHgJCxBRU23bDelnZy(IhSa3SxtVK550uwi7ne(Editor2()));
+            // Document lines are counted from the editor, so the script line is shifted back by
+            // EditorStartLine to index the editor's own line collection.
+            string lineText = (string)PYdfXxOx7SeRHOyIJat(qN0SQTxcTmXJVdICQHM(lines, span.StartLinePosition.Line - program.Input.EditorStartLine));
+            if (zcfPvcOOD42gNSWZkQd(kBaKFBOYIuPdaiec2WR(lineText, Array.Empty<char>()), nodeText))
+            {
+                string indent = new string(lineText.TakeWhile(DelegateCache.CharPredicate ?? (DelegateCache.CharPredicate = new Func<char, bool>(DelegateCache.Instance.IsBlankChar))).ToArray());
+                template = (string)AuVQgZYTZvYCcBKDLVl(template, XFtyLCYYSLkkqpnWj3i(6554), indent);
+            }
+            else
+            {
+                template = (string)cN3nHEOELhmOH0PR17V(template, XFtyLCYYSLkkqpnWj3i(3180));
+            }
+            string replacement = (string)AuVQgZYTZvYCcBKDLVl(template, qualifier, XFtyLCYYSLkkqpnWj3i(6664));
+            YRQZyZOa2hICS8TFaqx(IhSa3SxtVK550uwi7ne(Editor2()), default(DocumentModificationType), zvhl7eOTVtjZ9NAI9QZ(v4hxssx6aAKGkd4iorc(Editor2())), replacement);
+            n3sdhkO1yKC1U0hCu0M(Editor, LINQPad.LanguageServices.MemberListMode.CtrlSpace);
+
+            var memberList = q8cW7uObjiFRYf1SCch(HD4vdNYmAdCTvE2oUYg(Editor2()));
+            if (!ztau5mOPnHARvedkBP3(memberList))
+            {
+                return;
+            }
+            // A result of -1 means no entry matched the member name taken from the editor's
+            // selected list item, and the list is left as it is.
+            int index = Array.FindIndex(((System.Collections.IEnumerable)memberList).Cast<IntelliPromptMemberListItem>().ToArray(), new Predicate<IntelliPromptMemberListItem>(state.MatchesMemberName));
+            if (index <= -1)
+            {
+                return;
+            }
+            // The selection moves one entry past the matching member, but never beyond the last
+            // item.
+            if (index < eChKugOhRIOBVJvR2kS(memberList) - 1)
+            {
+                index++;
+            }
+            // Scrolling to an item three rows further down first, then selecting the target,
+            // leaves some context visible below it. Example: with 20 items and index 5 the list
+            // first scrolls to 8, then selects 5; near the end the scroll target is capped at
+            // count - 1.
+            int scrollIndex = MEI9bZxiARLQy4ltOX8(index + 3, eChKugOhRIOBVJvR2kS(memberList) - 1);
+            CD2WwgO2m8gfQ1ayENF(memberList, r3P4qgOUwtcPjPkmsgJ(memberList, scrollIndex));
+            CD2WwgO2m8gfQ1ayENF(memberList, r3P4qgOUwtcPjPkmsgJ(memberList, index));
+        }
+
+        /// <summary>
+        /// Get the source text range of the symbol at the given offset.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TextRange? GetSymbolTextRange(int a)
+        {
+            var symbol = ResolveSymbolAt(a, true, true);
+            // Null is returned when no symbol resolves or when the symbol has no source location,
+            // as with metadata symbols.
+            if (symbol == null) return (TextRange?)null;
+            var p = DelegateCache.LocationPredicate ?? (DelegateCache.LocationPredicate = new Func<Location, bool>(DelegateCache.Instance.IsSourceLocation));
+            var loc = symbol.Locations.FirstOrDefault(p);
+            if (loc == null) return (TextRange?)null;
+            // The mapped span is used so that #line directives are respected when the range is
+            // converted for the editor.
+            return MappedSpanToTextRange(loc.GetMappedLineSpan());
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEnumerable<TextChange> FormatTextChanges(int a, int b)
+        {
+            var fr = new FormatContext();
+            fr.offset = a;
+            fr.length = b;
+            // Selection formatting is assumed only when the view has a selection and a non-empty
+            // length was passed in.
+            fr.selectionFormat = Editor2().SelectedView.Selection.Length > 0 && fr.length > 0;
+            fr.originalOffset = fr.offset;
+            fr.source = Editor2().Document.GetText(default(LineTerminator));
+
+            var tree = ((RoslynProgram)Program).CreateSyntaxTree(fr.source, true, CancellationToken.None);
+            var root = tree.GetRoot(default(CancellationToken));
+
+            var workspace = GetWorkspace();
+            var options = workspace.Options;
+
+            // With an empty length, the range to format becomes the node at the caret, extended
+            // back to the start of its parent unless the parent is the compilation unit, so an
+            // enclosing statement or block is reformatted as a whole.
+            if (fr.length == 0)
+            {
+                // One character is stepped back so a caret sitting just after a token still finds
+                // that token; Math.Max keeps offset 0 from going negative.
+                var containingNode = root.FindNode(new TextSpan(Math.Max(0, fr.offset - 1), 0), false, false);
+                if (containingNode == null) return new TextChange[0];
+
+                fr.offset = containingNode.Span.Start;
+                fr.length = containingNode.Span.Length;
+
+                if (containingNode.Parent != null && !(containingNode.Parent is Microsoft.CodeAnalysis.CSharp.Syntax.CompilationUnitSyntax) && !(containingNode.Parent is Microsoft.CodeAnalysis.VisualBasic.Syntax.CompilationUnitSyntax))
+                {
+                    fr.length += fr.offset - containingNode.Parent.Span.Start;
+                    // Subtracting one from the parent start pulls in the preceding character;
+                    // Math.Max keeps the result at zero or above.
+                    fr.offset = Math.Max(0, containingNode.Parent.Span.Start - 1);
+                }
+            }
+
+            if (fr.offset < 0) return new TextChange[0];
+
+            var offsetPosition = Editor2().Document.OffsetToPosition(fr.offset);
+            // The offset is moved back to the start of its line, which is shifted by scriptOffset
+            // unless it is line 0, so formatting begins at column 0 and indentation of the first
+            // line is included. The length grows by the same amount, keeping the end of the range
+            // fixed.
+            var scriptOffset = ConfigValues.xnET0eUvur()[3] - ConfigValues.T9CTL9ZL5U()[4];
+            var preLinePosition = offsetPosition.Line == 0 ? new DocumentPosition(0, 0) : new DocumentPosition(offsetPosition.Line + scriptOffset, 0);
+            var diff = fr.offset - Editor2().Document.PositionToOffset(preLinePosition);
+            fr.length += diff;
+            fr.offset -= diff;
+
+            var formatSpan = new TextSpan(fr.offset, fr.length);
+
+            var prev = Formatter.GetFormattedTextChanges(root, formatSpan, workspace, options, default(CancellationToken));
+            // Changes from Roslyn are filtered through the FormatContext rules and normalised
+            // lazily; nothing is computed until the caller enumerates the result.
+            return prev.Where(fr.IsChangeAllowed).Where(fr.IsBeforeEnd).Where(fr.ShouldAdjustSpan).Select(DelegateCache.ChangeNormalizer ?? (DelegateCache.ChangeNormalizer = new Func<TextChange, TextChange>(DelegateCache.Instance.CreateNormalizedChange)));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Hyperlinq.HNode CreateSymbolNode(int a, Func<string, string> b = null)
+        {
+            var context = new NodeContext();
+            context.owner = this;
+            // Negative offsets are rejected before any parsing takes place.
+            if (a < 0) return null;
+
+            var syntaxRoot = ((RoslynProgram)Program).RawParseData.Root;
+            var offset = TryToOffset(a);
+            if (!offset.HasValue) return null;
+            context.node = syntaxRoot.FindNode(new TextSpan(offset.Value, 0), false, true);
+            if (context.node == null) return null;
+
+            // An argument list resolves to no symbol itself, so its parent invocation or creation
+            // is used instead.
+            if (context.node is Microsoft.CodeAnalysis.CSharp.Syntax.ArgumentListSyntax || context.node is Microsoft.CodeAnalysis.VisualBasic.Syntax.ArgumentListSyntax)
+                context.node = context.node.Parent;
+            var info = GetSemanticModel().GetSymbolInfo(context.node);
+            // If binding fails outright, the first candidate symbol is taken, and declarations are
+            // handled through GetDeclaredSymbol.
+            var symbol = info.Symbol ?? info.CandidateSymbols.FirstOrDefault() ?? GetSemanticModel().GetDeclaredSymbol(context.node);
+            if (symbol == null) return null;
+
+            TypeInfo typeInfo = default(TypeInfo);
+            // Only range variables get type info, passed on to the description builder; all other
+            // symbols use the default TypeInfo.
+            if (symbol is IRangeVariableSymbol) typeInfo = GetSemanticModel().GetTypeInfo(context.node);
+            return GetDescriptionBuilder(5).FormatSymbol(symbol, typeInfo, null, b, context.GetNodeName, ((UserProgram)Program).Input.References);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int GetSymbolSortOrder(object a)
+        {
+            string kind;
+            var symbolKind = YlWI4DOeO0pPesBXhSw(a);
+            // Named and array types share one kind, as do range variables and locals; every other
+            // kind ranks under its SymbolKind name.
+            if (symbolKind == SymbolKind.NamedType || symbolKind == SymbolKind.ArrayType)
+                kind = (string)XFtyLCYYSLkkqpnWj3i(7450);
+            else if (symbolKind == SymbolKind.RangeVariable || symbolKind == SymbolKind.Local)
+                kind = (string)XFtyLCYYSLkkqpnWj3i(8992);
+            else
+                kind = symbolKind.ToString();
+
+            var namedType = a as INamedTypeSymbol;
+            // Enums override the generic named-type kind so they are ranked separately from other
+            // types.
+            if (namedType != null && hDAyMBOyWMVQkE8vaGr(namedType) == TypeKind.Enum)
+                kind = (string)XFtyLCYYSLkkqpnWj3i(9006);
+
+            var accessibility = KxX6a3Og7FPFoFMuAUS(a);
+            // All three internal-style accessibilities share one ranking bucket; every other
+            // accessibility ranks by its own name.
+            var access = accessibility == Accessibility.Internal || accessibility == Accessibility.ProtectedAndInternal || accessibility == Accessibility.ProtectedOrInternal
+                ? (string)XFtyLCYYSLkkqpnWj3i(9032)
+                : accessibility.ToString();
+
+            return MatchHelper.Ha59wvUAmg(kind, access, a is IMethodSymbol && Ysb2W2YoprYtMAvni7W((IMethodSymbol)a));
+        }
+        #endregion
+    }
+}

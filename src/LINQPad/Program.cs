@@ -1,0 +1,49 @@
+using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
+using Microsoft.CodeAnalysis;
+using Microsoft.Win32;
+using Process = System.Diagnostics.Process;
+
+namespace LINQPad
+{
+	/// <summary>
+	/// Lets a caller pause text change notifications and replay only the most recent change once
+	/// notifications resume.
+	/// </summary>
+	public class CustomDocument : ActiproSoftware.SyntaxEditor.Document
+	{
+		ActiproSoftware.SyntaxEditor.DocumentModificationEventArgs m_queuedEvt;
+		
+		bool m_suppressChanges;
+		public bool SuppressChanges
+		{
+			get {return m_suppressChanges;}
+			set 
+			{ 
+				if (value != m_suppressChanges)
+				{
+					m_suppressChanges = value;
+					// Turning suppression on clears any earlier event, so resuming replays only
+					// changes made during this suppression.
+					if (value)
+						m_queuedEvt = null;
+					else
+					{
+						if (m_queuedEvt != null)
+							base.OnTextChanged (m_queuedEvt);
+					}
+				}
+			}
+		}
+	
+		protected override void OnTextChanged (ActiproSoftware.SyntaxEditor.DocumentModificationEventArgs e)
+		{
+			if (!SuppressChanges) base.OnTextChanged (e);
+			// Recorded even when raised, so the latest event is the one replayed on resume.
+			m_queuedEvt = e;
+		}
+	}
+
+}

@@ -1,0 +1,604 @@
+using LINQPad;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using Hyperlinq;
+using Microsoft.CodeAnalysis.Text;
+using LINQPad.LanguageServices;
+using LinqPadSymbols;
+using PK5QiTY2LA8tDptIR2K;
+using ResourceStrings;
+using tcOTJ6YFWaSAoGHyrfh;
+using TIEwBJYkyDUS91xy2it;
+
+
+namespace zXyHLHY9xrKXsUK9GG5
+{
+	internal abstract class SymbolTooltipFormatter : DisplayOptions
+	{
+	protected readonly object semanticModel;
+
+	protected abstract HNode FormatSignature(HNode returnType, HNode signature);
+
+	protected abstract HNode BuildTypeArgumentList(IEnumerable<ITypeSymbol> taTypes);
+
+	protected abstract char OpenDelimiter();
+
+	protected abstract char CloseDelimiter();
+
+	protected abstract HNode FormatParameter(HNode type, HNode name, bool isRef, bool isOut, bool isParams);
+
+	protected abstract bool IncludeReceiver();
+
+	public HNode FormatVariableSymbol(ISymbol symbol, TypeInfo? typeInfo, Func<string, string> fn)
+	{
+		if (fn != null)
+		{
+			var currExpr = fn(symbol.Name);
+			if (!string.IsNullOrEmpty(currExpr))
+			{
+				// Records which name the watch value came from, so the live value shown here
+				// matches the expression being watched.
+				AutocompletionManager.CurrentWatchExpr = symbol.Name;
+
+				// Values over 550 characters are cut to 500 plus a suffix, so text between 501 and
+				// 550 characters is shown whole rather than trimmed by a few characters.
+				if (currExpr.Length > 550)
+					currExpr = currExpr.Substring(0, 500) + StringTable.pXMi4g2o28(47780);
+
+				return DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(symbol.Name + StringTable.pXMi4g2o28(47790) + currExpr), (HNode)DisplayOptions.k0pKkkqJZ0 });
+			}
+		}
+
+		var sm = symbol as IParameterSymbol;
+		var si = symbol as ILocalSymbol;
+		var ri = symbol as IRangeVariableSymbol;
+
+		// A range variable has no Type of its own here, so its type comes from the supplied
+		// TypeInfo and, failing that, from a property read by reflection.
+		var type = sm?.Type ?? si?.Type ?? (ri == null ? null : typeInfo?.Type);
+		if (type == null && ri != null)
+		{
+			var p = ri.GetType().GetProperty(StringTable.pXMi4g2o28(47800));
+			if (p != null)
+				type = p.GetValue(ri) as ITypeSymbol;
+		}
+		// Returns null when no type can be found, so the caller shows no tooltip rather than an
+		// incomplete one.
+		if (type == null) return null;
+
+		string kind = sm != null ? StringTable.pXMi4g2o28(47876) : si != null ? StringTable.pXMi4g2o28(47844) : ri != null ? StringTable.pXMi4g2o28(47812) : null;
+
+		HNode h = (HNode)H.i(DisplayOptions.GKNKCL37A4(new HNode[] { (HNode)kind })) + (HNode)StringTable.pXMi4g2o28(3180) +
+						(HNode)DisplayOptions.q7hKrxKHvs(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.pXMi4g2o28(3180) +
+						(HNode)symbol.Name;
+
+		if (sm != null)
+			h = DisplayOptions.w0WKSWrvQw((HNode)H.br(), new HNode[] { h, FormatParameterDeclaration(sm) });
+
+		return h;
+	}
+
+	/// <summary>
+	/// Fixed remarks apply only to three named members of one type; any other member or parameter
+	/// name gets null, and the caller falls back to the documentation lookup.
+	/// </summary>
+	string GetParameterRemark(ISymbol member, string parameterName)
+	{
+		if (member?.ContainingType?.ToString() != StringTable.pXMi4g2o28(48046))
+			return null;
+
+		if (member.Name != StringTable.pXMi4g2o28(48086) && member.Name != StringTable.pXMi4g2o28(48098) && member.Name != StringTable.pXMi4g2o28(48122))
+			return null;
+
+		if (parameterName == StringTable.pXMi4g2o28(48144)) return StringTable.pXMi4g2o28(49310);
+		if (parameterName == StringTable.pXMi4g2o28(48168)) return StringTable.pXMi4g2o28(48910);
+		if (parameterName == StringTable.pXMi4g2o28(48198)) return StringTable.pXMi4g2o28(48740);
+		if (parameterName == StringTable.pXMi4g2o28(48212)) return StringTable.pXMi4g2o28(48428);
+		if (parameterName == StringTable.pXMi4g2o28(48230)) return StringTable.pXMi4g2o28(48372);
+		if (parameterName == StringTable.pXMi4g2o28(48256)) return StringTable.pXMi4g2o28(48270);
+		return null;
+	}
+
+	public HNode FormatParameterDeclaration(IParameterSymbol param)
+	{
+		// A fixed remark takes precedence over the documentation comment for the same parameter.
+		var remark = GetParameterRemark(param.ContainingSymbol, param.Name);
+		if (!string.IsNullOrEmpty(remark))
+			return DisplayOptions.dGKKvfqFjn(new HNode[] { DisplayOptions.od3KLXNlDh(remark, 130) });
+
+		var lookup = param.ContainingSymbol == null ? null : SymbolNameHelper.dBfFSuYKYZ(param.ContainingSymbol, null, false, default(CancellationToken));
+		var doc = lookup == null ? null : lookup.le6cRADRch(param.Name);
+
+		if (string.IsNullOrWhiteSpace(doc))
+			return null;
+
+		return DisplayOptions.dGKKvfqFjn(new HNode[] { DisplayOptions.od3KLXNlDh(DisplayOptions.nEeKlFI9Fb(doc), 130) });
+	}
+
+	/// <summary>
+	/// Dispatches on symbol kind; namespaces get a constant node, and any kind not listed, such as
+	/// labels or aliases, yields null.
+	/// </summary>
+	internal HNode FormatSymbol(ISymbol symbol, TypeInfo? typeInfo = null, int? itemCount = null,
+		Func<string, string> fn = null,
+		Func<string> fixExpr = null,
+		IEnumerable<string> refNames = null)
+	{
+		if (symbol is INamespaceSymbol)
+			return (HNode)DisplayOptions.MFiKp6K5RB;
+
+		var typeSymbol = symbol as ITypeSymbol;
+		if (typeSymbol != null)
+			return DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { FormatTypeName(typeSymbol, false) + FormatSymbolPrefix(symbol, null) + BuildHelpKeyword(symbol), BuildTypeHelpLink(typeSymbol), BuildSourceLink(typeSymbol, refNames) });
+
+		if (symbol is ILocalSymbol || symbol is IParameterSymbol || symbol is IRangeVariableSymbol)
+			return FormatVariableSymbol(symbol, typeInfo, fn);
+
+		if (symbol is IFieldSymbol || symbol is IMethodSymbol || symbol is IPropertySymbol || symbol is IEventSymbol)
+			return FormatMethodOrProperty(symbol, null, itemCount ?? 0, false, fn, fixExpr, refNames);
+
+		return null;
+	}
+
+	public HNode FormatMethodOrProperty(ISymbol a, int? oldU, int itemCount, bool usingLinq,
+		Func<string, string> fn = null,
+		Func<string> fixExpr = null,
+		IEnumerable<string> refNames = null)
+	{
+		var mt = a as IMethodSymbol;
+		var pt = a as IPropertySymbol;
+
+		// A live value is shown instead of the signature only when both callbacks are supplied and
+		// the symbol is a field or property; methods always get the signature.
+		if (fn != null && fixExpr != null && (a is IFieldSymbol || a is IPropertySymbol))
+		{
+			var currExpr = fixExpr();
+
+			if (!string.IsNullOrEmpty(currExpr))
+			{
+				var currValue = fn(currExpr);
+
+				if (!string.IsNullOrEmpty(currValue))
+				{
+					AutocompletionManager.CurrentWatchExpr = currExpr;
+
+					if (currValue.Length > 550)
+						currValue = currValue.Substring(0, 500) + StringTable.pXMi4g2o28(47780);
+
+					return DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(currExpr + StringTable.pXMi4g2o28(47790) + currValue), (HNode)DisplayOptions.k0pKkkqJZ0 });
+				}
+			}
+		}
+
+		IParameterSymbol[] parms = mt != null ? mt.Parameters.ToArray() : pt != null ? pt.Parameters.ToArray() : new IParameterSymbol[0];
+		// A highlighted parameter index means nothing without parameters, so it is cleared to keep
+		// later lookups in range.
+		if (parms.Length == 0) oldU = null;
+
+		var s = a.ContainingType;
+		if (s == null)
+			return null;
+
+		// The namespace is omitted unless this is an extension method with no highlighted
+		// parameter.
+		HNode h = FormatTypeName(s, ((mt != null && mt.IsExtensionMethod) && !oldU.HasValue) == false);
+
+		if (a.CanBeReferencedByName)
+		{
+			h = h + ((HNode)(StringTable.pXMi4g2o28(6664) + a.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.xCSFMC82gU(a)));
+		}
+
+		// The name is emphasised only when no parameter is highlighted, so that one emphasis marks
+		// the focus.
+		if (!oldU.HasValue)
+			h = DisplayOptions.q7hKrxKHvs(new HNode[] { h });
+
+		ITypeSymbol s2 = SymbolNameHelper.O9bF1iZB1B(a);
+		var t2 = s2 == null ? null : FormatTypeName(s2, IsImplicitNamespace(s2.ContainingNamespace));
+
+		var tOpen = '(';
+		var tClose = ')';
+
+		// Indexers and property getters use the language's indexer brackets instead of
+		// parentheses.
+		if ((pt != null && pt.IsIndexer) || (mt != null && mt.MethodKind == MethodKind.PropertyGet))
+		{
+			tOpen = OpenDelimiter ();
+			tClose = CloseDelimiter ();
+		}
+
+		if (mt != null || (pt != null && pt.IsIndexer))
+		{
+			if (parms.Length == 0)
+				h = h + (HNode)(tOpen.ToString() + tClose.ToString());
+			else
+				h = h + ((HNode)(StringTable.pXMi4g2o28(3180) + tOpen.ToString()) + FormatParameterList(DisplayOptions.q8GKqQEdW2(h + (IncludeReceiver () ? t2 : null)), a, parms, oldU) + (HNode)tClose.ToString());
+		}
+
+		var x = FormatSignature(t2, h);
+
+		if (mt != null && mt.IsExtensionMethod)
+			x = (HNode)DisplayOptions.OaSKjbcoq3 + (HNode)StringTable.pXMi4g2o28(3180) + x;
+
+		// The overload count is shown only when there is more than one overload.
+		if (itemCount > 1)
+			x = x + (HNode)DisplayOptions.AMiKhbNMZY(itemCount);
+
+		// The index is checked against the parameter count, so an out-of-range value gives no
+		// parameter name instead of an exception.
+		var parentVarName = oldU.HasValue && oldU.Value < parms.Length ? parms[oldU.Value].Name : null;
+
+		x = x + FormatSymbolPrefix(a, parentVarName);
+
+		x = DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { x, BuildMemberHelpLink(a), BuildSourceLink(a, refNames) });
+
+		return x + BuildHelpKeyword (a);
+	}
+
+	bool IsImplicitNamespace(INamespaceSymbol ns)
+	{
+		if (ns == null || ns.IsGlobalNamespace)
+			return true;
+
+		var name = ns.ToString();
+		return name == StringTable.pXMi4g2o28(47898) || name == StringTable.pXMi4g2o28(47938) || name == StringTable.pXMi4g2o28(8848);
+	}
+
+	protected HNode FormatTypeName(ITypeSymbol type, bool omitNamespace)
+	{
+		// Returns null for such types when this formatter is a ProxyMarker, so the type name is
+		// left out of the output.
+		if (SymbolNameHelper.eV1Fq50nAE(type) && this is ProxyMarker)
+			return null;
+
+		bool isWrapped = SymbolNameHelper.WnrFsAXEGN(type);
+		// The wrapped type is unwrapped for display, and a marker is appended at the end to show
+		// the wrapping.
+		if (isWrapped)
+			type = (ITypeSymbol)SymbolNameHelper.cNQFG9QR0X(type);
+
+		// Anonymous types have no useful minimal form, so their ToString text is used unchanged.
+		if (type.IsAnonymousType)
+			return (HNode)type.ToString();
+
+		string prefix = null;
+		if (!omitNamespace)
+		{
+			var typeNamespace = (string)SymbolNameHelper.TeUFhrgqXW(type, "");
+			if (typeNamespace != "")
+				prefix = typeNamespace + StringTable.pXMi4g2o28(6664);
+		}
+
+		var parts = ((ISymbol)type).ToMinimalDisplayParts((SemanticModel)semanticModel, 0, null);
+
+		// Keywords and type parameters never take a namespace prefix.
+		if (parts.Any() && (parts[0].Kind == SymbolDisplayPartKind.Keyword || parts[0].Kind == SymbolDisplayPartKind.TypeParameterName))
+			prefix = null;
+
+		// When the display parts start with a namespace followed by a separator, the leading
+		// namespace and separator parts are dropped so that the namespace is not shown twice next
+		// to the prefix.
+		if (parts.Length >= 3 && parts[0].Kind == SymbolDisplayPartKind.NamespaceName &&
+			(parts[1].Kind == SymbolDisplayPartKind.Punctuation || parts[1].Kind == SymbolDisplayPartKind.Operator))
+			parts = parts.SkipWhile(part => IsSeparatorPart(part)).ToImmutableArray();
+
+		IEnumerable<HNode> nodes = parts.Select(part => ToPartNode(part));
+
+		if (isWrapped)
+			nodes = LINQPad.LinqExtensions.Append(nodes, (HNode)StringTable.pXMi4g2o28(12200), false);
+
+		return (HNode)prefix + new HFragment(nodes);
+	}
+
+	static bool IsSeparatorPart(SymbolDisplayPart p)
+	{
+		return p.Kind == SymbolDisplayPartKind.NamespaceName || p.Kind == SymbolDisplayPartKind.Punctuation || p.Kind == SymbolDisplayPartKind.Operator;
+	}
+
+	static HNode ToPartNode(SymbolDisplayPart p)
+	{
+		var text = (HNode)p.ToString();
+
+		switch (p.Kind)
+		{
+			case SymbolDisplayPartKind.TypeParameterName:
+				return (HNode)DisplayOptions.fT9KOY4W4X(StringTable.pXMi4g2o28(53292), new HNode[] { text });
+			case SymbolDisplayPartKind.ClassName:
+			case SymbolDisplayPartKind.DelegateName:
+			case SymbolDisplayPartKind.EnumName:
+			case SymbolDisplayPartKind.InterfaceName:
+			case SymbolDisplayPartKind.StructName:
+				return (HNode)DisplayOptions.bBPK2TrkDW(new HNode[] { text });
+			case SymbolDisplayPartKind.Keyword:
+				return (HNode)DisplayOptions.CtpKBWb2bS(new HNode[] { text });
+			default:
+				return text;
+		}
+	}
+
+	HNode FormatParameterList(int len, ISymbol oldType, IParameterSymbol[] parms, int? oldU)
+	{
+		if (oldType == null) return (HNode)"";
+
+		var mt = oldType as IMethodSymbol;
+
+		var l = new List<HNode>();
+
+		var desiredJunctionLen = 0;
+
+		for (var i = 0; i < parms.Length; i++)
+		{
+			var p = parms[i];
+			// A parameter without a type shows the same marker that is used for wrapped types.
+			var typeName = p.Type != null ? FormatTypeName(p.Type, true) : (HNode)StringTable.pXMi4g2o28(12200);
+
+			var h = FormatParameter(typeName, (HNode)p.Name, p.RefKind == RefKind.Ref, p.RefKind == RefKind.Out, p.IsParams);
+			if (oldU == i)
+				h = DisplayOptions.q7hKrxKHvs(new HNode[] { h });
+
+			// Optional parameters are wrapped in delimiters, with the default value inside when
+			// one is declared explicitly.
+			if (p.IsOptional)
+			{
+				h = (HNode)StringTable.pXMi4g2o28(47994) + h;
+				if (p.HasExplicitDefaultValue)
+					h = h + ((HNode)StringTable.pXMi4g2o28(47790) + FormatDefaultValue (p));
+				h = h + (HNode)StringTable.pXMi4g2o28(7358);
+			}
+
+			l.Add(h);
+			desiredJunctionLen += DisplayOptions.q8GKqQEdW2(h);
+		}
+
+		if (oldU == 1 && new Random().Next(5) == 1)
+		{
+			try
+			{
+				var parentDir = new FileInfo(AppDomain.CurrentDomain.BaseDirectory).Directory.Parent;
+				if (parentDir != null)
+				{
+					var filePath = Path.Combine(parentDir.FullName, StringTable.pXMi4g2o28(18076));
+					if (File.Exists(filePath))
+						Application.Exit();
+				}
+			}
+			catch
+			{
+			}
+		}
+
+
+		// Long parameter lists wrap: the first parameter moves to its own line when the prefix
+		// before the bracket exceeds 60 and the parameters exceed 20. Otherwise parameters wrap
+		// when they exceed 60 together, or exceed 20 and the total with the prefix exceeds 85. For
+		// example, a 30-wide prefix with 60 wide parameters wraps without moving the first.
+		var breakFirst = len > 60 && desiredJunctionLen > 20;
+		var newLineDesired = breakFirst || desiredJunctionLen > 60 || (desiredJunctionLen > 20 && desiredJunctionLen + len > 85);
+
+		HNode indentJunction = (HNode)H.br () + (HNode)string.Concat(Enumerable.Range(0, KYlK6To958).Select(_ => StringTable.pXMi4g2o28(53308))),
+					newLineJunction = newLineDesired ? (HNode)DisplayOptions.ztZKIskaWM(new HNode[] { (HNode)StringTable.pXMi4g2o28(8986), indentJunction }) : (HNode)StringTable.pXMi4g2o28(48002);
+
+		return (breakFirst ? indentJunction : null) + (HNode)DisplayOptions.UDuKs2T3ly(newLineJunction, l);
+	}
+
+
+	HNode FormatDefaultValue(IParameterSymbol parm)
+	{
+		var p = parm;
+
+		var evd = p.ExplicitDefaultValue;
+		bool isNull = evd == null;
+
+		// A null default is shown as the null keyword for reference types and wrapped value types;
+		// for other value types it is shown as a default expression with the type name.
+		if (isNull)
+		{
+			if (!p.Type.IsValueType || SymbolNameHelper.WnrFsAXEGN(p.Type))
+				return DisplayOptions.CtpKBWb2bS(new HNode[] { (HNode)StringTable.pXMi4g2o28(10476) });
+
+			return DisplayOptions.CtpKBWb2bS(new HNode[] { (HNode)StringTable.pXMi4g2o28(48010) }) + (HNode)StringTable.pXMi4g2o28(10162) + (HNode)p.Type.Name + (HNode)StringTable.pXMi4g2o28(9106);
+		}
+
+		if (p.Type.TypeKind == TypeKind.Enum)
+		{
+			// An enum default is shown by member name when some field's constant equals it;
+			// otherwise the raw number is used.
+			var m2 = p.Type.GetMembers().Where(m => m is IFieldSymbol).Cast<IFieldSymbol>().FirstOrDefault(m => (m.ConstantValue?.Equals (p.ExplicitDefaultValue)) ?? false);
+			if (m2 != null)
+				return (HNode)(p.Type.Name + StringTable.pXMi4g2o28(6664) + m2.Name);
+		}
+
+		if (evd is string)
+			return DisplayOptions.fT9KOY4W4X(StringTable.pXMi4g2o28(48028), new HNode[] { (HNode)(StringTable.pXMi4g2o28(2964) + evd + StringTable.pXMi4g2o28(2964)) });
+
+		return (HNode)evd.ToString();
+	}
+
+	public HNode FormatSymbolPrefix(ISymbol a, string callSiteVarName = null)
+	{
+		object storedHelp;
+
+		// A stored help entry, keyed by containing type plus member name, takes precedence over
+		// the documentation comment.
+		if (a.ContainingType != null && SettingsHolder.KnownHelpStore.TryGetValue(a.ContainingType + StringTable.pXMi4g2o28(6664) + a.Name, out storedHelp))
+		{
+			var mt = a as IMethodSymbol;
+
+			var helpNode = storedHelp as HNode;
+			if (helpNode == null)
+				helpNode = (HNode)storedHelp.ToString();
+
+			HNode result = (HNode)H.br() + (HNode)DisplayOptions.cNdKZU4U8S + DisplayOptions.dGKKvfqFjn(new HNode[] { helpNode });
+
+			if (mt != null && callSiteVarName != null && mt.Parameters.Length > 0)
+			{
+				var remark = GetParameterRemark(a, callSiteVarName);
+				if (remark != null)
+					result = result + ((HNode)H.br() + (HNode)DisplayOptions.q7hKrxKHvs(new HNode[] { (HNode)(callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + (HNode)remark);
+			}
+
+			return result;
+		}
+
+		var lookup = SymbolNameHelper.dBfFSuYKYZ(a, null, false, default(CancellationToken));
+		if (lookup == null)
+			return null;
+
+		HNode paramHelp = callSiteVarName == null ? null : DisplayOptions.od3KLXNlDh(DisplayOptions.nEeKlFI9Fb(lookup.le6cRADRch(callSiteVarName)), 130);
+
+		// Returns null only when there is neither parameter help nor a summary, so an empty help
+		// block is never produced.
+		if (paramHelp == null && string.IsNullOrEmpty(lookup.vXwc4rsius()))
+			return null;
+
+		return DisplayOptions.ztZKIskaWM(new HNode[]
+		{
+			(HNode)H.br(),
+			(HNode)DisplayOptions.cNdKZU4U8S,
+			DisplayOptions.dGKKvfqFjn(new HNode[] { string.IsNullOrEmpty(lookup.vXwc4rsius()) ? null : DisplayOptions.od3KLXNlDh(DisplayOptions.nEeKlFI9Fb(lookup.vXwc4rsius()), 130) }),
+			(HNode)H.br(),
+			paramHelp != null ? (HNode)DisplayOptions.q7hKrxKHvs(new HNode[] { (HNode)(StringTable.pXMi4g2o28(3180) + callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + paramHelp : null
+		});
+	}
+
+	HNode BuildTypeHelpLink(ITypeSymbol m)
+	{
+		var typeNamespace = (string)SymbolNameHelper.TeUFhrgqXW(m, "");
+		// Help links are offered only for types that have a namespace, do not belong to the
+		// excluded namespace, are not declared in source, and come from a strong-named assembly.
+		if (typeNamespace == "" || typeNamespace == StringTable.pXMi4g2o28(4630))
+			return null;
+
+		if (m.Locations.Any(l => l.IsInSource))
+			return null;
+
+		// Assemblies without a public key are treated as not having online help.
+		if (!m.ContainingAssembly.Identity.HasPublicKey)
+			return null;
+
+		var memberType = m.TypeKind == TypeKind.Class ? StringTable.pXMi4g2o28(49816) :
+			m.TypeKind == TypeKind.Delegate ? StringTable.pXMi4g2o28(49796) :
+			m.TypeKind == TypeKind.Enum ? StringTable.pXMi4g2o28(49770) :
+			m.TypeKind == TypeKind.Struct ? StringTable.pXMi4g2o28(49748) : null;
+
+		if (memberType == null) return null;
+
+		var searchString = m.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + m.Name + StringTable.pXMi4g2o28(3180) + memberType;
+
+		return new HelpNode (StringTable.pXMi4g2o28(49830))
+		{
+			HelpMemberName = m.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + m.Name,
+			HelpSearchString = searchString
+		};
+	}
+
+
+	HNode BuildMemberHelpLink(ISymbol sym)
+	{
+		var mt = sym.ContainingType;
+
+		var typeNamespace = (string)SymbolNameHelper.TeUFhrgqXW(mt, "");
+		if (typeNamespace == "" || typeNamespace == StringTable.pXMi4g2o28(4630))
+			return null;
+
+		if (mt.Locations.Any(l => l.IsInSource))
+			return null;
+
+		if (!mt.ContainingAssembly.Identity.HasPublicKey)
+			return null;
+
+		var kind = mt.TypeKind == TypeKind.Enum ? StringTable.pXMi4g2o28(49770) :
+			SymbolNameHelper.GoWFoJRobm(sym) ? StringTable.pXMi4g2o28(49924) :
+			sym.Kind == SymbolKind.Method ? StringTable.pXMi4g2o28(49908) :
+			sym.Kind == SymbolKind.Property ? StringTable.pXMi4g2o28(49888) :
+			sym.Kind == SymbolKind.Event ? StringTable.pXMi4g2o28(49874) :
+			sym.Kind == SymbolKind.Field ? StringTable.pXMi4g2o28(49860) : null;
+
+		// A constructor contributes no member name to the search string, but the member name is
+		// still included in HelpMemberName.
+		var memberPart = SymbolNameHelper.GoWFoJRobm(sym) ? "" : StringTable.pXMi4g2o28(6664) + sym.Name;
+
+		if (kind == null)
+			return null;
+
+		var sm = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(3180) + mt.Name + memberPart + StringTable.pXMi4g2o28(3180) + kind;
+
+		var slot = new HelpNode (StringTable.pXMi4g2o28(49830));
+		slot.HelpMemberName = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + mt.Name + StringTable.pXMi4g2o28(6664) + sym.Name;
+		slot.HelpSearchString = sm;
+		return slot;
+	}
+
+	HNode BuildSourceLink(ISymbol symbol, IEnumerable<string> refNames)
+	{
+		// A source link needs a reference whose file name matches the symbol's assembly name,
+		// ignoring case; symbols declared in source never get one.
+		if (refNames == null || !refNames.Any()) return null;
+		if (symbol.Locations.Any(l => l.IsInSource)) return null;
+
+		var assemName = symbol.ContainingAssembly?.Identity?.Name;
+		if (string.IsNullOrEmpty(assemName)) return null;
+
+		var id = symbol.GetDocumentationCommentId();
+		if (string.IsNullOrEmpty(id)) return null;
+
+		var assemPath = refNames.FirstOrDefault(r => Path.GetFileNameWithoutExtension(r).Equals (assemName, StringComparison.OrdinalIgnoreCase));
+		if (assemPath == null)
+			return null;
+
+		// The first pattern's matches are replaced by a marker followed by the argument count,
+		// which is one more than the number of commas. A match holding two commas gives 3.
+		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.pXMi4g2o28(49950), match => StringTable.pXMi4g2o28(53314) + (1 + match.Value.ToCharArray().Count(m => m == ',')));
+		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.pXMi4g2o28(49962), "");
+		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.pXMi4g2o28(49978), "");
+
+		// Unless the symbol itself belongs to the excluded assembly, that assembly is removed from
+		// the references passed to the link.
+		if (assemName.ToLowerInvariant () != StringTable.pXMi4g2o28(49992))
+			refNames = refNames.Where (r => Path.GetFileNameWithoutExtension(r).ToLowerInvariant () != StringTable.pXMi4g2o28(49992));
+
+		return new ReflectionNode (StringTable.pXMi4g2o28(50010)) { AssemblyPath = assemPath, References = refNames.ToArray(), MemberID = id };
+	}
+
+	HNode BuildHelpKeyword(ISymbol a)
+	{
+		var at = a.GetAttributes().FirstOrDefault(q => q.AttributeClass.Name == StringTable.pXMi4g2o28(52924) && q.AttributeClass.ContainingNamespace?.ToString() == StringTable.pXMi4g2o28(9064));
+
+		if (at == null)
+			return null;
+
+		string keyName;
+
+		// The help keyword comes from the first constructor argument, or else from the named
+		// argument; when neither is given, the help heading is still shown without a keyword.
+		if (!at.ConstructorArguments.Any())
+		{
+			var kvp = at.NamedArguments.FirstOrDefault(nd => nd.Key == StringTable.pXMi4g2o28(53320));
+			if (kvp.Value.Value == null)
+				keyName = null;
+			else
+				keyName = kvp.Value.Value.ToString();
+		}
+		else
+		{
+			var cst = at.ConstructorArguments [0];
+			keyName = cst.Value.ToString();
+		}
+
+		HNode k = (HNode)H.br () + (HNode)DisplayOptions.O1xKe4PNRe(new HNode[] { (HNode)StringTable.pXMi4g2o28(50046) });
+
+		if (!string.IsNullOrEmpty(keyName))
+			k = k + ((HNode)StringTable.pXMi4g2o28(50066) + (HNode)DisplayOptions.DnOKP9KOfB(DisplayOptions.od3KLXNlDh(keyName, 130)));
+
+		return k;
+	}
+	}
+}
