@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 
 using LINQPad;
-using static LINQPad.Util;
 using System.Linq.Expressions;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
@@ -32,7 +31,7 @@ namespace CodeSuggestions
 				return null;
 
 			// Diagnostic ids that some code fix provider handles, plus staticLock.
-			var fixIds = new HashSet<string>(GetCodeFixProviders().SelectMany(c => c.FixableDiagnosticIds).Concat(staticLock));
+			var fixIds = new HashSet<string>(GetCodeFixProviders().SelectMany(c => c.FixableDiagnosticIds).Concat(IgnoredDiagnosticIds));
 
 			foreach (var diag in diags.OrderBy(d => d.Location.SourceSpan.Start))
 			{

@@ -38,7 +38,7 @@ namespace CodeSuggestions
 						ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter firstAwaiter;
 						if (num != 0)
 						{
-							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetDiagnosticFixesAsync(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
+							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetCodeFixes(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
 							firstAwaiter = configuredTaskAwaitable.GetAwaiter();
 							if (!firstAwaiter.IsCompleted)
 							{
@@ -77,7 +77,7 @@ namespace CodeSuggestions
 						{
 							// Reached only when diagnostic fixes returned null; an empty non-null
 							// result is passed back unchanged and suppresses this second request.
-							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetCodeFixesAsync(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
+							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetSuggestionsSlow(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
 							ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter secondAwaiter = configuredTaskAwaitable.GetAwaiter();
 							if (!secondAwaiter.IsCompleted)
 							{
@@ -151,7 +151,7 @@ namespace CodeSuggestions
 			internal bool IsRelevantDiagnostic(Diagnostic d)
 			{
 				TextSpan span = d.Location.SourceSpan;
-				if (span.IntersectsWith(this.roslynOffset) && MemberListBuilder.staticLock.Contains(d.Id))
+				if (span.IntersectsWith(this.roslynOffset) && MemberListBuilder.IgnoredDiagnosticIds.Contains(d.Id))
 				{
 					return true;
 				}
@@ -190,7 +190,7 @@ namespace CodeSuggestions
 								// Types with an empty namespace name, or not accessible at the
 								// caret offset, cannot be fixed by adding an import, so they are
 								// skipped.
-								if (SymbolNameHelper.TeUFhrgqXW(namedTypeSymbol, "") == "" || !this.provider.GetSemanticModel().IsAccessible(this.offset, namedTypeSymbol))
+								if (SymbolNameHelper.GetContainingName(namedTypeSymbol, "") == "" || !this.provider.GetSemanticModel().IsAccessible(this.offset, namedTypeSymbol))
 								{
 									continue;
 								}
@@ -199,14 +199,14 @@ namespace CodeSuggestions
 								// through to the case-corrected list.
 								if (namedTypeSymbol.Name == this.identifier || namedTypeSymbol.Name == this.attributedIdentifier)
 								{
-									bool flag = this.existingUsings.Contains(SymbolNameHelper.TeUFhrgqXW(namedTypeSymbol, ""));
+									bool flag = this.existingUsings.Contains(SymbolNameHelper.GetContainingName(namedTypeSymbol, ""));
 									if (flag)
 									{
 										return true;
 									}
 									this.suggestions.Add(new NamespaceSuggestion
 									{
-										Namespace = SymbolNameHelper.TeUFhrgqXW(namedTypeSymbol, "")
+										Namespace = SymbolNameHelper.GetContainingName(namedTypeSymbol, "")
 									});
 									continue;
 								}
@@ -225,7 +225,7 @@ namespace CodeSuggestions
 								}
 								this.caseCorrectedSuggestions.Add(new NamespaceSuggestion
 								{
-									Namespace = SymbolNameHelper.TeUFhrgqXW(namedTypeSymbol, ""),
+									Namespace = SymbolNameHelper.GetContainingName(namedTypeSymbol, ""),
 									CaseFixedIdentifier = name
 								});
 							}
@@ -252,26 +252,6 @@ namespace CodeSuggestions
 			{
 				return this.provider.CreateNamespaceSuggestion(ns, this.start, this.length, this.identifier, false);
 			}
-		}
-		
-		private sealed partial class GetCodeFixesStateMachine : IAsyncStateMachine
-		{
-			public int state;
-			public AsyncTaskMethodBuilder<CodeChangeSuggestions> builder;
-			public ImmutableArray<Diagnostic> diagnostics;
-			public int roslynOffset;
-			public CancellationToken cancelToken;
-			public MemberListBuilder provider;
-			private NamespaceSuggestionCollector collector;
-			private SyntaxNode root;
-			private SyntaxNode currentNode;
-			private TextRange? textRange;
-			private GenericNameSyntax genericName;
-			private bool cachedResult;
-			private NamespaceSuggestion[] candidates;
-			private IEnumerable<NamespaceSuggestion> candidateSequence;
-			private bool awaitResult;
-			private ConfiguredTaskAwaitable<bool>.ConfiguredTaskAwaiter awaiter;
 		}
 	}
 }

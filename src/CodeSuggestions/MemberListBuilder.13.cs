@@ -27,7 +27,7 @@ namespace CodeSuggestions
 			ctx.provider = this;
 			ctx.cancelToken = cancelToken;
 
-			var prog = Program;
+			var prog = (RoslynProgram)Program;
 			var root = ((RoslynProgram.RoslynParseData)prog.RawParseData).Root;
 
 			// An offset past the end of the tree has no node to inspect.
@@ -77,14 +77,14 @@ namespace CodeSuggestions
 
 			NamespaceSuggestion[] ns = TypeResolver.FindNamespaceSuggestions(ctx.identifier).ToArray();
 
-			ctx.builtIn = new HashSet<string>(ctx.suggestions.Concat(ctx.caseCorrectedSuggestions).Select(a => a.Name));
+			ctx.builtIn = new HashSet<string>(ctx.suggestions.Concat(ctx.caseCorrectedSuggestions).Select(a => a.Namespace));
 
 			var nss = ns.Where(ctx.IsNotBuiltIn);
 
 			// Order is exact matches, then case-corrected matches, then resolver results, each
 			// group distinct and sorted by name. The resolver group excludes names already present
 			// via IsNotBuiltIn.
-			ctx.suggestions = ctx.suggestions.Distinct().OrderBy(x => x.Name).Concat(ctx.caseCorrectedSuggestions.Distinct().OrderBy(x => x.Name)).Concat(nss.Distinct().OrderBy(x => x.Name)).ToList();
+			ctx.suggestions = ctx.suggestions.Distinct().OrderBy(x => x.Namespace).Concat(ctx.caseCorrectedSuggestions.Distinct().OrderBy(x => x.Namespace)).Concat(nss.Distinct().OrderBy(x => x.Namespace)).ToList();
 
 			if (!ctx.suggestions.Any()) return null;
 

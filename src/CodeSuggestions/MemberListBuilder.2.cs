@@ -21,23 +21,23 @@ internal abstract partial class MemberListBuilder
 		// The completion service is used only when the flag is set and either the editor's own
 		// completion is active for Ctrl+Space or typed-character requests, or the request is a
 		// member override.
-		bool useProvider = AutocompletionManager.GAtwPkQpH
-			&& (((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && IsEditorCompletionActive(Editor))
+		bool useProvider = AutocompletionManager.RoslynCompletionEnabled
+			&& (((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && IsOverrideContext(Editor))
 				|| mode == MemberListMode.MemberOverride);
 		if (useProvider)
 		{
 			Document document = GetDocument();
-			if (document == null || GetCompletionProvider(this) == null)
+			if (document == null || GetOverrideCompletionProvider(this) == null)
 			{
 				return null;
 			}
 			CompletionTrigger trigger = CompletionTrigger.CreateInsertionTrigger(' ');
 			// If the provider declines this position, the code falls through to the recommender
 			// path below, except in override mode, which has no fallback.
-			bool skipProvider = !ShouldTriggerCompletion(GetCompletionProvider(this), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1), GetCaretOffset(), trigger, GetWorkspaceOptions(GetWorkspace()));
+			bool skipProvider = !ShouldTriggerCompletion2(GetOverrideCompletionProvider(this), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1), GetCaretOffset(), trigger, GetWorkspaceOptions(GetWorkspace()));
 			if (!skipProvider)
 			{
-				CompletionService service = CreateCompletionService(GetCompletionProvider(this));
+				CompletionService service = CreateCompletionService((CompletionProvider)GetOverrideCompletionProvider(this));
 				if (service == null)
 				{
 					return null;
@@ -56,12 +56,12 @@ internal abstract partial class MemberListBuilder
 		// A Tables request made before IsReady is set gets a status note and only browsable
 		// properties.
 		bool tablesPending = mode == MemberListMode.Tables && !IsReady.Value;
-		ISymbol[] presetSymbols = GetPresetSymbols(this);
+		ISymbol[] presetSymbols = (ISymbol[])GetAllSymbols(this);
 		// Preset symbols take priority: none of the filtering, notes or extra entries below apply
 		// to them.
 		if (presetSymbols != null)
 		{
-			return presetSymbols.Select(CreateSymbolItem).ToArray();
+			return presetSymbols.Select(CreateMemberListItem).ToArray();
 		}
 
 		List<CustomMemberListItem> items = new List<CustomMemberListItem>();
@@ -70,15 +70,15 @@ internal abstract partial class MemberListBuilder
 			UserProgram program = (UserProgram)Program;
 			if (program.Input.DataContextStatus == DataContextStatus.Building)
 			{
-				items.Add(CreateTextItem(GetString(7652)));
+				items.Add((CustomMemberListItem)CreateUnselectableItem(GetResourceString(7652)));
 			}
 			else if (program.Input.DataContextStatus == DataContextStatus.Failed)
 			{
-				items.Add(CreateTextItem(GetString(7728)));
+				items.Add((CustomMemberListItem)CreateUnselectableItem(GetResourceString(7728)));
 			}
 			else
 			{
-				items.Add(CreateTextItem(GetString(7856)));
+				items.Add((CustomMemberListItem)CreateUnselectableItem(GetResourceString(7856)));
 			}
 		}
 
@@ -97,36 +97,36 @@ internal abstract partial class MemberListBuilder
 		// Grouping by key collapses overloads into one entry per name.
 		IGrouping<string, ISymbol>[] groups = symbols.GroupBy(DelegateCache.Instance.GetSymbolKey).ToArray();
 
-		if (GetPowerTickTarget(this) != null)
+		if (GetSyntaxNodeOf(this) != null)
 		{
-			items.Add(CreateTextItem(string.Concat(GetString(7934), GetPowerTickPrefix(), GetString(7956))));
+			items.Add((CustomMemberListItem)CreateUnselectableItem(ConcatThree(GetResourceString(7934), GetPowerTickPrefix(), GetResourceString(7956))));
 		}
 		else if (mode != MemberListMode.NoExtensions && IsReady.Value
 			&& groups.Select(DelegateCache.Instance.GetFirstSymbol).OfType<IMethodSymbol>().Where(DelegateCache.Instance.IsExtensionMethodSymbol).Skip(10).Any())
 		{
-			items.Add(CreateTextItem(GetString(8010)));
+			items.Add((CustomMemberListItem)CreateUnselectableItem(GetResourceString(8010)));
 		}
 
 		using (Process process = Process.GetCurrentProcess())
 		{
 			bool addMembers = false;
-			if (StateMatches(SharedState, GetString(8094)) && GetKeyBytes(GetAssemblyName(GetType().Assembly)).SequenceEqual(DecodeBytes(GetString(8108))))
+			if (StringEquals(SharedState, GetResourceString(8094)) && ((byte[])GetPublicKey2(GetAssemblyName(GetObjectType(this).Assembly))).SequenceEqual((byte[])FromBase64(GetResourceString(8108))))
 			{
 				addMembers = true;
 			}
-			else if (FindText(GetString(8544), GetCultureName(GetCurrentCulture()).Substring(0, 2)) == -1)
+			else if (IndexOfText(GetResourceString(8544), SubstringOf(GetCultureName(GetCurrentUICulture()), 0, 2)) == -1)
 			{
 				addMembers = true;
 			}
 			else
 			{
-				if (TextEquals(FormatDate(ShiftDate(GetDate(GetNow()), 1)), GetString(8582))
-					&& TextEquals(FormatDate(AlignToDay(GetDate(GetNow()), DayOfWeek.Monday)), GetString(8600)))
+				if (StringNotEquals(ToLowerInvariant2(GetMonthName2(GetDateTimeFormat(GetCurrentCulture()), 1)), GetResourceString(8582))
+					&& StringNotEquals(ToLowerInvariant2(GetDayName2(GetDateTimeFormat(GetCurrentCulture()), DayOfWeek.Monday)), GetResourceString(8600)))
 				{
-					TimeSpan time = GetTimeOfDay(GetClock());
+					TimeSpan time = GetBaseUtcOffset(GetLocalTimeZone());
 					if (time.Hours >= 2)
 					{
-						time = GetTimeOfDay(GetClock());
+						time = GetBaseUtcOffset(GetLocalTimeZone());
 						if (time.Hours <= 9)
 						{
 							addMembers = true;
@@ -135,7 +135,7 @@ internal abstract partial class MemberListBuilder
 				}
 				if (!addMembers)
 				{
-					addMembers = Subtract(GetCurrentTime(), GetStartTime(process)).TotalMilliseconds < 300000.0;
+					addMembers = Subtract(GetUtcNow(), GetProcessStartTime(process)).TotalMilliseconds < 300000.0;
 				}
 			}
 			if (addMembers)
@@ -144,22 +144,22 @@ internal abstract partial class MemberListBuilder
 			}
 		}
 
-		if ((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && IsInMemberAccess(this))
+		if ((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && HasCompletionOverride(this))
 		{
 			CustomMemberListItem[] overloads = groups.Where(DelegateCache.Instance.IsTypeGroupMatch).Select(CreateOverloadedItem).ToArray();
 			foreach (CustomMemberListItem item in overloads)
 			{
 				// This drops the last 9 characters of each item's text, so every matching item's
 				// text must be at least 9 characters long.
-				SetItemText(item, GetItemText(item).Substring(0, GetItemText(item).Length - 9));
-				SetItemDescription(item, GetItemText(item));
+				SetItemText(item, SubstringOf(GetItemText(item), 0, GetStringLength(GetItemText(item)) - 9));
+				SetAutoCompletePreText(item, GetItemText(item));
 			}
 			items.AddRange(overloads);
 		}
 
 		if (mode == MemberListMode.Constructor)
 		{
-			AddSymbolItem(items, GetConstructorType(this));
+			AddSymbolItem(items, (ISymbol)GetSymbolOf(this));
 		}
 		// (int)mode <= 1 covers the first two enum values as well as Enum.
 		if (mode == MemberListMode.Enum || (int)mode <= 1)
@@ -168,19 +168,19 @@ internal abstract partial class MemberListBuilder
 		}
 		if (!IsReady.Value && mode != MemberListMode.Tables && mode != MemberListMode.Enum)
 		{
-			items.AddRange(GetHyperlinqMembers(this).Select(DelegateCache.Instance.CreateMemberItem));
+			items.AddRange(((IEnumerable<KeyValuePair<string, Func<Hyperlinq.HNode>>>)GetHyperlinkEntriesOf(this)).Select(DelegateCache.Instance.CreateMemberItem));
 		}
 		// Imported and referenced names are added only when something is already listed, in
 		// brace-free languages, or for typed characters, and never while tables are pending.
-		if (!tablesPending && (items.Count > 0 || this is BraceFreeLanguage || mode == MemberListMode.KeyChar) && !IsReady.Value)
+		if (!tablesPending && (GetItemCount(items) > 0 || this is BraceFreeLanguage || mode == MemberListMode.KeyChar) && !IsReady.Value)
 		{
-			items.AddRange(GetImportedNames(Program).Concat(GetReferencedNames(Program)).Select(DelegateCache.Instance.CreateNamedItem));
+			items.AddRange(((IEnumerable<string>)GetKeywords2(Program)).Concat((IEnumerable<string>)GetContextualKeywords2(Program)).Select(DelegateCache.Instance.CreateNamedItem));
 		}
-		// Snippets are skipped when the editor text is empty.
-		if (!IsReady.Value && !tablesPending && !IsEmptyText(GetEditorText(GetEditorDocument(Editor2()))))
+		// Snippets are offered only while no snippet is active.
+		if (!IsReady.Value && !tablesPending && !IsSnippetActive(GetCodeSnippets(GetIntelliPrompt(Editor2()))))
 		{
-			items.AddRange(((EditorServices)Editor).Lt5aCPp8OO.hYITpRnG7Q().Select(DelegateCache.Instance.CreateSnippetItem));
+			items.AddRange(((EditorServices)Editor).SnippetManager.GetSnippets().Select(DelegateCache.Instance.CreateSnippetItem));
 		}
-		return items.ToArray();
+		return (CustomMemberListItem[])ToItemArray(items);
 	}
 }

@@ -22,9 +22,12 @@ namespace CodeSuggestions
 
 			// Items without a display prefix get true for the third argument; the description is
 			// built lazily on demand.
-			return completions.Items.Select (item => new CustomMemberListItem (item.DisplayText, GetKeywordIcon (item.Tags.ToArray ()), item.DisplayTextPrefix == null, () => MemberListItem.GetDescription (this, item))
+			// Choosing an item applies the service's change through the context's applier.
+			var context = new CompletionContext { Owner = this, completionService = completionService };
+			return completions.Items.Select (item => new CustomMemberListItem (item.DisplayText, (int)GetKeywordIcon (item.Tags.ToArray ()), item.DisplayTextPrefix == null, () => MemberListItem.GetDescription (this, item))
 			{
-				LanguageData = item
+				LanguageData = item,
+				CustomAction = context.CreateMemberItem (item).CustomAction
 			}).ToArray ();
 		}
 		
@@ -72,7 +75,7 @@ namespace CodeSuggestions
 				// identifier being typed rather than after it.
 				var ns = GetSemanticModel ().LookupNamespacesAndTypes (GetCaretOffset () - 1, null, symbol.Name);
 				var excludeNamespaces = !ns.Any ();
-				var generatedPath = SymbolNameHelper.ToGeneratedFullName (symbol, "");
+				var generatedPath = SymbolNameHelper.GetContainingName (symbol, "");
 
 				// An empty generated name gets no separator, so no prefix is stripped for symbols
 				// in the global namespace.

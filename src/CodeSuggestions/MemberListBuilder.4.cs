@@ -1,10 +1,8 @@
 using ActiproSoftware.SyntaxEditor;
 using Hyperlinq;
 using LINQPad;
-using LINQPad.Extensions;
 using LINQPad.LanguageServices;
 using LinqPadSymbols;
-using m5CSt9e7wEUJltSQb8;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Formatting;
 using Microsoft.CodeAnalysis.Text;
@@ -15,32 +13,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using vRwnfB1WTxpcxiMSTqH;
 using static Platform.ConfigValues;
 using static LinqPadSymbols.SymbolNameHelper;
-using static LinqPadSymbols.BSMnAkYxZ0wqQwhhu1i;
-using static LinqPadSymbols.Dv5CV8YHxgGqANb7aSG;
-using static LinqPadSymbols.isb9JmYWD1Da53NRN50;
-using static LinqPadSymbols.JhUDK3YXoHXIH5s4OmX;
-using static LinqPadSymbols.K7hKAsYhxJRxt3NStZe;
-using static LinqPadSymbols.NCAYDkYmKCZlpa8JHtG;
-using static LinqPadSymbols.p1Y27fYST5Ea1F4eyL;
-using static LinqPadSymbols.p4k5bsY50ySTuSHx2Tb;
-using static LinqPadSymbols.qXEB1fYnlyF5YkLFsA3;
-using static LinqPadSymbols.R5bNRZYo9Wokx5FwFz;
-using static LinqPadSymbols.T80Mp0YUVEjW3OLPLFR;
-using static LinqPadSymbols.yR5WE4YqcFn15Gb8h1;
-using static KPpgZidungxHSJCQaJt.nrap0mOn82TRciOhVxe;
-using static m5CSt9e7wEUJltSQb8.mG8xLSYjqbdOp1HNtCs;
-using static m5CSt9e7wEUJltSQb8.NcUqe0OyxGbCAoaUWOc;
-using static m5CSt9e7wEUJltSQb8.r1VCeOO4IhkjrGsPi0J;
-using static m5CSt9e7wEUJltSQb8.ra1hKwY2Exg4IZ263Lk;
-using static m5CSt9e7wEUJltSQb8.MatchHelper;
-using static m5CSt9e7wEUJltSQb8.YlKaAPYabJWeeS2uwho;
-using static m5CSt9e7wEUJltSQb8.yUazLBOVOm6WdEr5oKb;
-using static vRwnfB1WTxpcxiMSTqH.uktxej2CwAccN0eixhx;
-using static vRwnfB1WTxpcxiMSTqH.YbJTK50ER59NhChazYn;
-using static Std.n6r5a3YZCLCGSQQcv70;
 
 namespace CodeSuggestions
 {
@@ -51,10 +25,10 @@ namespace CodeSuggestions
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsTypeIncluded(ITypeSymbol a) {
-            // A type is dropped when both its name and the value from gOUrscYt7WxFrwDsSBF match
+            // A type is dropped when both its name and the value from GetSymbolName match
             // fixed strings, or when its name is in the editor's excluded namespace set.
-            string name = SymbolNameHelper.TeUFhrgqXW(a, "");
-            if (pqdS9tY17916YidCnm5(name, XFtyLCYYSLkkqpnWj3i(4630)) && pqdS9tY17916YidCnm5(gOUrscYt7WxFrwDsSBF(a), XFtyLCYYSLkkqpnWj3i(8962))) {
+            string name = SymbolNameHelper.GetContainingName(a, "");
+            if (StringEquals(name, GetResourceString(4630)) && StringEquals(GetSymbolName(a), GetResourceString(8962))) {
                 return false;
             }
             return !LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(name);
@@ -68,25 +42,25 @@ namespace CodeSuggestions
         public ISymbol FindSingleNamedType() {
             // The lookup uses the position just before the caret, which is where the symbol just
             // typed ends.
-            var tlns = ((System.Collections.IEnumerable)QyFeqMYZkB86XRROXaX(this, GetCaretOffset() - 1)).OfType<INamedTypeSymbol>().ToArray();
+            var tlns = ((System.Collections.IEnumerable)GetSymbolsAtOf(this, GetCaretOffset() - 1)).OfType<INamedTypeSymbol>().ToArray();
             // Only one unambiguous named type is returned; zero or several matches give null.
-            return tlns.Length == 1 && yHpnGJYKGrsFQSILemN(tlns[0]) != null ? tlns[0] : null;
+            return tlns.Length == 1 && GetEnumUnderlyingType(tlns[0]) != null ? tlns[0] : null;
         }
         // Get the type of a local, field, property or parameter.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ITypeSymbol GetSymbolType(object a)
         {
             if (a is ILocalSymbol) {
-                return (ITypeSymbol)Yagu1jYzwjjrlEdP82t((ILocalSymbol)a);
+                return (ITypeSymbol)GetLocalType((ILocalSymbol)a);
             }
             if (a is IFieldSymbol) {
-                return (ITypeSymbol)nhQQLGOuF52cYHxMv0W((IFieldSymbol)a);
+                return (ITypeSymbol)GetFieldType((IFieldSymbol)a);
             }
             if (a is IPropertySymbol) {
-                return (ITypeSymbol)hrnKx8Yc1yel6AtUS4H((IPropertySymbol)a);
+                return (ITypeSymbol)GetPropertyType((IPropertySymbol)a);
             }
             if (a is IParameterSymbol) {
-                return (ITypeSymbol)OklTmqOv13JivmnQliL((IParameterSymbol)a);
+                return (ITypeSymbol)GetParameterType((IParameterSymbol)a);
             }
             return null;
         }
@@ -94,8 +68,8 @@ namespace CodeSuggestions
         internal void PopulateMemberList()
         {
             var state = new MemberListState();
-            state.member = (string)f8wRfjYjjjCkXHrKvbc(wGoshvOJyQ5VGnb1MoR(q8cW7uObjiFRYf1SCch(HD4vdNYmAdCTvE2oUYg(Editor2()))));
-            var node = (SyntaxNode)auetQNYE6EQadBrgmc7(this);
+            state.member = (string)GetItemText(GetSelectedItem(GetMemberList(GetIntelliPrompt(Editor2()))));
+            var node = (SyntaxNode)GetSyntaxNodeOf(this);
             if (node == null)
             {
                 return;
@@ -106,16 +80,16 @@ namespace CodeSuggestions
             {
                 return;
             }
-            string qualifier = (string)OdmOtXYgSMcC5t7E2NC(nodeText, 0, PC09K2OdiX4Vm53Gshh(nodeText, '.'));
-            string memberName = (string)ibgtS4ORA0N8s3AUmMw(nodeText, PC09K2OdiX4Vm53Gshh(nodeText, '.') + 1);
+            string qualifier = (string)SubstringOf(nodeText, 0, LastIndexOfChar(nodeText, '.'));
+            string memberName = (string)SubstringFrom(nodeText, LastIndexOfChar(nodeText, '.') + 1);
             // When the typed member already equals the selected one, no rewrite or list refresh is
             // needed.
-            if (JSre4tYnJmg9cIFD0hR(memberName, state.member))
+            if (StringEquals(memberName, state.member))
             {
                 return;
             }
-            string template = (string)XFtyLCYYSLkkqpnWj3i(8986);
-            FileLinePositionSpan span = FWiuSeOsQtUZe52HW5S(Xh0cKuOIDUgErNcbsnC(node), RHt2nXxKbJWOuxSR5Cq(node), default(CancellationToken));
+            string template = (string)GetResourceString(8986);
+            FileLinePositionSpan span = GetMappedLineSpan3(GetSyntaxTree(node), GetSpan(node), default(CancellationToken));
             var program = (UserProgram)Program;
             // Only a single-line member access at or after the editor's first script line is
             // rewritten; anything before EditorStartLine lies outside the user's editable text, so
@@ -124,25 +98,25 @@ namespace CodeSuggestions
             {
                 return;
             }
-            object lines = IeHgJCxBRU23bDelnZy(IhSa3SxtVK550uwi7ne(Editor2()));
+            object lines = GetLines(GetDocument(Editor2()));
             // Document lines are counted from the editor, so the script line is shifted back by
             // EditorStartLine to index the editor's own line collection.
-            string lineText = (string)PYdfXxOx7SeRHOyIJat(qN0SQTxcTmXJVdICQHM(lines, span.StartLinePosition.Line - program.Input.EditorStartLine));
-            if (zcfPvcOOD42gNSWZkQd(kBaKFBOYIuPdaiec2WR(lineText, Array.Empty<char>()), nodeText))
+            string lineText = (string)GetLineText(GetLine(lines, span.StartLinePosition.Line - program.Input.EditorStartLine));
+            if (StartsWithText(TrimStartChars(lineText, Array.Empty<char>()), nodeText))
             {
                 string indent = new string(lineText.TakeWhile(DelegateCache.CharPredicate ?? (DelegateCache.CharPredicate = new Func<char, bool>(DelegateCache.Instance.IsBlankChar))).ToArray());
-                template = (string)AuVQgZYTZvYCcBKDLVl(template, XFtyLCYYSLkkqpnWj3i(6554), indent);
+                template = (string)ConcatThree(template, GetResourceString(6554), indent);
             }
             else
             {
-                template = (string)cN3nHEOELhmOH0PR17V(template, XFtyLCYYSLkkqpnWj3i(3180));
+                template = (string)ConcatStrings(template, GetResourceString(3180));
             }
-            string replacement = (string)AuVQgZYTZvYCcBKDLVl(template, qualifier, XFtyLCYYSLkkqpnWj3i(6664));
-            YRQZyZOa2hICS8TFaqx(IhSa3SxtVK550uwi7ne(Editor2()), default(DocumentModificationType), zvhl7eOTVtjZ9NAI9QZ(v4hxssx6aAKGkd4iorc(Editor2())), replacement);
-            n3sdhkO1yKC1U0hCu0M(Editor, LINQPad.LanguageServices.MemberListMode.CtrlSpace);
+            string replacement = (string)ConcatThree(template, qualifier, GetResourceString(6664));
+            InsertText2(GetDocument(Editor2()), default(DocumentModificationType), GetCaretOffset(GetCaret(Editor2())), replacement);
+            ShowMemberList2(Editor, LINQPad.LanguageServices.MemberListMode.CtrlSpace);
 
-            var memberList = q8cW7uObjiFRYf1SCch(HD4vdNYmAdCTvE2oUYg(Editor2()));
-            if (!ztau5mOPnHARvedkBP3(memberList))
+            var memberList = GetMemberList(GetIntelliPrompt(Editor2()));
+            if (!IsMemberListVisible(memberList))
             {
                 return;
             }
@@ -155,7 +129,7 @@ namespace CodeSuggestions
             }
             // The selection moves one entry past the matching member, but never beyond the last
             // item.
-            if (index < eChKugOhRIOBVJvR2kS(memberList) - 1)
+            if (index < GetMemberListCount(memberList) - 1)
             {
                 index++;
             }
@@ -163,9 +137,9 @@ namespace CodeSuggestions
             // leaves some context visible below it. Example: with 20 items and index 5 the list
             // first scrolls to 8, then selects 5; near the end the scroll target is capped at
             // count - 1.
-            int scrollIndex = MEI9bZxiARLQy4ltOX8(index + 3, eChKugOhRIOBVJvR2kS(memberList) - 1);
-            CD2WwgO2m8gfQ1ayENF(memberList, r3P4qgOUwtcPjPkmsgJ(memberList, scrollIndex));
-            CD2WwgO2m8gfQ1ayENF(memberList, r3P4qgOUwtcPjPkmsgJ(memberList, index));
+            int scrollIndex = MinOf(index + 3, GetMemberListCount(memberList) - 1);
+            SetSelectedItem(memberList, GetMemberListItem(memberList, scrollIndex));
+            SetSelectedItem(memberList, GetMemberListItem(memberList, index));
         }
 
         /// <summary>
@@ -281,30 +255,30 @@ namespace CodeSuggestions
         public static int GetSymbolSortOrder(object a)
         {
             string kind;
-            var symbolKind = YlWI4DOeO0pPesBXhSw(a);
+            var symbolKind = GetSymbolKind(a);
             // Named and array types share one kind, as do range variables and locals; every other
             // kind ranks under its SymbolKind name.
             if (symbolKind == SymbolKind.NamedType || symbolKind == SymbolKind.ArrayType)
-                kind = (string)XFtyLCYYSLkkqpnWj3i(7450);
+                kind = (string)GetResourceString(7450);
             else if (symbolKind == SymbolKind.RangeVariable || symbolKind == SymbolKind.Local)
-                kind = (string)XFtyLCYYSLkkqpnWj3i(8992);
+                kind = (string)GetResourceString(8992);
             else
                 kind = symbolKind.ToString();
 
             var namedType = a as INamedTypeSymbol;
             // Enums override the generic named-type kind so they are ranked separately from other
             // types.
-            if (namedType != null && hDAyMBOyWMVQkE8vaGr(namedType) == TypeKind.Enum)
-                kind = (string)XFtyLCYYSLkkqpnWj3i(9006);
+            if (namedType != null && GetTypeKind(namedType) == TypeKind.Enum)
+                kind = (string)GetResourceString(9006);
 
-            var accessibility = KxX6a3Og7FPFoFMuAUS(a);
+            var accessibility = GetAccessibility(a);
             // All three internal-style accessibilities share one ranking bucket; every other
             // accessibility ranks by its own name.
             var access = accessibility == Accessibility.Internal || accessibility == Accessibility.ProtectedAndInternal || accessibility == Accessibility.ProtectedOrInternal
-                ? (string)XFtyLCYYSLkkqpnWj3i(9032)
+                ? (string)GetResourceString(9032)
                 : accessibility.ToString();
 
-            return MatchHelper.Ha59wvUAmg(kind, access, a is IMethodSymbol && Ysb2W2YoprYtMAvni7W((IMethodSymbol)a));
+            return MatchHelper.ComputeRank(kind, access, a is IMethodSymbol && IsExtensionMethod((IMethodSymbol)a));
         }
         #endregion
     }

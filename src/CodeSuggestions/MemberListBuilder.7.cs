@@ -31,7 +31,7 @@ namespace CodeSuggestions
 		{
             InitializeServices();
             SharedState = GetResourceString(8094);
-            IgnoredDiagnosticIds = SplitByChars(GetResourceString(9186), Array.Empty<char>());
+            IgnoredDiagnosticIds = (string[])SplitByChars(GetResourceString(9186), Array.Empty<char>());
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]

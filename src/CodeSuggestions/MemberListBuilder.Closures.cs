@@ -84,7 +84,7 @@ namespace CodeSuggestions
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object InvokeNodeName(object a, object b)
 			{
-				return ((MemberListBuilder)a).cU6VOVienn((Microsoft.CodeAnalysis.SyntaxNode)b);
+				return ((MemberListBuilder)a).GetXmlQuotesUsed((Microsoft.CodeAnalysis.SyntaxNode)b);
 			}
 		}
 
@@ -272,41 +272,6 @@ namespace CodeSuggestions
 				// diagnostics. In that case an OperationCanceledException propagates.
 				return owner.ParseData().Compilation.GetDiagnostics(withTimeout);
 			}
-		}
-
-		private sealed partial class IdentifierOffsetSearch : System.Runtime.CompilerServices.IAsyncStateMachine
-		{
-			public int state;
-
-			public System.Runtime.CompilerServices.AsyncTaskMethodBuilder<int?> builder;
-
-			public CancellationToken cancelToken;
-
-			public MemberListBuilder owner;
-
-			private DiagnosticsFetcher diagnosticsFetcher;
-
-			private System.Collections.Immutable.ImmutableArray<Microsoft.CodeAnalysis.Diagnostic> diagnostics2;
-
-			private int? result;
-
-			private HashSet<string> fixIds;
-
-			private System.Collections.Immutable.ImmutableArray<Microsoft.CodeAnalysis.Diagnostic> diagnosticList;
-
-			private IEnumerator<Microsoft.CodeAnalysis.Diagnostic> diagnosticEnumerator;
-
-			private Microsoft.CodeAnalysis.Diagnostic currentDiagnostic;
-
-			private LINQPad.LanguageServices.CodeChangeSuggestions previousSuggestions;
-
-			private LINQPad.LanguageServices.CodeChangeSuggestions currentSuggestions;
-
-			private ActiproSoftware.SyntaxEditor.TextRange? currentRange;
-
-			private System.Runtime.CompilerServices.ConfiguredTaskAwaitable<System.Collections.Immutable.ImmutableArray<Microsoft.CodeAnalysis.Diagnostic>>.ConfiguredTaskAwaiter diagnosticsAwaiter;
-
-			private System.Runtime.CompilerServices.ConfiguredTaskAwaitable<LINQPad.LanguageServices.CodeChangeSuggestions>.ConfiguredTaskAwaiter suggestionsAwaiter;
 		}
 	}
 }

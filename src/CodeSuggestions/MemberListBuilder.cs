@@ -19,14 +19,14 @@ namespace CodeSuggestions
 		public readonly Lazy<bool> IsReady;
 
 		internal static object SharedState;
-		private static readonly object staticLock;
+		private static readonly string[] IgnoredDiagnosticIds;
 		private object pendingState;
 		private object document;
 
 		protected abstract CompletionProvider OverrideCompletionProvider { get; }
 		protected abstract CompletionService CreateCompletionService(params CompletionProvider[] completionProviders);
 		protected abstract CodeFixProvider[] GetCodeFixProviders();
-		public abstract zXyHLHY9xrKXsUK9GG5.TseteDYYtnNaoSr1e6q GetDescriptionBuilder(int position);
+		public abstract zXyHLHY9xrKXsUK9GG5.SymbolTooltipFormatter GetDescriptionBuilder(int position);
 		protected abstract ISymbol[] GetSymbols();
 		public abstract ISymbol[] GetSymbolsAt(int position);
 		public abstract ISymbol GetSymbolUnderCaret();
@@ -40,12 +40,12 @@ namespace CodeSuggestions
 
 		public SyntaxEditor Editor2()
 		{
-			return (SyntaxEditor)this.Editor;
+			return (SyntaxEditor)GetEditor(this.Editor);
 		}
 
 		public RoslynProgram.RoslynParseData ParseData()
 		{
-			return (RoslynProgram.RoslynParseData)this.Program;
+			return (RoslynProgram.RoslynParseData)GetRawParseData(this.Program);
 		}
 
 		public SemanticModel GetSemanticModel()
@@ -150,7 +150,7 @@ namespace CodeSuggestions
 			this.Program = program;
 
 			// Readiness is computed once on first access of IsReady and cached afterwards.
-			this.IsReady = new Lazy<bool>(CheckIsReady);
+			this.IsReady = new Lazy<bool>(IsMatchAtCaret);
 		}
 	}
 }

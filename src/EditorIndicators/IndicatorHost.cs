@@ -2,19 +2,16 @@
  * Nests a span indicator inside the editor host whose HasFontChange always returns false, so text
  * it marks is drawn in the editor's current font.
  */
-using ActiproSoftware.Products.Shared;
 using ActiproSoftware.SyntaxEditor;
-using Aga.Controls.Tree;
 using Hyperlinq;
 using System.Drawing.Drawing2D;
-using LINQPad.LanguageServices.Notification;
 using System.Windows.Forms;
 using LINQPad.LanguageServices;
 
 #pragma warning disable 109
 namespace EditorIndicators
 {
-    internal class IndicatorHost : EditorHosting.EditorHostBase
+    internal class IndicatorHost : TaskStateHolder.EditorHostBase
     {
         private class CustomSpanIndicator : SpanIndicator
         {

@@ -1,5 +1,4 @@
 using ActiproSoftware.SyntaxEditor;
-using LINQPad.ExecutionModel;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using System;

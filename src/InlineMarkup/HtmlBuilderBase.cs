@@ -62,7 +62,7 @@ namespace InlineMarkup
 
 		internal static string GetString(int id)
 		{
-			return ResourceHost.StringTable.Pc8PL6KkDS(id);
+			return ResourceStrings.StringTable.GetString(id);
 		}
 
 		/// <summary>

@@ -47,3 +47,30 @@ namespace LINQPad
 	}
 
 }
+
+namespace LINQPad
+{
+	static class Program
+	{
+		/// <summary>Shows the splash while the Visual Basic services load, then the editor window.</summary>
+		[System.STAThread]
+		static void Main ()
+		{
+			Application.EnableVisualStyles();
+			var splash = new Splash.SplashForm ("Loading Visual Basic language services...");
+			splash.Show();
+			splash.Update();
+
+			var editor = new ActiproSoftware.SyntaxEditor.SyntaxEditor { Dock = DockStyle.Fill, Document = new CustomDocument() };
+			editor.Document.Text = "Module Program\n    Sub Main()\n        \n    End Sub\nEnd Module\n";
+			var services = new MemberListing.VBEditorServices (new LanguageServices.EditorContext (editor));
+			splash.SetMessage ("Parsing...");
+			services.ParsedLanguage();
+
+			var window = new Form { Text = "Visual Basic", Width = 900, Height = 600 };
+			window.Controls.Add (editor);
+			window.Shown += (sender, e) => splash.Close();
+			Application.Run (window);
+		}
+	}
+}

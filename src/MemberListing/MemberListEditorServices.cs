@@ -1,5 +1,4 @@
 using ActiproSoftware.SyntaxEditor;
-using LINQPad.ExecutionModel;
 using LINQPad.LanguageServices;
 using Microsoft.Win32;
 using System;

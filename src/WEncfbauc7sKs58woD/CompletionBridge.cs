@@ -173,45 +173,6 @@ namespace WEncfbauc7sKs58woD
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private string GetSymbolPrefix()
-		{
-			string prefix = "";
-			string language = (string)GetTwoLetterLanguageName(GetCurrentCulture());
-			// A tick character other than the backtick takes priority over every culture branch
-			// and builds the prefix around that character.
-			bool customTick = AutocompletionManager.PowerTickCharacter != '`';
-			if (customTick)
-			{
-				prefix = (string)ConcatStrings(GetResource(8682), AutocompletionManager.PowerTickCharacter.ToString(), GetResource(3180));
-			}
-			else if (AreStringsEqual(language, GetResource(8692)) || AreStringsEqual(language, GetResource(8700)))
-			{
-				prefix = (string)GetResource(8708);
-			}
-			else if (AreStringsEqual(language, GetResource(8722)))
-			{
-				prefix = (string)GetResource(8730);
-			}
-			else if (AreStringsEqual(language, GetResource(8744)) || AreStringsEqual(language, GetResource(8752)))
-			{
-				prefix = (string)GetResource(8760);
-			}
-			else if (AreStringsEqual(language, GetResource(8774)) || AreStringsEqual(language, GetResource(8782)))
-			{
-				prefix = (string)GetResource(8790);
-			}
-			else if (AreStringsEqual(language, GetResource(8804)))
-			{
-				prefix = (string)GetResource(8812);
-			}
-			else if (AreStringsDifferent(language, GetResource(8826)))
-			{
-				prefix = (string)GetResource(8834);
-			}
-			return prefix;
-		}
-
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		protected virtual CustomMemberListItem CreateOverloadedItem(IEnumerable<ISymbol> symbols)
 		{
 			var context = new OverloadItemContext();
@@ -228,35 +189,6 @@ namespace WEncfbauc7sKs58woD
 			return new CustomMemberListItem(context.symbol.Name, ComputeSymbolRank(context.symbol), allObsolete, new Func<HNode>(context.CreateLink)) { LanguageData = context.symbol };
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected HNode BuildSymbolLink(ISymbol symbol, int overloadCount, bool appendTemplate = false)
-		{
-			// The link is built with no type information, from the given overload count and the
-			// program's input references.
-			HNode node = ((CompletionModels.CompletionEntry)InvokeGetSymbolItem(this, 0)).z6WlnxsPFY(symbol, default(TypeInfo?), overloadCount, null, null, ((UserProgram)Program).Input.References);
-			if (appendTemplate)
-			{
-				node = (HNode)ConcatNodes(node, InlineMarkup.HtmlBuilderBase.PageTemplate);
-			}
-			return node;
-		}
-
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private bool IsExcludedMethod(ISymbol symbol)
-		{
-			var method = symbol as IMethodSymbol;
-			bool result;
-			// Non-methods and non-extension methods give true; only extension methods give false.
-			if (method == null)
-			{
-				result = true;
-			}
-			else
-			{
-				result = !IsExtensionMethod(method);
-			}
-			return result;
-		}
 		
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private bool ShouldHideSymbol(ISymbol symbol)
@@ -301,30 +233,5 @@ namespace WEncfbauc7sKs58woD
 			return result;
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private bool ShouldShowProperty(ISymbol symbol)
-		{
-			var property = symbol as IPropertySymbol;
-			bool result;
-			// Indexers, since they have parameters, and properties of one excluded type name are
-			// never shown.
-			if (property == null || property.Parameters.Any() || AreStringsEqual(GetSymbolName(GetPropertyType(property)), GetResource(8898)))
-			{
-				result = false;
-			}
-			else if (AreStringsEqual(GetSymbolName(property), GetResource(8928)))
-			{
-				result = false;
-			}
-			else
-			{
-				var propertyType = (ITypeSymbol)GetPropertyType(property);
-				// The remaining properties are shown only when their type implements at least one
-				// interface that passes the cached match.
-				result = propertyType.AllInterfaces.Any(DelegateCache.Instance.IsNamedTypeMatch);
-			}
-			
-			return result;
-		}
 	}
 }

@@ -13,17 +13,20 @@ using Hyperlinq;
 using Microsoft.CodeAnalysis.Text;
 using LINQPad.LanguageServices;
 using LinqPadSymbols;
-using PK5QiTY2LA8tDptIR2K;
 using ResourceStrings;
-using tcOTJ6YFWaSAoGHyrfh;
-using TIEwBJYkyDUS91xy2it;
+using InlineMarkup;
 
 
 namespace zXyHLHY9xrKXsUK9GG5
 {
-	internal abstract class SymbolTooltipFormatter : DisplayOptions
+	internal abstract class SymbolTooltipFormatter : HtmlBuilderBase
 	{
 	protected readonly object semanticModel;
+
+	protected SymbolTooltipFormatter(int level, object semanticModel) : base(level)
+	{
+		this.semanticModel = semanticModel;
+	}
 
 	protected abstract HNode FormatSignature(HNode returnType, HNode signature);
 
@@ -53,7 +56,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 				if (currExpr.Length > 550)
 					currExpr = currExpr.Substring(0, 500) + StringTable.pXMi4g2o28(47780);
 
-				return DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(symbol.Name + StringTable.pXMi4g2o28(47790) + currExpr), (HNode)DisplayOptions.k0pKkkqJZ0 });
+				return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(symbol.Name + StringTable.pXMi4g2o28(47790) + currExpr), (HNode)HtmlBuilderBase.FooterBlock });
 			}
 		}
 
@@ -76,12 +79,12 @@ namespace zXyHLHY9xrKXsUK9GG5
 
 		string kind = sm != null ? StringTable.pXMi4g2o28(47876) : si != null ? StringTable.pXMi4g2o28(47844) : ri != null ? StringTable.pXMi4g2o28(47812) : null;
 
-		HNode h = (HNode)H.i(DisplayOptions.GKNKCL37A4(new HNode[] { (HNode)kind })) + (HNode)StringTable.pXMi4g2o28(3180) +
-						(HNode)DisplayOptions.q7hKrxKHvs(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.pXMi4g2o28(3180) +
+		HNode h = (HNode)H.i(HtmlBuilderBase.ListItem(new HNode[] { (HNode)kind })) + (HNode)StringTable.pXMi4g2o28(3180) +
+						(HNode)HtmlBuilderBase.Strong(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.pXMi4g2o28(3180) +
 						(HNode)symbol.Name;
 
 		if (sm != null)
-			h = DisplayOptions.w0WKSWrvQw((HNode)H.br(), new HNode[] { h, FormatParameterDeclaration(sm) });
+			h = HtmlBuilderBase.FragmentWithSeparator((HNode)H.br(), new HNode[] { h, FormatParameterDeclaration(sm) });
 
 		return h;
 	}
@@ -112,15 +115,15 @@ namespace zXyHLHY9xrKXsUK9GG5
 		// A fixed remark takes precedence over the documentation comment for the same parameter.
 		var remark = GetParameterRemark(param.ContainingSymbol, param.Name);
 		if (!string.IsNullOrEmpty(remark))
-			return DisplayOptions.dGKKvfqFjn(new HNode[] { DisplayOptions.od3KLXNlDh(remark, 130) });
+			return HtmlBuilderBase.Paragraph(new HNode[] { HtmlBuilderBase.WrapText(remark, 130) });
 
-		var lookup = param.ContainingSymbol == null ? null : SymbolNameHelper.dBfFSuYKYZ(param.ContainingSymbol, null, false, default(CancellationToken));
-		var doc = lookup == null ? null : lookup.le6cRADRch(param.Name);
+		var lookup = param.ContainingSymbol == null ? null : SymbolNameHelper.GetDocumentation(param.ContainingSymbol, (System.Globalization.CultureInfo)null, false, default(CancellationToken));
+		var doc = lookup == null ? null : lookup.GetParameter(param.Name);
 
 		if (string.IsNullOrWhiteSpace(doc))
 			return null;
 
-		return DisplayOptions.dGKKvfqFjn(new HNode[] { DisplayOptions.od3KLXNlDh(DisplayOptions.nEeKlFI9Fb(doc), 130) });
+		return HtmlBuilderBase.Paragraph(new HNode[] { HtmlBuilderBase.WrapText(HtmlBuilderBase.NormalizeMarkup(doc), 130) });
 	}
 
 	/// <summary>
@@ -133,11 +136,11 @@ namespace zXyHLHY9xrKXsUK9GG5
 		IEnumerable<string> refNames = null)
 	{
 		if (symbol is INamespaceSymbol)
-			return (HNode)DisplayOptions.MFiKp6K5RB;
+			return (HNode)HtmlBuilderBase.ItemBlock;
 
 		var typeSymbol = symbol as ITypeSymbol;
 		if (typeSymbol != null)
-			return DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { FormatTypeName(typeSymbol, false) + FormatSymbolPrefix(symbol, null) + BuildHelpKeyword(symbol), BuildTypeHelpLink(typeSymbol), BuildSourceLink(typeSymbol, refNames) });
+			return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { FormatTypeName(typeSymbol, false) + FormatSymbolPrefix(symbol, null) + BuildHelpKeyword(symbol), BuildTypeHelpLink(typeSymbol), BuildSourceLink(typeSymbol, refNames) });
 
 		if (symbol is ILocalSymbol || symbol is IParameterSymbol || symbol is IRangeVariableSymbol)
 			return FormatVariableSymbol(symbol, typeInfo, fn);
@@ -173,7 +176,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 					if (currValue.Length > 550)
 						currValue = currValue.Substring(0, 500) + StringTable.pXMi4g2o28(47780);
 
-					return DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(currExpr + StringTable.pXMi4g2o28(47790) + currValue), (HNode)DisplayOptions.k0pKkkqJZ0 });
+					return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(currExpr + StringTable.pXMi4g2o28(47790) + currValue), (HNode)HtmlBuilderBase.FooterBlock });
 				}
 			}
 		}
@@ -193,15 +196,15 @@ namespace zXyHLHY9xrKXsUK9GG5
 
 		if (a.CanBeReferencedByName)
 		{
-			h = h + ((HNode)(StringTable.pXMi4g2o28(6664) + a.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.xCSFMC82gU(a)));
+			h = h + ((HNode)(StringTable.pXMi4g2o28(6664) + a.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.GetTypeArguments(a)));
 		}
 
 		// The name is emphasised only when no parameter is highlighted, so that one emphasis marks
 		// the focus.
 		if (!oldU.HasValue)
-			h = DisplayOptions.q7hKrxKHvs(new HNode[] { h });
+			h = HtmlBuilderBase.Strong(new HNode[] { h });
 
-		ITypeSymbol s2 = SymbolNameHelper.O9bF1iZB1B(a);
+		ITypeSymbol s2 = SymbolNameHelper.GetReturnType(a);
 		var t2 = s2 == null ? null : FormatTypeName(s2, IsImplicitNamespace(s2.ContainingNamespace));
 
 		var tOpen = '(';
@@ -220,17 +223,17 @@ namespace zXyHLHY9xrKXsUK9GG5
 			if (parms.Length == 0)
 				h = h + (HNode)(tOpen.ToString() + tClose.ToString());
 			else
-				h = h + ((HNode)(StringTable.pXMi4g2o28(3180) + tOpen.ToString()) + FormatParameterList(DisplayOptions.q8GKqQEdW2(h + (IncludeReceiver () ? t2 : null)), a, parms, oldU) + (HNode)tClose.ToString());
+				h = h + ((HNode)(StringTable.pXMi4g2o28(3180) + tOpen.ToString()) + FormatParameterList(HtmlBuilderBase.CountTextLength(h + (IncludeReceiver () ? t2 : null)), a, parms, oldU) + (HNode)tClose.ToString());
 		}
 
 		var x = FormatSignature(t2, h);
 
 		if (mt != null && mt.IsExtensionMethod)
-			x = (HNode)DisplayOptions.OaSKjbcoq3 + (HNode)StringTable.pXMi4g2o28(3180) + x;
+			x = (HNode)HtmlBuilderBase.HeaderBlock + (HNode)StringTable.pXMi4g2o28(3180) + x;
 
 		// The overload count is shown only when there is more than one overload.
 		if (itemCount > 1)
-			x = x + (HNode)DisplayOptions.AMiKhbNMZY(itemCount);
+			x = x + (HNode)HtmlBuilderBase.BuildPageLinks(itemCount);
 
 		// The index is checked against the parameter count, so an out-of-range value gives no
 		// parameter name instead of an exception.
@@ -238,7 +241,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 
 		x = x + FormatSymbolPrefix(a, parentVarName);
 
-		x = DisplayOptions.w0WKSWrvQw((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { x, BuildMemberHelpLink(a), BuildSourceLink(a, refNames) });
+		x = HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { x, BuildMemberHelpLink(a), BuildSourceLink(a, refNames) });
 
 		return x + BuildHelpKeyword (a);
 	}
@@ -256,14 +259,14 @@ namespace zXyHLHY9xrKXsUK9GG5
 	{
 		// Returns null for such types when this formatter is a ProxyMarker, so the type name is
 		// left out of the output.
-		if (SymbolNameHelper.eV1Fq50nAE(type) && this is ProxyMarker)
+		if (SymbolNameHelper.IsErrorType(type) && this is ProxyMarker)
 			return null;
 
-		bool isWrapped = SymbolNameHelper.WnrFsAXEGN(type);
+		bool isWrapped = SymbolNameHelper.IsNullable(type);
 		// The wrapped type is unwrapped for display, and a marker is appended at the end to show
 		// the wrapping.
 		if (isWrapped)
-			type = (ITypeSymbol)SymbolNameHelper.cNQFG9QR0X(type);
+			type = (ITypeSymbol)SymbolNameHelper.GetNullableUnderlyingType(type);
 
 		// Anonymous types have no useful minimal form, so their ToString text is used unchanged.
 		if (type.IsAnonymousType)
@@ -272,7 +275,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 		string prefix = null;
 		if (!omitNamespace)
 		{
-			var typeNamespace = (string)SymbolNameHelper.TeUFhrgqXW(type, "");
+			var typeNamespace = (string)SymbolNameHelper.GetContainingName(type, "");
 			if (typeNamespace != "")
 				prefix = typeNamespace + StringTable.pXMi4g2o28(6664);
 		}
@@ -310,15 +313,15 @@ namespace zXyHLHY9xrKXsUK9GG5
 		switch (p.Kind)
 		{
 			case SymbolDisplayPartKind.TypeParameterName:
-				return (HNode)DisplayOptions.fT9KOY4W4X(StringTable.pXMi4g2o28(53292), new HNode[] { text });
+				return (HNode)HtmlBuilderBase.CreateElement(StringTable.pXMi4g2o28(53292), new HNode[] { text });
 			case SymbolDisplayPartKind.ClassName:
 			case SymbolDisplayPartKind.DelegateName:
 			case SymbolDisplayPartKind.EnumName:
 			case SymbolDisplayPartKind.InterfaceName:
 			case SymbolDisplayPartKind.StructName:
-				return (HNode)DisplayOptions.bBPK2TrkDW(new HNode[] { text });
+				return (HNode)HtmlBuilderBase.Section(new HNode[] { text });
 			case SymbolDisplayPartKind.Keyword:
-				return (HNode)DisplayOptions.CtpKBWb2bS(new HNode[] { text });
+				return (HNode)HtmlBuilderBase.Header(new HNode[] { text });
 			default:
 				return text;
 		}
@@ -342,7 +345,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 
 			var h = FormatParameter(typeName, (HNode)p.Name, p.RefKind == RefKind.Ref, p.RefKind == RefKind.Out, p.IsParams);
 			if (oldU == i)
-				h = DisplayOptions.q7hKrxKHvs(new HNode[] { h });
+				h = HtmlBuilderBase.Strong(new HNode[] { h });
 
 			// Optional parameters are wrapped in delimiters, with the default value inside when
 			// one is declared explicitly.
@@ -355,7 +358,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 			}
 
 			l.Add(h);
-			desiredJunctionLen += DisplayOptions.q8GKqQEdW2(h);
+			desiredJunctionLen += HtmlBuilderBase.CountTextLength(h);
 		}
 
 		if (oldU == 1 && new Random().Next(5) == 1)
@@ -383,10 +386,10 @@ namespace zXyHLHY9xrKXsUK9GG5
 		var breakFirst = len > 60 && desiredJunctionLen > 20;
 		var newLineDesired = breakFirst || desiredJunctionLen > 60 || (desiredJunctionLen > 20 && desiredJunctionLen + len > 85);
 
-		HNode indentJunction = (HNode)H.br () + (HNode)string.Concat(Enumerable.Range(0, KYlK6To958).Select(_ => StringTable.pXMi4g2o28(53308))),
-					newLineJunction = newLineDesired ? (HNode)DisplayOptions.ztZKIskaWM(new HNode[] { (HNode)StringTable.pXMi4g2o28(8986), indentJunction }) : (HNode)StringTable.pXMi4g2o28(48002);
+		HNode indentJunction = (HNode)H.br () + (HNode)string.Concat(Enumerable.Range(0, level).Select(_ => StringTable.pXMi4g2o28(53308))),
+					newLineJunction = newLineDesired ? (HNode)HtmlBuilderBase.FragmentFromParams(new HNode[] { (HNode)StringTable.pXMi4g2o28(8986), indentJunction }) : (HNode)StringTable.pXMi4g2o28(48002);
 
-		return (breakFirst ? indentJunction : null) + (HNode)DisplayOptions.UDuKs2T3ly(newLineJunction, l);
+		return (breakFirst ? indentJunction : null) + (HNode)HtmlBuilderBase.CreateFragment(newLineJunction, l);
 	}
 
 
@@ -401,10 +404,10 @@ namespace zXyHLHY9xrKXsUK9GG5
 		// for other value types it is shown as a default expression with the type name.
 		if (isNull)
 		{
-			if (!p.Type.IsValueType || SymbolNameHelper.WnrFsAXEGN(p.Type))
-				return DisplayOptions.CtpKBWb2bS(new HNode[] { (HNode)StringTable.pXMi4g2o28(10476) });
+			if (!p.Type.IsValueType || SymbolNameHelper.IsNullable(p.Type))
+				return HtmlBuilderBase.Header(new HNode[] { (HNode)StringTable.pXMi4g2o28(10476) });
 
-			return DisplayOptions.CtpKBWb2bS(new HNode[] { (HNode)StringTable.pXMi4g2o28(48010) }) + (HNode)StringTable.pXMi4g2o28(10162) + (HNode)p.Type.Name + (HNode)StringTable.pXMi4g2o28(9106);
+			return HtmlBuilderBase.Header(new HNode[] { (HNode)StringTable.pXMi4g2o28(48010) }) + (HNode)StringTable.pXMi4g2o28(10162) + (HNode)p.Type.Name + (HNode)StringTable.pXMi4g2o28(9106);
 		}
 
 		if (p.Type.TypeKind == TypeKind.Enum)
@@ -417,7 +420,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 		}
 
 		if (evd is string)
-			return DisplayOptions.fT9KOY4W4X(StringTable.pXMi4g2o28(48028), new HNode[] { (HNode)(StringTable.pXMi4g2o28(2964) + evd + StringTable.pXMi4g2o28(2964)) });
+			return HtmlBuilderBase.CreateElement(StringTable.pXMi4g2o28(48028), new HNode[] { (HNode)(StringTable.pXMi4g2o28(2964) + evd + StringTable.pXMi4g2o28(2964)) });
 
 		return (HNode)evd.ToString();
 	}
@@ -436,42 +439,42 @@ namespace zXyHLHY9xrKXsUK9GG5
 			if (helpNode == null)
 				helpNode = (HNode)storedHelp.ToString();
 
-			HNode result = (HNode)H.br() + (HNode)DisplayOptions.cNdKZU4U8S + DisplayOptions.dGKKvfqFjn(new HNode[] { helpNode });
+			HNode result = (HNode)H.br() + (HNode)HtmlBuilderBase.DetailBlock + HtmlBuilderBase.Paragraph(new HNode[] { helpNode });
 
 			if (mt != null && callSiteVarName != null && mt.Parameters.Length > 0)
 			{
 				var remark = GetParameterRemark(a, callSiteVarName);
 				if (remark != null)
-					result = result + ((HNode)H.br() + (HNode)DisplayOptions.q7hKrxKHvs(new HNode[] { (HNode)(callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + (HNode)remark);
+					result = result + ((HNode)H.br() + (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + (HNode)remark);
 			}
 
 			return result;
 		}
 
-		var lookup = SymbolNameHelper.dBfFSuYKYZ(a, null, false, default(CancellationToken));
+		var lookup = SymbolNameHelper.GetDocumentation(a, (System.Globalization.CultureInfo)null, false, default(CancellationToken));
 		if (lookup == null)
 			return null;
 
-		HNode paramHelp = callSiteVarName == null ? null : DisplayOptions.od3KLXNlDh(DisplayOptions.nEeKlFI9Fb(lookup.le6cRADRch(callSiteVarName)), 130);
+		HNode paramHelp = callSiteVarName == null ? null : HtmlBuilderBase.WrapText(HtmlBuilderBase.NormalizeMarkup(lookup.GetParameter(callSiteVarName)), 130);
 
 		// Returns null only when there is neither parameter help nor a summary, so an empty help
 		// block is never produced.
-		if (paramHelp == null && string.IsNullOrEmpty(lookup.vXwc4rsius()))
+		if (paramHelp == null && string.IsNullOrEmpty(lookup.Summary()))
 			return null;
 
-		return DisplayOptions.ztZKIskaWM(new HNode[]
+		return HtmlBuilderBase.FragmentFromParams(new HNode[]
 		{
 			(HNode)H.br(),
-			(HNode)DisplayOptions.cNdKZU4U8S,
-			DisplayOptions.dGKKvfqFjn(new HNode[] { string.IsNullOrEmpty(lookup.vXwc4rsius()) ? null : DisplayOptions.od3KLXNlDh(DisplayOptions.nEeKlFI9Fb(lookup.vXwc4rsius()), 130) }),
+			(HNode)HtmlBuilderBase.DetailBlock,
+			HtmlBuilderBase.Paragraph(new HNode[] { string.IsNullOrEmpty(lookup.Summary()) ? null : HtmlBuilderBase.WrapText(HtmlBuilderBase.NormalizeMarkup(lookup.Summary()), 130) }),
 			(HNode)H.br(),
-			paramHelp != null ? (HNode)DisplayOptions.q7hKrxKHvs(new HNode[] { (HNode)(StringTable.pXMi4g2o28(3180) + callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + paramHelp : null
+			paramHelp != null ? (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(StringTable.pXMi4g2o28(3180) + callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + paramHelp : null
 		});
 	}
 
 	HNode BuildTypeHelpLink(ITypeSymbol m)
 	{
-		var typeNamespace = (string)SymbolNameHelper.TeUFhrgqXW(m, "");
+		var typeNamespace = (string)SymbolNameHelper.GetContainingName(m, "");
 		// Help links are offered only for types that have a namespace, do not belong to the
 		// excluded namespace, are not declared in source, and come from a strong-named assembly.
 		if (typeNamespace == "" || typeNamespace == StringTable.pXMi4g2o28(4630))
@@ -505,7 +508,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 	{
 		var mt = sym.ContainingType;
 
-		var typeNamespace = (string)SymbolNameHelper.TeUFhrgqXW(mt, "");
+		var typeNamespace = (string)SymbolNameHelper.GetContainingName(mt, "");
 		if (typeNamespace == "" || typeNamespace == StringTable.pXMi4g2o28(4630))
 			return null;
 
@@ -516,7 +519,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 			return null;
 
 		var kind = mt.TypeKind == TypeKind.Enum ? StringTable.pXMi4g2o28(49770) :
-			SymbolNameHelper.GoWFoJRobm(sym) ? StringTable.pXMi4g2o28(49924) :
+			SymbolNameHelper.IsConstructor(sym) ? StringTable.pXMi4g2o28(49924) :
 			sym.Kind == SymbolKind.Method ? StringTable.pXMi4g2o28(49908) :
 			sym.Kind == SymbolKind.Property ? StringTable.pXMi4g2o28(49888) :
 			sym.Kind == SymbolKind.Event ? StringTable.pXMi4g2o28(49874) :
@@ -524,7 +527,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 
 		// A constructor contributes no member name to the search string, but the member name is
 		// still included in HelpMemberName.
-		var memberPart = SymbolNameHelper.GoWFoJRobm(sym) ? "" : StringTable.pXMi4g2o28(6664) + sym.Name;
+		var memberPart = SymbolNameHelper.IsConstructor(sym) ? "" : StringTable.pXMi4g2o28(6664) + sym.Name;
 
 		if (kind == null)
 			return null;
@@ -593,10 +596,10 @@ namespace zXyHLHY9xrKXsUK9GG5
 			keyName = cst.Value.ToString();
 		}
 
-		HNode k = (HNode)H.br () + (HNode)DisplayOptions.O1xKe4PNRe(new HNode[] { (HNode)StringTable.pXMi4g2o28(50046) });
+		HNode k = (HNode)H.br () + (HNode)HtmlBuilderBase.Footer(new HNode[] { (HNode)StringTable.pXMi4g2o28(50046) });
 
 		if (!string.IsNullOrEmpty(keyName))
-			k = k + ((HNode)StringTable.pXMi4g2o28(50066) + (HNode)DisplayOptions.DnOKP9KOfB(DisplayOptions.od3KLXNlDh(keyName, 130)));
+			k = k + ((HNode)StringTable.pXMi4g2o28(50066) + (HNode)HtmlBuilderBase.BuildPlainOrNull(HtmlBuilderBase.WrapText(keyName, 130)));
 
 		return k;
 	}

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using LINQPad.Extensibility.DataContext;
 using System.Threading;
 
 #nullable disable

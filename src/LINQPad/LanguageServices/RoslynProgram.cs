@@ -64,6 +64,13 @@ namespace LINQPad.LanguageServices
 			}
 		}
 
+		protected RoslynProgram (ProgramInput input, RoslynProgram parent) : base (input)
+		{
+			ParentProgram = parent;
+			parseTask = new LazyTask<SyntaxTree> (StartSyntaxTreeTask);
+			parseDataTask = new LazyTask<RoslynParseData> (StartParseDataTask);
+		}
+
 		internal RoslynProgram ParentProgram { get; private set; }
 		readonly LazyTask<SyntaxTree>				parseTask;
 		readonly LazyTask<RoslynParseData>			parseDataTask;
@@ -109,7 +116,7 @@ namespace LINQPad.LanguageServices
 					return metadata;
 				}
 
-				metadataReferenceCache[path] = Tuple.Create (new FileWithVersionInfo (path), new WeakReference<PortableExecutableReference> (metadata = MetadataReference.CreateFromFile (path, default (MetadataReferenceProperties), (DocumentationProvider)MetadataFileSource.votasTxFCs (path))));
+				metadataReferenceCache[path] = Tuple.Create (new FileWithVersionInfo (path), new WeakReference<PortableExecutableReference> (metadata = MetadataReference.CreateFromFile (path, default (MetadataReferenceProperties), Documentation.Caching.CachedDocumentationProvider.GetForReferences (path))));
 				return metadata;
 			}
 		}

@@ -59,7 +59,7 @@ namespace LINQPad.LanguageServices
 								checkOverflow: true,
 								cryptoKeyContainer: null,
 								cryptoKeyFile: null,
-								platform: Input.X86 ? Platform.X86 : Platform.AnyCpu,
+								platform: Input.X86 ? Microsoft.CodeAnalysis.Platform.X86 : Microsoft.CodeAnalysis.Platform.AnyCpu,
 								generalDiagnosticOption: ReportDiagnostic.Default,
 								specificDiagnosticOptions: null,
 								concurrentBuild: true,
