@@ -82,9 +82,10 @@ internal abstract partial class MemberListBuilder
 			}
 		}
 
-		// This is materialized once because the sequence is enumerated again by the grouping and
+		// The scratch document's model is used, since the recommender looks its tree up in the
+		// workspace. This is materialized once because the sequence is enumerated again by the grouping and
 		// the extension-method count.
-		IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPosition(GetSemanticModel(), GetCaretOffset(), GetWorkspace(), null, default(CancellationToken)).Where(IsNamespaceOrTypeVisible).ToArray();
+		IEnumerable<ISymbol> symbols = Recommender.GetRecommendedSymbolsAtPosition(LINQPad.TaskExtensions.GetResult(GetDocument().GetSemanticModelAsync()), GetCaretOffset(), GetWorkspace(), null, default(CancellationToken)).Where(IsNamespaceOrTypeVisible).ToArray();
 		if (tablesPending)
 		{
 			symbols = symbols.Where(IsBrowsableProperty);

@@ -104,6 +104,8 @@ namespace CodeSuggestions
 					var project = (Project)AddProject2(GetWorkspace(), info);
 					document = AddDocument2(GetWorkspace(), GetProjectId(project), ResourceStrings.StringTable.pXMi4g2o28(9168), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
 					OpenDocument2(GetWorkspace(), GetDocumentId(document), false);
+					// Opening forks the solution, so the opened document is the one kept.
+					document = GetWorkspace().CurrentSolution.GetDocument((DocumentId)GetDocumentId(document));
 				}
 				return (Document)document;
 			}
