@@ -27,9 +27,9 @@ namespace CodeSuggestions {
 			// is lazy and re-resolves on every enumeration.
 			var tokens = ((RoslynProgram) Program).RawParseData.Root.DescendantTokens()
 				.Where(t => !t.IsKind(Microsoft.CodeAnalysis.CSharp.SyntaxKind.StringLiteralToken))
-				.Select(t => new {t, s = ResolveSymbolAt(t.SpanStart, false, false)})
+				.Select(t => new {t, s = ResolveSymbolForToken(t, false, false)})
 				.Where(x => x.s != null && x.s.Equals(symbol))
-				.Select(x => new {x, range = GetSymbolTextRange(x.t.SpanStart)})
+				.Select(x => new {x, range = SpanToTextRange(x.t.Span)})
 				.Where(y => y.range.HasValue)
 				.Select(y => y.range.Value);
 			// The caret's own range is put first, so it can appear twice if it also matched as a
@@ -81,7 +81,7 @@ namespace CodeSuggestions {
 					.Where(t => !t.IsKind(Microsoft.CodeAnalysis.CSharp.SyntaxKind.StringLiteralToken) && t.ValueText == symbol.Name)
 					.Select(t => new {t, s = ResolveSymbolAt(t.SpanStart, true, true)})
 					.Where(x => x.s != null && x.s.Equals(symbol))
-					.Select(x => new {x, range = GetSymbolTextRange(x.t.SpanStart)})
+					.Select(x => new {x, range = SpanToTextRange(x.t.Span)})
 					.Where(y => y.range.HasValue)
 					.Select(y => new Microsoft.CodeAnalysis.Text.TextChange(new Microsoft.CodeAnalysis.Text.TextSpan(y.range.Value.StartOffset, y.range.Value.Length), newName));
 			// Constructor identifiers resolve to methods rather than the type. For a named type,
@@ -91,7 +91,7 @@ namespace CodeSuggestions {
 					.Where(t => t.IsKind(Microsoft.CodeAnalysis.CSharp.SyntaxKind.IdentifierToken) && t.ValueText == symbol.Name)
 					.Select(t => new {t, m = ResolveSymbolAt(t.SpanStart, false, false) as IMethodSymbol})
 					.Where(x => x.m != null && x.m.ContainingType.Equals(symbol))
-					.Select(x => new {x, range = GetSymbolTextRange(x.t.SpanStart)})
+					.Select(x => new {x, range = SpanToTextRange(x.t.Span)})
 					.Where(y => y.range.HasValue)
 					.Select(y => new Microsoft.CodeAnalysis.Text.TextChange(new Microsoft.CodeAnalysis.Text.TextSpan(y.range.Value.StartOffset, y.range.Value.Length), newName));
 			// The definition edit comes first. Overlapping or duplicate spans with the other edits

@@ -28,20 +28,28 @@ namespace LINQPad.LanguageServices
 		protected override CompletionProvider OverrideCompletionProvider { get; } =
 			(CompletionProvider)CreateFeature ("Microsoft.CodeAnalysis.VisualBasic.Completion.Providers.OverrideCompletionProvider");
 
-		/// <summary>Visual Basic's completion service restricted to the given providers.</summary>
-		protected override CompletionService CreateCompletionService (params CompletionProvider[] completionProviders)
+		/// <summary>A Visual Basic completion service with the given providers built in.</summary>
+		protected override CompletionService CreateCompletionService (params CompletionProvider[] completionProviders) =>
+			new ProviderCompletionService (GetWorkspace(), completionProviders.ToImmutableArray());
+
+		sealed class ProviderCompletionService : CompletionServiceWithProviders
 		{
-			var type = featuresAssembly.GetType ("Microsoft.CodeAnalysis.VisualBasic.Completion.VisualBasicCompletionService", true);
-			var ctor = type.GetConstructors (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).First (c => c.GetParameters().Length == 2);
-			return (CompletionService)ctor.Invoke (new object[] { GetWorkspace(), (ImmutableArray<CompletionProvider>?)completionProviders.ToImmutableArray() });
+			readonly ImmutableArray<CompletionProvider> providers;
+			public ProviderCompletionService (Workspace workspace, ImmutableArray<CompletionProvider> providers) : base (workspace) { this.providers = providers; }
+			public override string Language => LanguageNames.VisualBasic;
+			public override CompletionRules GetRules () => CompletionRules.Default;
+			protected override ImmutableArray<CompletionProvider> GetBuiltInProviders () => providers;
 		}
 
-		/// <summary>The code fix providers that Visual Basic's features export.</summary>
+		/// <summary>
+		/// Visual Basic's code fix providers whose actions need no dialog: missing imports and
+		/// implementing interfaces and abstract classes.
+		/// </summary>
 		static CodeFixProvider[] CreateCodeFixProviders () =>
-			featuresAssembly.GetTypes()
-				.Where (t => !t.IsAbstract && typeof (CodeFixProvider).IsAssignableFrom (t) && t.GetCustomAttributes<ExportCodeFixProviderAttribute>().Any (a => a.Languages.Contains (LanguageNames.VisualBasic)))
-				.Select (t => { try { return (CodeFixProvider)Activator.CreateInstance (t, true); } catch (MissingMethodException) { return null; } })
-				.Where (p => p != null)
+			new[] { "AddImport.VisualBasicAddImportCodeFixProvider", "ImplementInterface.VisualBasicImplementInterfaceCodeFixProvider", "ImplementAbstractClass.VisualBasicImplementAbstractClassCodeFixProvider" }
+				.Select (name => featuresAssembly.GetType ("Microsoft.CodeAnalysis.VisualBasic." + name))
+				.Where (t => t != null)
+				.Select (t => (CodeFixProvider)Activator.CreateInstance (t, true))
 				.ToArray();
 
 		protected override CodeFixProvider[] GetCodeFixProviders () => codeFixProviders.Value;
@@ -78,7 +86,8 @@ namespace LINQPad.LanguageServices
 			var argumentList = TokenBeforeCaret.Parent?.AncestorsAndSelf().OfType<ArgumentListSyntax>().FirstOrDefault();
 			if (argumentList == null) return false;
 			var info = GetSemanticModel().GetSymbolInfo (argumentList.Parent);
-			var symbol = info.Symbol ?? info.CandidateSymbols.FirstOrDefault();
+			var symbol = info.Symbol ?? info.CandidateSymbols.FirstOrDefault()
+				?? (argumentList.Parent is InvocationExpressionSyntax invocation ? GetSemanticModel().GetMemberGroup (invocation.Expression).FirstOrDefault() : null);
 			if (symbol == null) return false;
 			int argument = argumentList.Arguments.GetSeparators().Count (s => s.SpanStart < GetCaretOffset());
 			int overloads = symbol.ContainingType?.GetMembers (symbol.Name).Length ?? 1;
