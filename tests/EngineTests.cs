@@ -93,6 +93,7 @@ public class EngineTests
 		const string text = "Module M\n    Sub Main()\n        Dim sb As StringBuilder = Nothing\n    End Sub\nEnd Module\n";
 		var services = EditorTests.Open (text);
 		var engine = services.ParsedLanguage();
+		services.Program.ParseAsync (CancellationToken.None).Wait();
 		var suggestions = engine.GetCodeChangeSuggestions (At (text, "StringBuilder", 3), false, CancellationToken.None).Result;
 		Assert.NotNull (suggestions);
 		var fix = suggestions.Suggestions.First (s => s.Text.Contains ("System.Text"));
