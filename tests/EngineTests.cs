@@ -88,6 +88,19 @@ public class EngineTests
 	}
 
 	[Fact]
+	public void NextFixableDiagnosticIsUnknownTypeAfterCaret ()
+	{
+		const string text = "Module M\n    Sub Main()\n        Dim x As Integer = 1\n        Dim sb As StringBuilder = Nothing\n    End Sub\nEnd Module\n";
+		var services = EditorTests.Open (text);
+		var engine = services.ParsedLanguage();
+		services.Program.ParseAsync (CancellationToken.None).Wait();
+		services.Editor.Caret.Offset = 0;
+		Assert.Equal (At (text, "StringBuilder"), engine.GetNextFixableDiagnosticOffsetAsync (CancellationToken.None).Result);
+		services.Editor.Caret.Offset = At (text, "Nothing");
+		Assert.Null (engine.GetNextFixableDiagnosticOffsetAsync (CancellationToken.None).Result);
+	}
+
+	[Fact]
 	public void QuickFixForUnknownTypeImportsNamespace ()
 	{
 		const string text = "Module M\n    Sub Main()\n        Dim sb As StringBuilder = Nothing\n    End Sub\nEnd Module\n";
