@@ -1,7 +1,8 @@
 // Stand-in for the ActiproSoftware SyntaxEditor control (a commercial editor that no registry serves):
 // a small working Windows Forms text editor with the members this project calls: a document with
 // real text, lines, offsets and positions, a caret, key events, a selection, and an IntelliPrompt
-// member list popup that shows items, raises their rendering and inserts the chosen one.
+// member list popup that shows items, raises their rendering and inserts the chosen one. The popup
+// leaves the keyboard with the editor: the editor's key handlers see every key first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,7 +23,7 @@ namespace ActiproSoftware.Products.SyntaxEditor
 namespace ActiproSoftware.SyntaxEditor
 {
 	public enum DocumentModificationType { Custom, Typing }
-	public enum LineTerminator { CarriageReturnNewline, Newline }
+	public enum LineTerminator { Newline, CarriageReturnNewline }
 
 	public struct DocumentPosition
 	{
@@ -154,6 +155,8 @@ namespace ActiproSoftware.SyntaxEditor
 		readonly SyntaxEditor editor;
 		internal Selection (SyntaxEditor editor) { this.editor = editor; }
 		public int Length => editor.SelectionLength;
+		/// <summary>Selects the range, the caret at its start.</summary>
+		public void SelectRange (int startOffset, int length) => editor.Select (startOffset, length);
 	}
 
 	public class EditorView
@@ -255,25 +258,47 @@ namespace ActiproSoftware.SyntaxEditor
 		public void Show (TextRange preTextRange)
 		{
 			range = preTextRange;
-			string pre = editor.Document.GetSubstring (range);
-			selectedItem = items.FirstOrDefault (i => i.Text.StartsWith (pre, StringComparison.OrdinalIgnoreCase)) ?? items.FirstOrDefault();
 			Visible = true;
-			if (!editor.IsHandleCreated) return;
-			if (listBox == null)
+			if (editor.IsHandleCreated)
 			{
-				listBox = new IntelliPromptMemberListBox { Width = 320, Height = 200, Font = editor.Font };
-				listBox.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Tab) { Complete(); e.Handled = true; } else if (e.KeyCode == Keys.Escape) Abort(); };
-				listBox.DoubleClick += (s, e) => Complete();
-				editor.Controls.Add (listBox);
+				if (listBox == null)
+				{
+					listBox = new IntelliPromptMemberListBox { Width = 320, Height = 200, Font = editor.Font };
+					listBox.DoubleClick += (s, e) => Complete();
+					// The list never keeps the keyboard: a click gives it back to the editor.
+					listBox.GotFocus += (s, e) => editor.FocusText();
+					editor.Controls.Add (listBox);
+				}
+				listBox.Items.Clear();
+				listBox.Items.AddRange (items.ToArray());
+				var caret = editor.GetCaretPoint();
+				listBox.Location = new Point (Math.Min (caret.X, Math.Max (0, editor.Width - listBox.Width)), caret.Y);
+				listBox.Visible = true;
+				listBox.BringToFront();
 			}
-			listBox.Items.Clear();
-			listBox.Items.AddRange (items.ToArray());
-			listBox.SelectedIndex = items.IndexOf (selectedItem);
-			var caret = editor.GetCaretPoint();
-			listBox.Location = new Point (Math.Min (caret.X, Math.Max (0, editor.Width - listBox.Width)), caret.Y);
-			listBox.Visible = true;
-			listBox.BringToFront();
-			listBox.Focus();
+			SelectMatch (editor.Document.GetSubstring (range));
+		}
+
+		void SelectMatch (string pre) =>
+			SelectedItem = items.FirstOrDefault (i => i.Text.StartsWith (pre, StringComparison.OrdinalIgnoreCase)) ?? items.FirstOrDefault();
+
+		/// <summary>After typing, selects the first item that starts with the word before the caret; closes when the caret leaves the range's start.</summary>
+		internal void OnTyped ()
+		{
+			int caret = editor.Caret.Offset;
+			if (caret < range.FirstOffset) Abort();
+			else SelectMatch (editor.Document.Text.Substring (range.FirstOffset, caret - range.FirstOffset));
+		}
+
+		/// <summary>A key that the editor's handlers left: Up, Down, PageUp and PageDown move the selection, Tab commits.</summary>
+		internal bool HandleKey (Keys key)
+		{
+			if (key == Keys.Tab) { Complete(); return true; }
+			int page = listBox == null ? 10 : Math.Max (1, listBox.ClientSize.Height / listBox.ItemHeight - 1);
+			int step = key == Keys.Up ? -1 : key == Keys.Down ? 1 : key == Keys.PageUp ? -page : key == Keys.PageDown ? page : 0;
+			if (step == 0 || items.Count == 0) return false;
+			SelectedItem = items[Math.Max (0, Math.Min (items.Count - 1, items.IndexOf (SelectedItem) + step))];
+			return true;
 		}
 
 		/// <summary>Inserts the selected item and closes the list.</summary>
@@ -307,7 +332,8 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			Text = text;
 			Visible = true;
-			if (editor.IsHandleCreated) toolTip.Show (text, editor, editor.GetCaretPoint(), 8000);
+			// The markup is shown as its text: tags dropped, entities decoded.
+			if (editor.IsHandleCreated) toolTip.Show (System.Net.WebUtility.HtmlDecode (System.Text.RegularExpressions.Regex.Replace (text, "<[^>]*>", "")), editor, editor.GetCaretPoint(), 8000);
 		}
 	}
 
@@ -325,6 +351,7 @@ namespace ActiproSoftware.SyntaxEditor
 		readonly TextBox textBox = new TextBox { Multiline = true, AcceptsTab = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, WordWrap = false, Font = new Font (FontFamily.GenericMonospace, 10f) };
 		Document document;
 		bool syncing;
+		int selectionLength;
 
 		public readonly Caret Caret;
 		public readonly IntelliPrompt IntelliPrompt;
@@ -339,7 +366,14 @@ namespace ActiproSoftware.SyntaxEditor
 			SelectedView = new EditorView (this);
 			Document = new Document();
 			Controls.Add (textBox);
-			textBox.TextChanged += (s, e) => { if (!syncing) { syncing = true; document.Text = textBox.Text; syncing = false; } };
+			textBox.TextChanged += (s, e) =>
+			{
+				if (syncing) return;
+				syncing = true;
+				document.Text = textBox.Text;
+				syncing = false;
+				if (IntelliPrompt.MemberList.Visible) IntelliPrompt.MemberList.OnTyped();
+			};
 			textBox.KeyDown += OnTextKeyDown;
 		}
 
@@ -371,12 +405,19 @@ namespace ActiproSoftware.SyntaxEditor
 			KeyTyped?.Invoke (this, typed);
 			if (typed.Cancel) { e.Handled = e.SuppressKeyPress = true; return; }
 			EditorKeyDown?.Invoke (this, e);
+			if (!e.Handled && IntelliPrompt.MemberList.Visible) e.Handled = IntelliPrompt.MemberList.HandleKey (e.KeyData);
 			if (e.Handled) e.SuppressKeyPress = true;
 		}
 
 		internal int ReadCaret (ref int stored) => textBox.IsHandleCreated ? (stored = Math.Min (textBox.SelectionStart, document.Length)) : stored;
-		internal void WriteCaret (int offset) { if (textBox.IsHandleCreated) textBox.SelectionStart = offset; textBox.SelectionLength = 0; }
-		internal int SelectionLength => textBox.IsHandleCreated ? textBox.SelectionLength : 0;
+		internal void WriteCaret (int offset) { selectionLength = 0; if (textBox.IsHandleCreated) textBox.SelectionStart = offset; textBox.SelectionLength = 0; }
+		internal int SelectionLength => textBox.IsHandleCreated ? textBox.SelectionLength : selectionLength;
+		internal void Select (int start, int length)
+		{
+			Caret.Offset = start;
+			selectionLength = length;
+			if (textBox.IsHandleCreated) textBox.SelectionLength = length;
+		}
 		internal void FocusText () => textBox.Focus();
 
 		internal Point GetCaretPoint ()

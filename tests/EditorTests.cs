@@ -3,6 +3,7 @@ using ActiproSoftware.SyntaxEditor;
 using LINQPad;
 using LINQPad.LanguageServices;
 using MemberListing;
+using System.Windows.Forms;
 using Xunit;
 
 public class EditorTests
@@ -21,14 +22,47 @@ public class EditorTests
 	public void CtrlSpaceAfterDotListsMembersAndInsertsChosen ()
 	{
 		var services = Open ("Module M\n    Sub Main()\n        Dim s As String = \"abc\"\n        s.|\n    End Sub\nEnd Module\n");
-		services.OnKeyTyped (new KeyTypedEventArgs (System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Space));
+		services.OnKeyTyped (new KeyTypedEventArgs (Keys.Control | Keys.Space));
 		var list = services.Editor.IntelliPrompt.MemberList;
 		Assert.True (list.Visible);
 		var names = list.Select (i => i.Text).ToArray();
 		Assert.Contains ("Length", names);
 		Assert.Contains ("Substring", names);
 		list.SelectedItem = list.First (i => i.Text == "Length");
-		list.Complete();
+		services.OnKeyDown (new KeyEventArgs (Keys.D9 | Keys.Shift));
+		Assert.False (list.Visible);
 		Assert.Contains ("s.Length", services.Editor.Document.Text);
+	}
+
+	[Fact]
+	public void CtrlHWhileListShowsDropsExtensionMethods ()
+	{
+		var services = Open ("Imports System.Linq\nModule M\n    Sub Main()\n        Dim n = New Integer() {1, 2}\n        n.|\n    End Sub\nEnd Module\n");
+		var list = services.Editor.IntelliPrompt.MemberList;
+		services.OnKeyTyped (new KeyTypedEventArgs (Keys.Control | Keys.H));
+		Assert.False (list.Visible);
+		services.OnKeyTyped (new KeyTypedEventArgs (Keys.Control | Keys.Space));
+		Assert.Contains ("Aggregate", list.Select (i => i.Text));
+		services.OnKeyTyped (new KeyTypedEventArgs (Keys.Control | Keys.H));
+		Assert.True (list.Visible);
+		Assert.DoesNotContain ("Aggregate", list.Select (i => i.Text));
+		Assert.Contains ("Length", list.Select (i => i.Text));
+	}
+
+	[Fact]
+	public void SnippetSelectsFirstFieldAndTabSelectsNext ()
+	{
+		var services = Open ("Module M\n    Sub Main()\n        |\n    End Sub\nEnd Module\n");
+		var editor = services.Editor;
+		services.OnKeyTyped (new KeyTypedEventArgs (Keys.Control | Keys.Space));
+		editor.IntelliPrompt.MemberList.SelectedItem = editor.IntelliPrompt.MemberList.First (i => ((CustomMemberListItem)i).CodeSnippet?.Shortcut == "ForEach");
+		services.OnKeyDown (new KeyEventArgs (Keys.Enter));
+		string Selected () => editor.Document.Text.Substring (editor.Caret.Offset, editor.SelectedView.Selection.Length);
+		Assert.Equal ("item", Selected());
+		services.OnKeyDown (new KeyEventArgs (Keys.Tab));
+		Assert.Equal ("collection", Selected());
+		services.OnKeyDown (new KeyEventArgs (Keys.Tab));
+		Assert.False (editor.IntelliPrompt.CodeSnippets.IsActive);
+		Assert.Equal (0, editor.SelectedView.Selection.Length);
 	}
 }

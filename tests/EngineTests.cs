@@ -116,12 +116,14 @@ public class EngineTests
 	}
 
 	[Fact]
-	public void FormatChangesIndentOfStatement ()
+	public void FormatChangesApplyAtEditorOffsets ()
 	{
-		const string text = "Module M\n    Sub Main()\nDim x As Integer = 1\n    End Sub\nEnd Module\n";
-		var engine = EditorTests.Open (text).ParsedLanguage();
-		var changes = engine.FormatTextChanges (At (text, "Dim x", 3), 0).ToArray();
-		Assert.NotEmpty (changes);
+		const string text = "Module M\n    Sub Main()\nDim   a   =   1\n    End Sub\nEnd Module\n";
+		var services = EditorTests.Open (text);
+		var document = services.Editor.Document;
+		foreach (var change in services.ParsedLanguage().FormatTextChanges (At (text, "a "), 0).OrderByDescending (c => c.Span.Start).ToArray())
+			document.ReplaceText (DocumentModificationType.Custom, new TextRange (change.Span.Start, change.Span.End), change.NewText);
+		Assert.Equal ("        Dim a = 1", document.Lines[2].Text);
 	}
 
 	[Fact]

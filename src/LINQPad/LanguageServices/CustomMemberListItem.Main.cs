@@ -30,7 +30,7 @@ namespace LINQPad.LanguageServices
 			Description = description;
 		}
 
-		/// <summary>The custom action when there is one; a snippet's text with its first field at the caret; else the text.</summary>
+		/// <summary>The custom action when there is one; a snippet's text with its first field selected; else the text.</summary>
 		protected internal override void Insert (SyntaxEditor editor, TextRange range)
 		{
 			if (CustomAction != null)
@@ -46,7 +46,8 @@ namespace LINQPad.LanguageServices
 			editor.Document.ReplaceText (DocumentModificationType.Typing, range, CodeSnippet.Text);
 			editor.IntelliPrompt.CodeSnippets.ActiveCodeSnippet = CodeSnippet;
 			int field = CodeSnippet.Declarations.Count == 0 ? -1 : CodeSnippet.Text.IndexOf (CodeSnippet.Declarations[0], StringComparison.Ordinal);
-			editor.Caret.Offset = range.FirstOffset + (field < 0 ? CodeSnippet.Text.Length : field);
+			if (field < 0) editor.Caret.Offset = range.FirstOffset + CodeSnippet.Text.Length;
+			else editor.SelectedView.Selection.SelectRange (range.FirstOffset + field, CodeSnippet.Declarations[0].Length);
 		}
 	}
 }

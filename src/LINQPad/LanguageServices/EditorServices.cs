@@ -162,16 +162,19 @@ namespace LINQPad.LanguageServices
 			var snippets = services.IntelliPrompt.CodeSnippets;
 			if (!snippets.IsActive || snippets.ActiveCodeSnippet.Declarations.Count < 2) return false;
 			var doc = services.Editor.Document;
+			var selection = services.Editor.SelectedView.Selection;
 			int caret = services.CaretOffset;
 			var next = snippets.ActiveCodeSnippet.Declarations
-				.Select (d => doc.Text.IndexOf (d, Math.Min (caret + 1, doc.Length), StringComparison.Ordinal))
-				.Where (i => i >= 0).DefaultIfEmpty (-1).Min();
-			if (next < 0)
+				.Select (d => new { Field = d, Offset = doc.Text.IndexOf (d, Math.Min (caret + 1, doc.Length), StringComparison.Ordinal) })
+				.Where (f => f.Offset >= 0).OrderBy (f => f.Offset).FirstOrDefault();
+			if (next == null)
 			{
 				snippets.ActiveCodeSnippet = null;
+				// The last field stays as it is: the caret leaves it for the key.
+				services.Editor.Caret.Offset = caret + selection.Length;
 				return false;
 			}
-			services.Editor.Caret.Offset = next;
+			selection.SelectRange (next.Offset, next.Field.Length);
 			return true;
 		}
 	}
