@@ -65,4 +65,12 @@ public class EditorTests
 		Assert.False (editor.IntelliPrompt.CodeSnippets.IsActive);
 		Assert.Equal (0, editor.SelectedView.Selection.Length);
 	}
+
+	[Fact]
+	public void CtrlSpaceAfterWordThatEndsTextListsMembers ()
+	{
+		var services = Open ("Module M\n    Sub Main()\n    End Sub\nEnd Module\ns.Tr|");
+		services.OnKeyTyped (new KeyTypedEventArgs (Keys.Control | Keys.Space));
+		Assert.True (services.Editor.IntelliPrompt.MemberList.Visible);
+	}
 }
