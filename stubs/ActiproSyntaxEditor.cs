@@ -92,7 +92,7 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 		public int Length => text.Length;
 		public char this[int offset] => offset == text.Length ? '\0' : text[offset];
-		public char get_Characters (int offset) => text[offset];
+		public char get_Characters (int offset) => this[offset];
 		public DocumentLineCollection Lines => lines ?? (lines = new DocumentLineCollection (this));
 
 		public string GetText (LineTerminator terminator) => terminator == LineTerminator.Newline ? text : text.Replace ("\n", "\r\n");
