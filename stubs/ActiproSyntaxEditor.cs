@@ -91,7 +91,7 @@ namespace ActiproSoftware.SyntaxEditor
 			set => Replace (0, text.Length, value ?? "", DocumentModificationType.Custom);
 		}
 		public int Length => text.Length;
-		public char this[int offset] => offset == text.Length ? '\0' : text[offset];
+		public char this[int offset] => text[offset];
 		public char get_Characters (int offset) => this[offset];
 		public DocumentLineCollection Lines => lines ?? (lines = new DocumentLineCollection (this));
 

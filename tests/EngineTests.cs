@@ -32,6 +32,7 @@ public class EngineTests
 		var changes = engine.CreateRenameChanges (At (Counter, "count As"), "total").ToArray();
 		Assert.All (changes, c => Assert.Equal ("total", c.NewText));
 		Assert.Equal (new[] { At (Counter, "count As"), At (Counter, "count ="), At (Counter, "count +") }, changes.Select (c => c.Span.Start).Distinct().OrderBy (x => x));
+		Assert.Null (engine.CreateRenameChanges (At (Counter, "Integer"), "Long"));
 	}
 
 	[Fact]
@@ -130,8 +131,12 @@ public class EngineTests
 	public void ParameterInfoShowsSignature ()
 	{
 		var services = EditorTests.Open ("Module M\n    Sub Main()\n        System.Math.Max(1, |)\n    End Sub\nEnd Module\n");
-		Assert.True (services.ParsedLanguage().ShowParams());
+		var engine = services.ParsedLanguage();
+		Assert.True (engine.ShowParams());
 		Assert.Contains ("Max", services.Editor.IntelliPrompt.ParameterInfo.Text);
+		services.Editor.Document.Text += "\n\n";
+		services.Editor.Caret.Offset = services.Editor.Document.Length;
+		Assert.False (engine.ShowParams());
 	}
 
 	[Fact]

@@ -57,13 +57,13 @@ public class PartsTests
 		Directory.CreateDirectory (folder);
 		string first = Path.Combine (folder, "a.xml"), second = Path.Combine (folder, "b.xml");
 		File.WriteAllText (first, "<doc>\n<members>\n<member name=\"T:A\"><summary>first</summary></member>\n</members>\n</doc>");
-		File.WriteAllText (second, "<doc>\n<members>\n<member name=\"T:B\"><summary>second</summary></member>\n</members>\n</doc>");
+		File.WriteAllText (second, "<doc>\n<members>\n<member  name=\"T:B\"><summary>second</summary></member>\n</members>\n</doc>");
 		var provider = CachedDocumentationProvider.GetOrCreate (new[] { first, second });
 		Assert.Same (provider, CachedDocumentationProvider.GetOrCreate (new[] { first }));
 		Assert.Contains ("first", provider.Lookup ("T:A"));
 		Assert.Contains ("second", provider.Lookup ("T:B"));
 		Assert.Equal ("", provider.Lookup ("T:C"));
-		File.WriteAllText (first, "<doc>\n<members>\n<member name=\"T:C\"><summary>changed</summary></member>\n</members>\n</doc>");
+		File.WriteAllText (first, "<doc>\n<members>\n<member name=\"T:C\"><summary>changed</summary></member>\n<member name=\"T:Truncated");
 		File.SetLastWriteTimeUtc (first, DateTime.UtcNow.AddMinutes (1));
 		Assert.Contains ("changed", provider.Lookup ("T:C"));
 	}

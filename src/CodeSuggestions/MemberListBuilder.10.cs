@@ -20,7 +20,9 @@ namespace CodeSuggestions
 		{
 			// Cancels when the caller cancels or after 500 ms, so a slow compilation cannot hold
 			// up the jump.
-			var withTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, new CancellationTokenSource(500).Token).Token;
+			using var timeoutSource = new CancellationTokenSource(500);
+			using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, timeoutSource.Token);
+			var withTimeout = linkedSource.Token;
 			var diags = await System.Threading.Tasks.Task.Run(() => ParseData().Compilation.GetDiagnostics(withTimeout)).CAF();
 
 			if (cancelToken.IsCancellationRequested)
@@ -65,7 +67,9 @@ namespace CodeSuggestions
 
 		public async Task<int?> GetNextDiagnosticOffsetAsync(CancellationToken cancelToken)
 		{
-			var withTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, new CancellationTokenSource(500).Token).Token;
+			using var timeoutSource = new CancellationTokenSource(500);
+			using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, timeoutSource.Token);
+			var withTimeout = linkedSource.Token;
 			var diags = await System.Threading.Tasks.Task.Run(() => ParseData().Compilation.GetDiagnostics(withTimeout)).CAF();
 			if (cancelToken.IsCancellationRequested)
 				return null;

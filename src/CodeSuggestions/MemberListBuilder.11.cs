@@ -24,7 +24,9 @@ namespace CodeSuggestions
 			// The 200 ms limit applies only to gathering diagnostics. Cancellation is checked
 			// against cancelToken alone, so a timeout yields whatever diagnostics were ready
 			// rather than aborting the whole lookup.
-			var withTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, new CancellationTokenSource(200).Token).Token;
+			using var timeoutSource = new CancellationTokenSource(200);
+			using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, timeoutSource.Token);
+			var withTimeout = linkedSource.Token;
 
 			var diagnostics = await Task.Run(() => ParseData().Compilation.GetDiagnostics(withTimeout)).CAF();
 
@@ -63,7 +65,7 @@ namespace CodeSuggestions
 			// start, so each offset is tried once, nearest first.
 			IEnumerable<int> distinctOffsets = filteredDiagnostics
 				.OrderBy(d => Math.Min(
-					Math.Abs(offset - d.Location.SourceSpan.Start),
+					Math.Abs(roslynOffset.Value - d.Location.SourceSpan.Start),
 					Math.Abs(roslynOffset.Value - d.Location.SourceSpan.End)))
 				.Select(d => d.Location.SourceSpan.Start)
 				.Distinct();

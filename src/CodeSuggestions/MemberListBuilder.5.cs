@@ -73,8 +73,11 @@ namespace CodeSuggestions {
 			if (symbol == null)
 				return null;
 			var isType = symbol.Kind == Microsoft.CodeAnalysis.SymbolKind.NamedType;
-			// Throws if the caret has no symbol text range, even though a symbol resolved.
-			var defn = GetSymbolTextRange(offset).Value;
+			// A symbol with no range in the source, such as one from a referenced library, has
+			// nothing to rename.
+			var defn = GetSymbolTextRange(offset);
+			if (defn == null)
+				return null;
 			// Pre-filtering on the token's value text skips semantic lookups for tokens that
 			// cannot match.
 			var edits = ((RoslynProgram) Program).RawParseData.Root.DescendantTokens()
@@ -89,14 +92,14 @@ namespace CodeSuggestions {
 			// its constructors.
 			var constructorEdits = (isType ? ((RoslynProgram) Program).RawParseData.Root.DescendantTokens() : Enumerable.Empty<SyntaxToken>())
 					.Where(t => t.IsKind(Microsoft.CodeAnalysis.CSharp.SyntaxKind.IdentifierToken) && t.ValueText == symbol.Name)
-					.Select(t => new {t, m = ResolveSymbolAt(t.SpanStart, false, false) as IMethodSymbol})
+					.Select(t => new {t, m = ResolveSymbolAt(t.SpanStart, false, true) as IMethodSymbol})
 					.Where(x => x.m != null && x.m.ContainingType.Equals(symbol))
 					.Select(x => new {x, range = SpanToTextRange(x.t.Span)})
 					.Where(y => y.range.HasValue)
 					.Select(y => new Microsoft.CodeAnalysis.Text.TextChange(new Microsoft.CodeAnalysis.Text.TextSpan(y.range.Value.StartOffset, y.range.Value.Length), newName));
 			// The definition edit comes first. Overlapping or duplicate spans with the other edits
 			// are not removed here.
-			return edits.Concat(constructorEdits).Prepend(new Microsoft.CodeAnalysis.Text.TextChange(new Microsoft.CodeAnalysis.Text.TextSpan(defn.StartOffset, defn.Length), newName), false);
+			return edits.Concat(constructorEdits).Prepend(new Microsoft.CodeAnalysis.Text.TextChange(new Microsoft.CodeAnalysis.Text.TextSpan(defn.Value.StartOffset, defn.Value.Length), newName), false);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public virtual string GetTokenText(SyntaxToken token) {

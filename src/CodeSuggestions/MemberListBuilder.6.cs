@@ -136,17 +136,17 @@ namespace CodeSuggestions
 			if(a.Span.IsEmpty || a.NewText.Length == 0) return a;
 			int x = 0;
 			for(; x < a.NewText.Length; x++) {
-				var y = a.Span.End - x;
+				var y = a.Span.End - x - 1;
 				// Stops before reading before the start of the source or trimming more than the
 				// span covers.
-				if(y < 0 || x > a.Span.Length) break;
+				if(y < 0 || x >= a.Span.Length) break;
 				if(GetStringChar(a.NewText, a.NewText.Length - x - 1) != GetStringChar(b, y))
 					break;
 				if(c && !IsWhiteSpace(GetStringChar(b, y)))
 					break;
 			}
 			if(x == 0) return a;
-			return new TextChange(new TextSpan(a.Span.Start, a.Span.Length - x + 1), a.NewText.Substring(0, a.NewText.Length - x));
+			return new TextChange(new TextSpan(a.Span.Start, a.Span.Length - x), a.NewText.Substring(0, a.NewText.Length - x));
 		}
 	}
 }

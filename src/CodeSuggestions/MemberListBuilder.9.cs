@@ -51,9 +51,9 @@ namespace CodeSuggestions
 				if (suf != null && m.Groups.Count == 3)
 					suf.NamespacesToAdd = m.Groups[2].Captures.Cast<Capture>().Select(DelegateCache.Instance.GetCaptureValue).ToArray();
 
-				// Drops the matched directive prefix and keeps the original span, so only the
-				// remaining text is applied.
-				change = new TextChange(change.Span, change.NewText.Substring(m.Length));
+				// Drops everything up to the end of the matched directive and keeps the original
+				// span, so only the remaining text is applied.
+				change = new TextChange(change.Span, change.NewText.Substring(m.Index + m.Length));
 
 				return GetMinimalPrefixChange(change, ((UserProgram)Owner.Program).Input.Source);
 			}
@@ -113,9 +113,9 @@ namespace CodeSuggestions
 
 				editor.Document.ReplaceText(default(DocumentModificationType), replaceRange, text);
 
-				// The search starts at index 3, or at the last character for shorter text;
-				// text.Length - 1 is -1 for empty text and IndexOf then throws.
-				var closeParenPos = text.IndexOf(Builder.Owner is BraceFreeLanguage ? '\n' : '{', Math.Min(text.Length - 1, 3));
+				// The search starts at index 3, or at the last character for shorter text, or at 0
+				// for empty text.
+				var closeParenPos = text.IndexOf(Builder.Owner is BraceFreeLanguage ? '\n' : '{', Math.Max(0, Math.Min(text.Length - 1, 3)));
 
 				var selectionFormat = closeParenPos > -1;
 

@@ -58,7 +58,9 @@ namespace CodeSuggestions
 			// Editor line numbers index EditorLineOffsets to get the line's start in the compiled
 			// program text; the caret column is then added. For example, offset 120 at column 4
 			// gives 124.
-			int p = ((UserProgram)this.Program).Input.EditorLineOffsets[this.Editor2().Caret.DocumentPosition.Line] + this.Editor2().Caret.DocumentPosition.Character;
+			// The line index is clamped as in GetAbsolutePosition.
+			int p = ((UserProgram)this.Program).Input.EditorLineOffsets[Math.Min(this.Editor2().Caret.DocumentPosition.Line,
+			                                                                     ((UserProgram)this.Program).Input.EditorLineOffsets.Length - 1)] + this.Editor2().Caret.DocumentPosition.Character;
 			// Clamped so a caret past the end of the parsed text still yields a position the
 			// semantic model accepts.
 			return Math.Min(p, this.ParseData().Root.FullSpan.End);
@@ -128,7 +130,7 @@ namespace CodeSuggestions
 			if (p.Line >= this.Editor2().Document.Lines.Count ||
 				(p.Line == this.Editor2().Document.Lines.Count - 1 && p.Character > this.Editor2().Document.Lines[this.Editor2().Document.Lines.Count - 1].Length))
 			{
-				return new TextRange(start, this.Editor2().Document.Length + 1);
+				return new TextRange(start, this.Editor2().Document.Length);
 			}
 			int end = this.Editor2().Document.PositionToOffset(p);
 			return new TextRange(start, end);

@@ -85,7 +85,7 @@ namespace CompletionBridge {
         [System.Runtime.CompilerServices.SpecialName]
         public int GetCaretOffset() {
                int offset;
-               offset = ((LINQPad.LanguageServices.UserProgram)Program).Input.EditorLineOffsets[GetDocumentPosition(GetCaret(GetEditor())).Line] + GetDocumentPosition(GetCaret(GetEditor())).Character;
+               offset = ((LINQPad.LanguageServices.UserProgram)Program).Input.EditorLineOffsets[MinOf(GetDocumentPosition(GetCaret(GetEditor())).Line, ((LINQPad.LanguageServices.UserProgram)Program).Input.EditorLineOffsets.Length - 1)] + GetDocumentPosition(GetCaret(GetEditor())).Character;
                // Compares against the end of the root's full span, which includes trailing trivia,
                // whereas TryGetOffset checks against the end of Span.
                return MinOf(offset, GetFullSpan(((LINQPad.LanguageServices.RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root).End);
@@ -158,9 +158,9 @@ namespace CompletionBridge {
  	startOffset = 0;
  endPosition = new ActiproSoftware.SyntaxEditor.DocumentPosition(mappedSpan.Span.End.Line - ((LINQPad.LanguageServices.UserProgram)Program).Input.EditorStartLine, mappedSpan.Span.End.Character);
  // An end past the last line, or past the end of the last line's text, is not converted; the range
- // instead runs to Document.Length + 1.
+ // instead runs to Document.Length.
  if (endPosition.Line >= GetEditor().Document.Lines.Count || endPosition.Line == GetEditor().Document.Lines.Count - 1 && endPosition.Character > GetEditor().Document.Lines[GetEditor().Document.Lines.Count - 1].Length)
- 	return new System.Nullable<ActiproSoftware.SyntaxEditor.TextRange>(new ActiproSoftware.SyntaxEditor.TextRange(startOffset, GetEditor().Document.Length + 1));
+ 	return new System.Nullable<ActiproSoftware.SyntaxEditor.TextRange>(new ActiproSoftware.SyntaxEditor.TextRange(startOffset, GetEditor().Document.Length));
  else {
  	endOffset = GetEditor().Document.PositionToOffset(endPosition);
  	return new System.Nullable<ActiproSoftware.SyntaxEditor.TextRange>(new ActiproSoftware.SyntaxEditor.TextRange(startOffset, endOffset));

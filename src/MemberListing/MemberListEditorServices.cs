@@ -131,9 +131,9 @@ namespace MemberListing
 			
 			int endTextRangeOffset = textRangeOffset;
 			count = 0;
-			// Walks right from the same character, so the end is exclusive. With "ab|", the end is
-			// 2 and the range is [0, 2).
-			while (IsIdentifierChar (ch =(char)indexer.GetValue (docObj, new[] {(object)endTextRangeOffset})))
+			// Walks right from the same character, stopping at the document's end, so the end is
+			// exclusive. With "ab|", the end is 2 and the range is [0, 2).
+			while (endTextRangeOffset < Editor.Document.Length && IsIdentifierChar (ch =(char)indexer.GetValue (docObj, new[] {(object)endTextRangeOffset})))
 			{
 				endTextRangeOffset++;
 				if (count++ > 1000) return null;

@@ -24,8 +24,8 @@ namespace WEncfbauc7sKs58woD
 		/// <summary>
 		/// Returns the change unchanged when its span or its new text is empty. Otherwise it counts
 		/// how many trailing characters of the new text equal document characters read backwards
-		/// from the span's End offset. It then removes that many characters from the new text and
-		/// shortens the span by that count minus one. With whitespaceOnly set, counting also stops
+		/// from the span's last character. It then removes that many characters from the new text
+		/// and shortens the span by that count. With whitespaceOnly set, counting also stops
 		/// at the first matched character that IsWhitespaceChar rejects, so only whitespace overlap
 		/// is trimmed.
 		/// </summary>
@@ -49,18 +49,17 @@ namespace WEncfbauc7sKs58woD
 				// change is a struct parameter that is never reassigned, so this re-read yields
 				// the same span on every pass.
 				textSpan = change.Span;
-				// position moves left one offset per match: with span End 7 it reads offset 7,
-				// then 6, then 5.
-				int position = textSpan.End - trimmed;
-				// Stops before reading a negative offset and once trimmed exceeds the span length;
-				// trimmed equal to the length is still compared.
-				if (position < 0 || trimmed > textSpan.Length)
+				// position moves left one offset per match: with span End 7 it reads offset 6,
+				// then 5, then 4.
+				int position = textSpan.End - trimmed - 1;
+				// Stops before reading a negative offset and once trimmed reaches the span length.
+				if (position < 0 || trimmed >= textSpan.Length)
 				{
 					break;
 				}
 				// Pairs the new text's last unmatched character with the document character at
 				// position; for new text "xyz" with trimmed 1, 'y' is compared with the character
-				// at End minus 1.
+				// at End minus 2.
 				if (GetCharAt(change.NewText, GetLength(change.NewText) - trimmed - 1) != GetCharAt(text, position))
 				{
 					break;
@@ -80,12 +79,12 @@ namespace WEncfbauc7sKs58woD
 				return change;
 			}
 
-			// Worked example: span Start 4, Length 3, new text "xyz". If the document has 'z' at 7
-			// and 'y' at 6 but not 'x' at 5, trimmed is 2, and the result has span Start 4, Length
-			// 3 - 2 + 1 = 2 and new text "x". The start offset never moves.
+			// Worked example: span Start 4, Length 3, new text "xyz". If the document has 'z' at 6
+			// and 'y' at 5 but not 'x' at 4, trimmed is 2, and the result has span Start 4, Length
+			// 3 - 2 = 1 and new text "x". The start offset never moves.
 			textSpan = change.Span;
 			int start = textSpan.Start;
-			return new TextChange(new TextSpan(start, textSpan.Length - trimmed + 1), (string)SubstringOf(change.NewText, 0, GetLength(change.NewText) - trimmed));
+			return new TextChange(new TextSpan(start, textSpan.Length - trimmed), (string)SubstringOf(change.NewText, 0, GetLength(change.NewText) - trimmed));
 		}
 
 		/// <summary>

@@ -28,7 +28,9 @@ internal abstract partial class CodeServices
 	public async Task<int?> ResolveCaretOffsetAsync (CancellationToken cancelToken)
 	{
 		// This token cancels when the caller cancels or 500 ms pass, whichever comes first.
-		var withTimeout = CancellationTokenSource.CreateLinkedTokenSource (cancelToken, new CancellationTokenSource (500).Token).Token;
+		using var timeoutSource = new CancellationTokenSource (500);
+		using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource (cancelToken, timeoutSource.Token);
+		var withTimeout = linkedSource.Token;
 
 		var diags = await Task.Run (() => GetParseData().Compilation.GetDiagnostics (withTimeout)).CAF();
 		if (cancelToken.IsCancellationRequested) return null;

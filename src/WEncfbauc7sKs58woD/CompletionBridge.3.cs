@@ -13,7 +13,9 @@ namespace WEncfbauc7sKs58woD {
 		public async Task<int?> FindOffsetAsync(CancellationToken cancelToken) {
 
 			// Cancels when either the caller cancels or 500 ms pass.
-			var withTimeout = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, new CancellationTokenSource(500).Token).Token;
+			using var timeoutSource = new CancellationTokenSource(500);
+			using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, timeoutSource.Token);
+			var withTimeout = linkedSource.Token;
 
 			var diagnostics = await Task.Run(() => GetParseData().Compilation.GetDiagnostics(withTimeout)).CAF();
 			if(cancelToken.IsCancellationRequested)

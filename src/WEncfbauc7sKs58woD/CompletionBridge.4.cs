@@ -21,7 +21,9 @@ namespace WEncfbauc7sKs58woD
 		{
 			// The 200 ms limit only bounds diagnostic collection, because later checks test only
 			// the caller's token, so a timeout alone never makes this method return null.
-			var withTimeout = CancellationTokenSource.CreateLinkedTokenSource ( cancelToken, new CancellationTokenSource ( 200 ).Token ).Token;
+			using var timeoutSource = new CancellationTokenSource ( 200 );
+			using var linkedSource = CancellationTokenSource.CreateLinkedTokenSource ( cancelToken, timeoutSource.Token );
+			var withTimeout = linkedSource.Token;
 			var diagnostics = await Task.Run ( () => GetDiagnostics ( withTimeout ) ).CAF();
 
 			if ( cancelToken.IsCancellationRequested ) 

@@ -72,9 +72,9 @@ namespace WEncfbauc7sKs58woD
 					if (item != null && m.Groups.Count == 3)
 						item.NamespacesToAdd = m.Groups[2].Captures.Cast<Capture>().Select (c => c.Value).ToArray();
 
-					// The whole matched comment is cut from the front of the new text and the span
-					// is kept.
-					change = new Microsoft.CodeAnalysis.Text.TextChange (change.Span, change.NewText.Substring (m.Length));
+					// Everything up to the end of the matched comment is cut from the front of the new
+					// text and the span is kept.
+					change = new Microsoft.CodeAnalysis.Text.TextChange (change.Span, change.NewText.Substring (m.Index + m.Length));
 
 					return AdjustTextChange (change, ((UserProgram) Owner.Program).Input.Source);
 				}
@@ -131,10 +131,10 @@ namespace WEncfbauc7sKs58woD
 
 				editor.Document.ReplaceText (DocumentModificationType.Custom, replaceRange, newText);
 
-				// The search starts at index 3, or at the last character for shorter text. For
-				// "void M()\n{\n\tb" the brace is at 9, the first non-blank after it is 2 further,
-				// so the caret lands at start + 12.
-				var idx = newText.IndexOf (Owner.Owner is Extensions.ExtensionMemberScope ? '\n' : '{', Math.Min (newText.Length - 1, 3));
+				// The search starts at index 3, or at the last character for shorter text, or at 0
+				// for empty text. For "void M()\n{\n\tb" the brace is at 9, the first non-blank
+				// after it is 2 further, so the caret lands at start + 12.
+				var idx = newText.IndexOf (Owner.Owner is Extensions.ExtensionMemberScope ? '\n' : '{', Math.Max (0, Math.Min (newText.Length - 1, 3)));
 
 				if (idx > -1)
 				{

@@ -139,7 +139,10 @@ namespace WEncfbauc7sKs58woD
 		  // Constructor tokens bind to the constructor symbol rather than to the type, so a type
 		  // rename needs the second pass below.
 		  var d = c.Kind==SymbolKind.NamedType;
-		  var e = GetSymbolLocationRange(a).Value;
+		  // A symbol with no in-source location, such as a library's, has nothing to rename.
+		  var r = GetSymbolLocationRange(a);
+		  if(r==null) return null;
+		  var e = r.Value;
 		  
 		  var f = ((RoslynProgram)Program).RawParseData.Root.DescendantTokens()
 			.Where(t => !string.IsNullOrEmpty(t.Text))
@@ -152,7 +155,7 @@ namespace WEncfbauc7sKs58woD
 		  // is not duplicated.
 		  var g = (d ? ((RoslynProgram)Program).RawParseData.Root.DescendantTokens() : new SyntaxToken[0])
 			.Where(t => t.Text == c.Name)
-			.Select(t => new{ t, rs = FindReferencedSymbol(t, true, false) as IMethodSymbol })
+			.Select(t => new{ t, rs = FindReferencedSymbol(t, true, true) as IMethodSymbol })
 			.Where(n => n.rs != null && n.rs.MethodKind == MethodKind.Constructor && c.Equals(n.rs.ContainingType))
 			.Select(n => new{ n, si = MappedSpanToTextRange(n.t.GetLocation().GetMappedLineSpan()) }).Where(o => o.si != null && o.si.Value.StartOffset != e.StartOffset)
 			.Select(o => new TextChange(new TextSpan(o.si.Value.StartOffset, o.n.t.Text.Length), b));

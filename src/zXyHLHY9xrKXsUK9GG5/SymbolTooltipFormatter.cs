@@ -532,7 +532,7 @@ namespace zXyHLHY9xrKXsUK9GG5
 		if (kind == null)
 			return null;
 
-		var sm = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(3180) + mt.Name + memberPart + StringTable.pXMi4g2o28(3180) + kind;
+		var sm = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + mt.Name + memberPart + StringTable.pXMi4g2o28(3180) + kind;
 
 		var slot = new HelpNode (StringTable.pXMi4g2o28(49830));
 		slot.HelpMemberName = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + mt.Name + StringTable.pXMi4g2o28(6664) + sym.Name;

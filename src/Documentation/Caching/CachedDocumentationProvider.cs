@@ -92,8 +92,11 @@ namespace Documentation.Caching
 			cancellationToken.ThrowIfCancellationRequested();
 
 			// The id is keyed by the first 16 of SHA1's 20 bytes. BuildIndex must hash names
-			// exactly the same way or lookups never match.
-			var hashId = new Guid(Hasher.ComputeHash(Encoding.UTF8.GetBytes(documentationMemberID)).Take(16).ToArray());
+			// exactly the same way or lookups never match. The shared hasher is only used under
+			// the gate.
+			Guid hashId;
+			lock (gate)
+				hashId = new Guid(Hasher.ComputeHash(Encoding.UTF8.GetBytes(documentationMemberID)).Take(16).ToArray());
 
 			// Serialises index rebuilds and reads of MemberOffsets for this provider.
 			lock (gate)
@@ -173,9 +176,8 @@ namespace Documentation.Caching
 					if (content[i + 8] == 'n' && content[i + 9] == 'a' && content[i + 10] == 'm' && content[i + 11] == 'e' && content[i + 12] == '=' && content[i + 13] == '\"')
 					{
 						int j = i + 14;
-						while (content[j] != '"')
-							if (j < content.Length) j++;
-							else break;
+						while (j < content.Length && content[j] != '"')
+							j++;
 
 						var str = Encoding.UTF8.GetString(content, i + 14, j - i - 14);
 
@@ -194,7 +196,7 @@ namespace Documentation.Caching
 							var reader = XmlReader.Create(inMemReader, new XmlReaderSettings { ConformanceLevel = ConformanceLevel.Fragment });
 							reader.Read();
 
-							string nameAttribute = reader.GetAttribute(nameof(nameAttribute));
+							string nameAttribute = reader.GetAttribute("name");
 							if (nameAttribute != null)
 							{
 								index[new Guid(Hasher.ComputeHash(Encoding.UTF8.GetBytes(nameAttribute)).Take(16).ToArray())] = i;

@@ -66,9 +66,9 @@ namespace LINQPad.LanguageServices
                     
 				if (!File.Exists(path))
 				{
-					// When neither folder holds the file, the bare file name is returned, so the
-					// non-null filter above still keeps it.
-					return file;
+					// When neither folder holds the file, null is returned, so the non-null
+					// filter above drops the suggestion.
+					return null;
 				}
 			}
 

@@ -53,8 +53,8 @@ namespace Runtime.Hosting
 			// its definitions exactly.
 			MetaHostClassId = new Guid(2457868429u, 3726, 18535, 179, 12, 127, 168, 56, 132, 232, 222);
 			MetaHostInterfaceId = new Guid(3543325598u, 47539, 16677, 130, 7, 161, 72, 132, 245, 50, 22);
-			StrongNameClassId = new Guid(784127130, 6983, 19041, 177, 58, 74, 3, 112, 30, 89, 75);
-			StrongNameInterfaceId = new Guid(3793290901u, 30642, 18734, 142, 20, 196, 179, 167, 253, 213, 147);
+			StrongNameClassId = new Guid(3080391373u, 62925, 16539, 181, 165, 161, 98, 68, 97, 11, 146);
+			StrongNameInterfaceId = new Guid(2681814223u, 12928, 17297, 179, 169, 150, 225, 205, 231, 124, 141);
 			RuntimeInfoInterfaceId = new Guid(3174683090u, 47663, 18538, 137, 176, 180, 176, 203, 70, 104, 145);
 		}
 	}
