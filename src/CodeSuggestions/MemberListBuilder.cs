@@ -58,9 +58,7 @@ namespace CodeSuggestions
 			// Editor line numbers index EditorLineOffsets to get the line's start in the compiled
 			// program text; the caret column is then added. For example, offset 120 at column 4
 			// gives 124.
-			// The line index is clamped as in GetAbsolutePosition.
-			int p = ((UserProgram)this.Program).Input.EditorLineOffsets[Math.Min(this.Editor2().Caret.DocumentPosition.Line,
-			                                                                     ((UserProgram)this.Program).Input.EditorLineOffsets.Length - 1)] + this.Editor2().Caret.DocumentPosition.Character;
+			int p = GetAbsolutePosition(this.Editor2().Caret.Offset);
 			// Clamped so a caret past the end of the parsed text still yields a position the
 			// semantic model accepts.
 			return Math.Min(p, this.ParseData().Root.FullSpan.End);

@@ -92,15 +92,16 @@ namespace Documentation.Caching
 			cancellationToken.ThrowIfCancellationRequested();
 
 			// The id is keyed by the first 16 of SHA1's 20 bytes. BuildIndex must hash names
-			// exactly the same way or lookups never match. The shared hasher is only used under
-			// the gate.
+			// exactly the same way or lookups never match.
 			Guid hashId;
-			lock (gate)
-				hashId = new Guid(Hasher.ComputeHash(Encoding.UTF8.GetBytes(documentationMemberID)).Take(16).ToArray());
 
-			// Serialises index rebuilds and reads of MemberOffsets for this provider.
+			// Serialises use of the shared hasher, index rebuilds and reads of MemberOffsets for
+			// this provider.
 			lock (gate)
+			{
+				hashId = new Guid(Hasher.ComputeHash(Encoding.UTF8.GetBytes(documentationMemberID)).Take(16).ToArray());
 				return GetDoc();
+			}
 
 			string GetDoc()
 			{
