@@ -219,7 +219,7 @@ namespace CodeSuggestions
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static object ReadCancellationToken( object a) {
-			return ((TaskStateHolder.EditorHostBase)a).GetCancellationToken();
+			return ((EditorHosting.EditorHostBase)a).GetCancellationToken();
 		}
 
 		/// <summary>

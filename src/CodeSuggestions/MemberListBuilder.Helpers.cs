@@ -124,7 +124,7 @@ namespace CodeSuggestions
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool IsOverrideContext(object ex) => ((TaskStateHolder.EditorHostBase)ex).IsPrimaFacieOverrideContext();
+        internal static bool IsOverrideContext(object ex) => ((EditorHosting.EditorHostBase)ex).IsPrimaFacieOverrideContext();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetOverrideCompletionProvider(object ex) => ((MemberListBuilder)ex).OverrideCompletionProvider;

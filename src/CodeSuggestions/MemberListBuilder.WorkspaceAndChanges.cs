@@ -100,7 +100,7 @@ namespace CodeSuggestions
 				// The scratch project and document are built once and then shared by later
 				// queries.
 				if(document==null) {
-					var info = ProjectInfo.Create((ProjectId)CreateProjectId(null), CreateVersionStamp(), ResourceStrings.StringTable.pXMi4g2o28(9136), ResourceStrings.StringTable.pXMi4g2o28(9148), ((TaskStateHolder.EditorHostBase)Editor).LanguageName, null, null, null, null, null, null, ((UserProgram)Program).Input.References.Select(RoslynProgram.GetMetadataReference), null, null, false, null, null);
+					var info = ProjectInfo.Create((ProjectId)CreateProjectId(null), CreateVersionStamp(), ResourceStrings.StringTable.pXMi4g2o28(9136), ResourceStrings.StringTable.pXMi4g2o28(9148), ((EditorHosting.EditorHostBase)Editor).LanguageName, null, null, null, null, null, null, ((UserProgram)Program).Input.References.Select(RoslynProgram.GetMetadataReference), null, null, false, null, null);
 					var project = (Project)AddProject2(GetWorkspace(), info);
 					document = AddDocument2(GetWorkspace(), GetProjectId(project), ResourceStrings.StringTable.pXMi4g2o28(9168), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
 					OpenDocument2(GetWorkspace(), GetDocumentId(document), false);

@@ -26,7 +26,7 @@ namespace CodeSuggestions
 		protected abstract CompletionProvider OverrideCompletionProvider { get; }
 		protected abstract CompletionService CreateCompletionService(params CompletionProvider[] completionProviders);
 		protected abstract CodeFixProvider[] GetCodeFixProviders();
-		public abstract zXyHLHY9xrKXsUK9GG5.SymbolTooltipFormatter GetDescriptionBuilder(int position);
+		public abstract SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder(int position);
 		protected abstract ISymbol[] GetSymbols();
 		public abstract ISymbol[] GetSymbolsAt(int position);
 		public abstract ISymbol GetSymbolUnderCaret();
@@ -144,7 +144,7 @@ namespace CodeSuggestions
 			return this.GetSemanticModel().LookupSymbols(offset.Value).Select(s => s.Name).Distinct().ToArray();
 		}
 
-		protected MemberListBuilder(TaskStateHolder.EditorHostBase editor, RoslynProgram program)
+		protected MemberListBuilder(EditorHosting.EditorHostBase editor, RoslynProgram program)
 		{
 			this.Editor = editor;
 			this.Program = program;

@@ -11,7 +11,7 @@ using LINQPad.LanguageServices;
 #pragma warning disable 109
 namespace EditorIndicators
 {
-    internal class IndicatorHost : TaskStateHolder.EditorHostBase
+    internal class IndicatorHost : EditorHosting.EditorHostBase
     {
         private class CustomSpanIndicator : SpanIndicator
         {

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace Editing.Indicators
 {
-	internal class IndicatorHost : TaskStateHolder.EditorHostBase
+	internal class IndicatorHost : EditorHosting.EditorHostBase
 	{
 		/// <summary>
 		/// Spans drawn with this indicator never alter the font of the text they cover.

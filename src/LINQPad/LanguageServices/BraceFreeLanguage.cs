@@ -21,7 +21,7 @@ namespace LINQPad.LanguageServices
 		/// <summary>Set to list these symbols, and nothing else, in every member list.</summary>
 		public ISymbol[] PresetSymbols;
 
-		public BraceFreeLanguage (TaskStateHolder.EditorHostBase editor, RoslynProgram program) : base (editor, program) { }
+		public BraceFreeLanguage (EditorHosting.EditorHostBase editor, RoslynProgram program) : base (editor, program) { }
 
 		static object CreateFeature (string typeName) => Activator.CreateInstance (featuresAssembly.GetType (typeName, true), true);
 
@@ -54,7 +54,7 @@ namespace LINQPad.LanguageServices
 
 		protected override CodeFixProvider[] GetCodeFixProviders () => codeFixProviders.Value;
 
-		public override zXyHLHY9xrKXsUK9GG5.SymbolTooltipFormatter GetDescriptionBuilder (int position) => new VBTooltipFormatter (position, GetSemanticModel());
+		public override SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder (int position) => new VBTooltipFormatter (position, GetSemanticModel());
 
 		protected override ISymbol[] GetSymbols () => PresetSymbols;
 
@@ -115,7 +115,7 @@ namespace LINQPad.LanguageServices
 			ParseData().Root.DescendantNodes().OfType<SimpleImportsClauseSyntax>().Select (c => c.Name.ToString()).ToArray();
 
 		/// <summary>Tooltips in Visual Basic's own syntax.</summary>
-		sealed class VBTooltipFormatter : zXyHLHY9xrKXsUK9GG5.SymbolTooltipFormatter
+		sealed class VBTooltipFormatter : SymbolTooltips.SymbolTooltipFormatter
 		{
 			public VBTooltipFormatter (int level, SemanticModel semanticModel) : base (level, semanticModel) { }
 

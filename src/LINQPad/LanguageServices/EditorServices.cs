@@ -28,7 +28,7 @@ namespace LINQPad.LanguageServices
 	/// <summary>
 	/// Language services for one editor: key handling, the member list and the parts it uses.
 	/// </summary>
-	public abstract class EditorServices : TaskStateHolder.EditorHostBase
+	public abstract class EditorServices : EditorHosting.EditorHostBase
 	{
 		/// <summary>Namespaces whose types and names never appear in member lists.</summary>
 		public static readonly HashSet<string> ExcludedNamespaces = new HashSet<string>();

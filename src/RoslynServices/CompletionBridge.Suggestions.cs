@@ -13,7 +13,7 @@ using LINQPad;
 using LINQPad.LanguageServices;
 using Microsoft.CodeAnalysis;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	abstract partial class CompletionBridge
 	{

@@ -19,7 +19,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CodeActions;
 using Microsoft.CodeAnalysis.CodeFixes;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	abstract partial class RoslynLanguageBridge
 	{

@@ -17,7 +17,7 @@ using Microsoft.CodeAnalysis.Completion;
 using Microsoft.CodeAnalysis.Options;
 using Microsoft.CodeAnalysis.Text;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	internal abstract partial class RoslynLanguageServiceBase
 	{

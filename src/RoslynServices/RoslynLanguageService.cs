@@ -17,7 +17,7 @@ using LINQPad.LanguageServices;
 using LINQPad;
 using ActiproSoftware.SyntaxEditor;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	abstract partial class RoslynLanguageService
 	{

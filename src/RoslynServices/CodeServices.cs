@@ -21,7 +21,7 @@ using LINQPad;
 using LINQPad.LanguageServices;
 
 #pragma warning disable IDE1006
-namespace WEncfbauc7sKs58woD;
+namespace RoslynServices;
 
 internal abstract partial class CodeServices
 {

@@ -20,7 +20,7 @@ using LINQPad;
 using LINQPad.LanguageServices;
 using ActiproSoftware.SyntaxEditor;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	internal abstract partial class CompletionBridge
 	{

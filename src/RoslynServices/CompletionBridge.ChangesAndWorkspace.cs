@@ -30,7 +30,7 @@ using Microsoft.CodeAnalysis.FindSymbols;
 using Microsoft.CodeAnalysis.Text;
 using EditorHosting;
 using LP = LINQPad;
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	internal abstract partial class CompletionBridge
 	{

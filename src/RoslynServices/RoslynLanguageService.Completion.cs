@@ -16,7 +16,7 @@ using LINQPad.LanguageServices;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Completion;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	internal abstract partial class RoslynLanguageService
 	{

@@ -8,7 +8,7 @@ using LINQPad.LanguageServices;
 
 namespace ImmutableArrayHelpers
 {
-	static class ImmutableArrayExtensions2
+	static class ImmutableArrayExtensions
 	{
 		public static ImmutableArray<T> ToImmutableArray<T> (this IEnumerable<T> items)
 																														{ return ImmutableArray.CreateRange (items); }

@@ -1,6 +1,6 @@
 using Microsoft.CodeAnalysis;
 
-namespace TaskStateHolder
+namespace EditorHosting
 {
 	/// <summary>
 	/// What the language engine asks of the editor host: the language it edits, a scratch Roslyn

@@ -17,7 +17,7 @@ using System.Linq;
 using ActiproSoftware.Products.SyntaxEditor;
 using Hyperlinq;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	internal abstract partial class CompletionBridge
 	{

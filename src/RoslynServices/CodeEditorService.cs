@@ -12,7 +12,7 @@ using Microsoft.CodeAnalysis.Text;
 using Microsoft.CodeAnalysis.Diagnostics;
 using LINQPad.LanguageServices;
 
-namespace WEncfbauc7sKs58woD
+namespace RoslynServices
 {
 	internal abstract partial class CodeEditorService
 	{

@@ -22,7 +22,7 @@ using System.IO;
 using System;
 using Hyperlinq;
 
-namespace WEncfbauc7sKs58woD {
+namespace RoslynServices {
     internal abstract partial class CompletionEngine {
         /// <summary>
         /// NoInlining keeps every wrapper in this file as its own call frame. string.Concat treats

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using ActiproSoftware.SyntaxEditor;
 using LINQPad;
 
-namespace WEncfbauc7sKs58woD {
+namespace RoslynServices {
 	internal abstract partial class CompletionBridge {
 		public async Task<int?> FindOffsetAsync(CancellationToken cancelToken) {
 

@@ -17,7 +17,7 @@ using ResourceStrings;
 using InlineMarkup;
 
 
-namespace zXyHLHY9xrKXsUK9GG5
+namespace SymbolTooltips
 {
 	internal abstract class SymbolTooltipFormatter : HtmlBuilderBase
 	{
