@@ -44,7 +44,7 @@ namespace CodeSuggestions
 				return suggestion;
 
 			// Nothing at the caret: try the other errors on the same line
-			var document = Editor2().Document;
+			var document = GetSyntaxEditor().Document;
 			var line = document.Lines[document.OffsetToPosition(offset).Line];
 
 			int? lineStartOffset = TryToOffset(line.StartOffset);

@@ -44,7 +44,7 @@ namespace CodeSuggestions
 				if (!m.Success)
 					return null;
 
-				var suf = Owner.Editor2().IntelliPrompt.MemberList.SelectedItem as CustomMemberListItem;
+				var suf = Owner.GetSyntaxEditor().IntelliPrompt.MemberList.SelectedItem as CustomMemberListItem;
 
 				// Group 2 holds one capture per namespace, so these are recorded on the selected
 				// item before the directive text is cut off.
@@ -101,7 +101,7 @@ namespace CodeSuggestions
 				// Clamped to the document length so the end offset never points past the end of
 				// the document.
 				var replaceRange = new TextRange(range.Value.StartOffset,
-					Math.Min(Builder.Owner.Editor2().Document.Length, range.Value.EndOffset));
+					Math.Min(Builder.Owner.GetSyntaxEditor().Document.Length, range.Value.EndOffset));
 
 				if (text.StartsWith(LookupString(7438)))
 					text = text.Substring(1);

@@ -109,7 +109,7 @@ namespace CodeSuggestions
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal bool IsBlankChar( char c) => CheckWhiteSpace( c);
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal TextChange CreateNormalizedChange( TextChange change) => new Microsoft.CodeAnalysis.Text.TextChange(new TextSpan(change.Span.Start, change.Span.Length), (string)ReplaceText2(change.NewText, GetLiteral( 10504), GetLiteral( 6554)));
+			internal TextChange CreateNormalizedChange( TextChange change) => new Microsoft.CodeAnalysis.Text.TextChange(new TextSpan(change.Span.Start, change.Span.Length), (string)ReplaceText(change.NewText, GetLiteral( 10504), GetLiteral( 6554)));
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal bool IsSourceLocation( Location l) => GetLocationKind(l) == LocationKind.SourceFile && IsInSourceLocation( l);
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -169,7 +169,7 @@ namespace CodeSuggestions
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal static bool CheckWhiteSpace( char a) { return char.IsWhiteSpace(a); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ReplaceText2( object a, object b, object c) => ((string)a).Replace((string)b, (string)c);
+			internal static object ReplaceText( object a, object b, object c) => ((string)a).Replace((string)b, (string)c);
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal static LocationKind GetLocationKind( object a) => ((Location)a).Kind;
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -199,7 +199,7 @@ namespace CodeSuggestions
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static bool IsLetterOrDigit( char a) { return char.IsLetterOrDigit(a); }
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal static SyntaxToken FindToken2( object a, int b, bool c) => ((Microsoft.CodeAnalysis.SyntaxNode)a).FindToken(b, c);
+		internal static SyntaxToken FindToken( object a, int b, bool c) => ((Microsoft.CodeAnalysis.SyntaxNode)a).FindToken(b, c);
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static SymbolInfo GetSymbolInfo( object a, object b, CancellationToken c) { return Microsoft.CodeAnalysis.ModelExtensions.GetSymbolInfo((SemanticModel)a, (SyntaxNode)b, c); }
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -218,8 +218,8 @@ namespace CodeSuggestions
 		/// editor state moves on.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal static object ReadCancellationToken( object a) {
-			return ((EditorHosting.EditorHostBase)a).GetCancellationToken();
+		internal static object CreateWorkspace( object a) {
+			return ((EditorHosting.EditorHostBase)a).CreateWorkspace();
 		}
 
 		/// <summary>
@@ -235,11 +235,11 @@ namespace CodeSuggestions
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static VersionStamp CreateVersionStamp() { return VersionStamp.Create(); }
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal static object AddProject2( object a, object b) => ((Microsoft.CodeAnalysis.AdhocWorkspace)a).AddProject((ProjectInfo)b);
+		internal static object AddProject( object a, object b) => ((Microsoft.CodeAnalysis.AdhocWorkspace)a).AddProject((ProjectInfo)b);
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static object GetProjectId( object a) => ((Microsoft.CodeAnalysis.Project)a).Id;
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal static object AddDocument2( object a, object b, object c, object d) => ((Microsoft.CodeAnalysis.AdhocWorkspace)a).AddDocument((ProjectId)b, (string)c, (SourceText)d);
+		internal static object AddDocument( object a, object b, object c, object d) => ((Microsoft.CodeAnalysis.AdhocWorkspace)a).AddDocument((ProjectId)b, (string)c, (SourceText)d);
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static object GetDocumentId( object a) => ((Microsoft.CodeAnalysis.TextDocument)a).Id;
 		/// <summary>
@@ -247,7 +247,7 @@ namespace CodeSuggestions
 		/// such as completion expect.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal static void OpenDocument2( object a, object b, bool c) => ((Microsoft.CodeAnalysis.Workspace)a).OpenDocument((DocumentId)b, c);
+		internal static void OpenDocument( object a, object b, bool c) => ((Microsoft.CodeAnalysis.Workspace)a).OpenDocument((DocumentId)b, c);
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static char GetStringChar( object a, int b) => ((string)a)[b];

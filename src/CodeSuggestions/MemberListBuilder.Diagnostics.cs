@@ -28,7 +28,7 @@ namespace CodeSuggestions
 			if (cancelToken.IsCancellationRequested)
 				return null;
 
-			var caretNow = TryToOffset(Editor2().Caret.Offset);
+			var caretNow = TryToOffset(GetSyntaxEditor().Caret.Offset);
 			if (caretNow == null)
 				return null;
 
@@ -74,7 +74,7 @@ namespace CodeSuggestions
 			if (cancelToken.IsCancellationRequested)
 				return null;
 
-			int? roslynOffset = TryToOffset(Editor2().Caret.Offset);
+			int? roslynOffset = TryToOffset(GetSyntaxEditor().Caret.Offset);
 
 			if (roslynOffset == null)
 				return null;

@@ -115,7 +115,7 @@ namespace CodeSuggestions
         internal static TextSpan GetSpan(object ex) => ((SyntaxNode)ex).Span;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static DocumentPosition OffsetToPosition3(object ex, int offset) => ((Document)ex).OffsetToPosition(offset);
+        internal static DocumentPosition OffsetToPosition(object ex, int offset) => ((Document)ex).OffsetToPosition(offset);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void InitializeServices()
@@ -143,7 +143,7 @@ namespace CodeSuggestions
         /// caretPosition is an offset into text and must lie within it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ShouldTriggerCompletion2(object ex, object text, int caretPosition, CompletionTrigger trigger, object options) => ((CompletionProvider)ex).ShouldTriggerCompletion(
+        internal static bool ShouldTriggerCompletion(object ex, object text, int caretPosition, CompletionTrigger trigger, object options) => ((CompletionProvider)ex).ShouldTriggerCompletion(
                 (SourceText)text, caretPosition, trigger, (OptionSet)options);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -267,7 +267,7 @@ namespace CodeSuggestions
         internal static void DisposeObject(object ex) => ((IDisposable)ex).Dispose();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool HasCompletionOverride(object ex) => ((MemberListBuilder)ex).AllowsEmptyPrefix();
+        internal static bool AllowsEmptyPrefixOf(object ex) => ((MemberListBuilder)ex).AllowsEmptyPrefix();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetItemText(object ex) => ((IntelliPromptMemberListItem)ex).Text;
@@ -282,19 +282,19 @@ namespace CodeSuggestions
         internal static void SetAutoCompletePreText(object ex, object value) => ((IntelliPromptMemberListItem)ex).AutoCompletePreText = (string)value;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSymbolOf(object ex) => ((MemberListBuilder)ex).GetSymbolUnderCaret();
+        internal static object GetSymbolUnderCaretOf(object ex) => ((MemberListBuilder)ex).GetSymbolUnderCaret();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetHyperlinkEntriesOf(object ex) => ((MemberListBuilder)ex).GetSnippetFactories();
+        internal static object GetSnippetFactoriesOf(object ex) => ((MemberListBuilder)ex).GetSnippetFactories();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetItemCount(object ex) => ((List<CustomMemberListItem>)ex).Count;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetKeywords2(object ex) => ((UserProgram)ex).GetKeywords();
+        internal static object GetProgramKeywords(object ex) => ((UserProgram)ex).GetKeywords();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetContextualKeywords2(object ex) => ((UserProgram)ex).GetContextualKeywords();
+        internal static object GetProgramContextualKeywords(object ex) => ((UserProgram)ex).GetContextualKeywords();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetIntelliPrompt(object ex) => ((SyntaxEditor)ex).IntelliPrompt;
@@ -315,7 +315,7 @@ namespace CodeSuggestions
         internal static object GetTwoLetterIsoLanguageName(object ex) => ((CultureInfo)ex).TwoLetterISOLanguageName;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetListItemOf(object ex, int n) => ((MemberListBuilder)ex).GetDescriptionBuilder(n);
+        internal static object GetDescriptionBuilderOf(object ex, int n) => ((MemberListBuilder)ex).GetDescriptionBuilder(n);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object CombineNodes(object a, object b) => (HNode)a + (HNode)b;
@@ -398,7 +398,7 @@ namespace CodeSuggestions
         /// tree's own. Line numbers are zero-based.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static FileLinePositionSpan GetMappedLineSpan3(object ex, TextSpan span, CancellationToken cancelToken) => ((SyntaxTree)ex).GetMappedLineSpan(
+        internal static FileLinePositionSpan GetMappedLineSpan(object ex, TextSpan span, CancellationToken cancelToken) => ((SyntaxTree)ex).GetMappedLineSpan(
                 (TextSpan)span, cancelToken);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -429,11 +429,11 @@ namespace CodeSuggestions
         /// The offset must lie within the document, from 0 up to its length.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool InsertText2(object ex, DocumentModificationType type, int offset, object text) => ((Document)ex).InsertText(type, offset,
+        internal static bool InsertText(object ex, DocumentModificationType type, int offset, object text) => ((Document)ex).InsertText(type, offset,
                 (string)text);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ShowMemberList2(object ex, MemberListMode requestMode) => ((EditorServices)ex).ShowMemberList(requestMode);
+        internal static void ShowMemberList(object ex, MemberListMode requestMode) => ((EditorServices)ex).ShowMemberList(requestMode);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsMemberListVisible(object ex) => ((IntelliPromptMemberList)ex).Visible;
@@ -460,7 +460,7 @@ namespace CodeSuggestions
         internal static Accessibility GetAccessibility(object ex) => ((ISymbol)ex).DeclaredAccessibility;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSubstring2(object ex, TextRange range) => ((Document)ex).GetSubstring(range);
+        internal static object GetDocumentSubstring(object ex, TextRange range) => ((Document)ex).GetSubstring(range);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetLength(object ex) => ((Document)ex).Length;

@@ -51,7 +51,7 @@ namespace CodeSuggestions
 		{
 			// The link is built with no type information, from the given overload count and the
 			// program's input references.
-			HNode node = ((SymbolTooltips.SymbolTooltipFormatter)GetListItemOf(this, 0)).FormatSymbol(symbol, default(TypeInfo?), overloadCount, null, null, ((UserProgram)Program).Input.References);
+			HNode node = ((SymbolTooltips.SymbolTooltipFormatter)GetDescriptionBuilderOf(this, 0)).FormatSymbol(symbol, default(TypeInfo?), overloadCount, null, null, ((UserProgram)Program).Input.References);
 			if (appendTemplate)
 			{
 				node = (HNode)CombineNodes(node, InlineMarkup.HtmlBuilderBase.PageTemplate);

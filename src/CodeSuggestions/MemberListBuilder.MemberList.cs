@@ -34,7 +34,7 @@ internal abstract partial class MemberListBuilder
 			CompletionTrigger trigger = CompletionTrigger.CreateInsertionTrigger(' ');
 			// If the provider declines this position, the code falls through to the recommender
 			// path below, except in override mode, which has no fallback.
-			bool skipProvider = !ShouldTriggerCompletion2(GetOverrideCompletionProvider(this), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1), GetCaretOffset(), trigger, GetWorkspaceOptions(GetWorkspace()));
+			bool skipProvider = !ShouldTriggerCompletion(GetOverrideCompletionProvider(this), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1), GetCaretOffset(), trigger, GetWorkspaceOptions(GetWorkspace()));
 			if (!skipProvider)
 			{
 				CompletionService service = CreateCompletionService((CompletionProvider)GetOverrideCompletionProvider(this));
@@ -145,7 +145,7 @@ internal abstract partial class MemberListBuilder
 			}
 		}
 
-		if ((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && HasCompletionOverride(this))
+		if ((mode == MemberListMode.CtrlSpace || mode == MemberListMode.KeyChar) && AllowsEmptyPrefixOf(this))
 		{
 			CustomMemberListItem[] overloads = groups.Where(DelegateCache.Instance.IsTypeGroupMatch).Select(CreateOverloadedItem).ToArray();
 			foreach (CustomMemberListItem item in overloads)
@@ -160,7 +160,7 @@ internal abstract partial class MemberListBuilder
 
 		if (mode == MemberListMode.Constructor)
 		{
-			AddSymbolItem(items, (ISymbol)GetSymbolOf(this));
+			AddSymbolItem(items, (ISymbol)GetSymbolUnderCaretOf(this));
 		}
 		// (int)mode <= 1 covers the first two enum values as well as Enum.
 		if (mode == MemberListMode.Enum || (int)mode <= 1)
@@ -169,16 +169,16 @@ internal abstract partial class MemberListBuilder
 		}
 		if (!IsReady.Value && mode != MemberListMode.Tables && mode != MemberListMode.Enum)
 		{
-			items.AddRange(((IEnumerable<KeyValuePair<string, Func<Hyperlinq.HNode>>>)GetHyperlinkEntriesOf(this)).Select(DelegateCache.Instance.CreateMemberItem));
+			items.AddRange(((IEnumerable<KeyValuePair<string, Func<Hyperlinq.HNode>>>)GetSnippetFactoriesOf(this)).Select(DelegateCache.Instance.CreateMemberItem));
 		}
 		// Imported and referenced names are added only when something is already listed, in
 		// brace-free languages, or for typed characters, and never while tables are pending.
 		if (!tablesPending && (GetItemCount(items) > 0 || this is BraceFreeLanguage || mode == MemberListMode.KeyChar) && !IsReady.Value)
 		{
-			items.AddRange(((IEnumerable<string>)GetKeywords2(Program)).Concat((IEnumerable<string>)GetContextualKeywords2(Program)).Select(DelegateCache.Instance.CreateNamedItem));
+			items.AddRange(((IEnumerable<string>)GetProgramKeywords(Program)).Concat((IEnumerable<string>)GetProgramContextualKeywords(Program)).Select(DelegateCache.Instance.CreateNamedItem));
 		}
 		// Snippets are offered only while no snippet is active.
-		if (!IsReady.Value && !tablesPending && !IsSnippetActive(GetCodeSnippets(GetIntelliPrompt(Editor2()))))
+		if (!IsReady.Value && !tablesPending && !IsSnippetActive(GetCodeSnippets(GetIntelliPrompt(GetSyntaxEditor()))))
 		{
 			items.AddRange(((EditorServices)Editor).SnippetManager.GetSnippets().Select(DelegateCache.Instance.CreateSnippetItem));
 		}

@@ -64,7 +64,7 @@ namespace CodeSuggestions {
 			var range = GetSymbolTextRange(offset);
 			if (range == null)
 				return null;
-			return (string) GetSubstring2(GetDocument(Editor2()), range.Value);
+			return (string) GetDocumentSubstring(GetDocument(GetSyntaxEditor()), range.Value);
 		}
 		// Creates the text changes that rename all references of the symbol at the given offset.
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -114,14 +114,14 @@ namespace CodeSuggestions {
 		private Microsoft.CodeAnalysis.ISymbol ResolveSymbolAt(int offset, bool acceptAnyCandidate, bool includeDeclared) {
 			if (offset < 0)
 				return null;
-			if (offset >= GetLength(GetDocument(Editor2())))
-				offset = GetLength(GetDocument(Editor2())) - 1;
-			else if (offset > 0 && !IsLetterOrDigit(GetCharAt(GetDocument(Editor2()), offset)) && GetCharAt(GetDocument(Editor2()), offset) != '_')
+			if (offset >= GetLength(GetDocument(GetSyntaxEditor())))
+				offset = GetLength(GetDocument(GetSyntaxEditor())) - 1;
+			else if (offset > 0 && !IsLetterOrDigit(GetCharAt(GetDocument(GetSyntaxEditor()), offset)) && GetCharAt(GetDocument(GetSyntaxEditor()), offset) != '_')
 				offset--;
 			if (offset < 0)
 				return null;
 			int? position = TryToOffset(offset);
-			return position.HasValue ? ResolveSymbolForToken(FindToken2(((RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root, position.Value, false), acceptAnyCandidate, includeDeclared) : (Microsoft.CodeAnalysis.ISymbol)null;
+			return position.HasValue ? ResolveSymbolForToken(FindToken(((RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root, position.Value, false), acceptAnyCandidate, includeDeclared) : (Microsoft.CodeAnalysis.ISymbol)null;
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private Microsoft.CodeAnalysis.ISymbol ResolveSymbolForToken(Microsoft.CodeAnalysis.SyntaxToken token, bool acceptAnyCandidate, bool includeDeclared) {

@@ -169,20 +169,20 @@ namespace CodeSuggestions
 			/// </summary>
 			internal bool CollectNamespaceSuggestions()
 			{
-				using (IEnumerator<MetadataReference> enumerator = this.comp.References.GetEnumerator())
+				using (IEnumerator<MetadataReference> referenceEnumerator = this.comp.References.GetEnumerator())
 				{
-					while (enumerator.MoveNext())
+					while (referenceEnumerator.MoveNext())
 					{
-						MetadataReference metadataReference = enumerator.Current;
+						MetadataReference metadataReference = referenceEnumerator.Current;
 						IAssemblySymbol assemblySymbol = (IAssemblySymbol)this.comp.GetAssemblyOrModuleSymbol(metadataReference);
 						// A reference that does not resolve to an assembly passes a null namespace
 						// to GetAllNamedTypes.
 						INamespaceSymbol globalNamespace = assemblySymbol == null ? null : assemblySymbol.GlobalNamespace;
-						using (IEnumerator<INamedTypeSymbol> enumerator2 = this.provider.GetAllNamedTypes(globalNamespace).GetEnumerator())
+						using (IEnumerator<INamedTypeSymbol> typeEnumerator = this.provider.GetAllNamedTypes(globalNamespace).GetEnumerator())
 						{
-							while (enumerator2.MoveNext())
+							while (typeEnumerator.MoveNext())
 							{
-								INamedTypeSymbol namedTypeSymbol = enumerator2.Current;
+								INamedTypeSymbol namedTypeSymbol = typeEnumerator.Current;
 								if (this.cancelToken.IsCancellationRequested)
 								{
 									return true;

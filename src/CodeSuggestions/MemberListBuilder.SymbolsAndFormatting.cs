@@ -68,7 +68,7 @@ namespace CodeSuggestions
         internal void PopulateMemberList()
         {
             var state = new MemberListState();
-            state.member = (string)GetItemText(GetSelectedItem(GetMemberList(GetIntelliPrompt(Editor2()))));
+            state.member = (string)GetItemText(GetSelectedItem(GetMemberList(GetIntelliPrompt(GetSyntaxEditor()))));
             var node = (SyntaxNode)GetSyntaxNodeOf(this);
             if (node == null)
             {
@@ -89,7 +89,7 @@ namespace CodeSuggestions
                 return;
             }
             string template = (string)GetResourceString(8986);
-            FileLinePositionSpan span = GetMappedLineSpan3(GetSyntaxTree(node), GetSpan(node), default(CancellationToken));
+            FileLinePositionSpan span = GetMappedLineSpan(GetSyntaxTree(node), GetSpan(node), default(CancellationToken));
             var program = (UserProgram)Program;
             // Only a single-line member access at or after the editor's first script line is
             // rewritten; anything before EditorStartLine lies outside the user's editable text, so
@@ -98,7 +98,7 @@ namespace CodeSuggestions
             {
                 return;
             }
-            object lines = GetLines(GetDocument(Editor2()));
+            object lines = GetLines(GetDocument(GetSyntaxEditor()));
             // Document lines are counted from the editor, so the script line is shifted back by
             // EditorStartLine to index the editor's own line collection.
             string lineText = (string)GetLineText(GetLine(lines, span.StartLinePosition.Line - program.Input.EditorStartLine));
@@ -112,10 +112,10 @@ namespace CodeSuggestions
                 template = (string)ConcatStrings(template, GetResourceString(3180));
             }
             string replacement = (string)ConcatThree(template, qualifier, GetResourceString(6664));
-            InsertText2(GetDocument(Editor2()), default(DocumentModificationType), GetCaretOffset(GetCaret(Editor2())), replacement);
-            ShowMemberList2(Editor, LINQPad.LanguageServices.MemberListMode.CtrlSpace);
+            InsertText(GetDocument(GetSyntaxEditor()), default(DocumentModificationType), GetCaretOffset(GetCaret(GetSyntaxEditor())), replacement);
+            ShowMemberList(Editor, LINQPad.LanguageServices.MemberListMode.CtrlSpace);
 
-            var memberList = GetMemberList(GetIntelliPrompt(Editor2()));
+            var memberList = GetMemberList(GetIntelliPrompt(GetSyntaxEditor()));
             if (!IsMemberListVisible(memberList))
             {
                 return;
@@ -167,9 +167,9 @@ namespace CodeSuggestions
             fr.length = b;
             // Selection formatting is assumed only when the view has a selection and a non-empty
             // length was passed in.
-            fr.selectionFormat = Editor2().SelectedView.Selection.Length > 0 && fr.length > 0;
+            fr.selectionFormat = GetSyntaxEditor().SelectedView.Selection.Length > 0 && fr.length > 0;
             fr.originalOffset = fr.offset;
-            fr.source = Editor2().Document.GetText(default(LineTerminator));
+            fr.source = GetSyntaxEditor().Document.GetText(default(LineTerminator));
 
             var tree = ((RoslynProgram)Program).CreateSyntaxTree(fr.source, true, CancellationToken.None);
             var root = tree.GetRoot(default(CancellationToken));
@@ -201,14 +201,14 @@ namespace CodeSuggestions
 
             if (fr.offset < 0) return new TextChange[0];
 
-            var offsetPosition = Editor2().Document.OffsetToPosition(fr.offset);
+            var offsetPosition = GetSyntaxEditor().Document.OffsetToPosition(fr.offset);
             // The offset is moved back to the start of its line, which is shifted by scriptOffset
             // unless it is line 0, so formatting begins at column 0 and indentation of the first
             // line is included. The length grows by the same amount, keeping the end of the range
             // fixed.
             var scriptOffset = ConfigValues.xnET0eUvur()[3] - ConfigValues.T9CTL9ZL5U()[4];
             var preLinePosition = offsetPosition.Line == 0 ? new DocumentPosition(0, 0) : new DocumentPosition(offsetPosition.Line + scriptOffset, 0);
-            var diff = fr.offset - Editor2().Document.PositionToOffset(preLinePosition);
+            var diff = fr.offset - GetSyntaxEditor().Document.PositionToOffset(preLinePosition);
             fr.length += diff;
             fr.offset -= diff;
 

@@ -93,7 +93,7 @@ namespace CodeSuggestions
     	/// <summary>
     	/// The workspace is created lazily under the lock and reused after that.
     	/// </summary>
-    	protected AdhocWorkspace GetWorkspace(){lock(syncLock) return (AdhocWorkspace)(pendingState ?? (pendingState = ReadCancellationToken(Editor)));}
+    	protected AdhocWorkspace GetWorkspace(){lock(syncLock) return (AdhocWorkspace)(pendingState ?? (pendingState = CreateWorkspace(Editor)));}
     	
 		protected Document GetDocument(){
 			lock(syncLock) {
@@ -101,9 +101,9 @@ namespace CodeSuggestions
 				// queries.
 				if(document==null) {
 					var info = ProjectInfo.Create((ProjectId)CreateProjectId(null), CreateVersionStamp(), ResourceStrings.StringTable.pXMi4g2o28(9136), ResourceStrings.StringTable.pXMi4g2o28(9148), ((EditorHosting.EditorHostBase)Editor).LanguageName, null, null, null, null, null, null, ((UserProgram)Program).Input.References.Select(RoslynProgram.GetMetadataReference), null, null, false, null, null);
-					var project = (Project)AddProject2(GetWorkspace(), info);
-					document = AddDocument2(GetWorkspace(), GetProjectId(project), ResourceStrings.StringTable.pXMi4g2o28(9168), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
-					OpenDocument2(GetWorkspace(), GetDocumentId(document), false);
+					var project = (Project)AddProject(GetWorkspace(), info);
+					document = AddDocument(GetWorkspace(), GetProjectId(project), ResourceStrings.StringTable.pXMi4g2o28(9168), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
+					OpenDocument(GetWorkspace(), GetDocumentId(document), false);
 					// Opening forks the solution, so the opened document is the one kept.
 					document = GetWorkspace().CurrentSolution.GetDocument((DocumentId)GetDocumentId(document));
 				}

@@ -38,7 +38,7 @@ namespace CodeSuggestions
 		protected abstract string GetXmlQuotesUsed(SyntaxNode node);
 		protected abstract string[] GetKeywords();
 
-		public SyntaxEditor Editor2()
+		public SyntaxEditor GetSyntaxEditor()
 		{
 			return (SyntaxEditor)GetEditor(this.Editor);
 		}
@@ -58,7 +58,7 @@ namespace CodeSuggestions
 			// Editor line numbers index EditorLineOffsets to get the line's start in the compiled
 			// program text; the caret column is then added. For example, offset 120 at column 4
 			// gives 124.
-			int p = GetAbsolutePosition(this.Editor2().Caret.Offset);
+			int p = GetAbsolutePosition(this.GetSyntaxEditor().Caret.Offset);
 			// Clamped so a caret past the end of the parsed text still yields a position the
 			// semantic model accepts.
 			return Math.Min(p, this.ParseData().Root.FullSpan.End);
@@ -72,14 +72,14 @@ namespace CodeSuggestions
 			if (ParseData() == null)
 				return false;
 
-			var lines = this.Editor2().Document.Lines;
+			var lines = this.GetSyntaxEditor().Document.Lines;
 			int lastOffset = lines.Count == 0 ? 0 : lines[lines.Count - 1].EndOffset;
 			return !(GetAbsolutePosition(lastOffset) > this.ParseData().Root.FullSpan.End);
 		}
 
 		int GetAbsolutePosition(int offset)
 		{
-			DocumentPosition loc = this.Editor2().Document.OffsetToPosition(offset);
+			DocumentPosition loc = this.GetSyntaxEditor().Document.OffsetToPosition(offset);
 			// The line index is clamped to the last known line offset, so extra editor lines map
 			// onto the final one.
 			return ((UserProgram)this.Program).Input.EditorLineOffsets[Math.Min(loc.Line,
@@ -118,19 +118,19 @@ namespace CodeSuggestions
 			// Mapped lines count from the whole program, so subtracting EditorStartLine gives the
 			// editor line; lines outside the document yield null.
 			int line = position.Span.Start.Line - ((UserProgram)this.Program).Input.EditorStartLine;
-			if (line < 0 || line >= this.Editor2().Document.Lines.Count)
+			if (line < 0 || line >= this.GetSyntaxEditor().Document.Lines.Count)
 				return null;
-			int start = this.Editor2().Document.PositionToOffset(new DocumentPosition(line, position.Span.Start.Character));
+			int start = this.GetSyntaxEditor().Document.PositionToOffset(new DocumentPosition(line, position.Span.Start.Character));
 			if (start < 0)
 				start = 0;
 			DocumentPosition p = new DocumentPosition(position.Span.End.Line - ((UserProgram)this.Program).Input.EditorStartLine, position.Span.End.Character);
 			// An end past the last line or last character is treated as the document end.
-			if (p.Line >= this.Editor2().Document.Lines.Count ||
-				(p.Line == this.Editor2().Document.Lines.Count - 1 && p.Character > this.Editor2().Document.Lines[this.Editor2().Document.Lines.Count - 1].Length))
+			if (p.Line >= this.GetSyntaxEditor().Document.Lines.Count ||
+				(p.Line == this.GetSyntaxEditor().Document.Lines.Count - 1 && p.Character > this.GetSyntaxEditor().Document.Lines[this.GetSyntaxEditor().Document.Lines.Count - 1].Length))
 			{
-				return new TextRange(start, this.Editor2().Document.Length);
+				return new TextRange(start, this.GetSyntaxEditor().Document.Length);
 			}
-			int end = this.Editor2().Document.PositionToOffset(p);
+			int end = this.GetSyntaxEditor().Document.PositionToOffset(p);
 			return new TextRange(start, end);
 		}
 

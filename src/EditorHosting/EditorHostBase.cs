@@ -14,7 +14,7 @@ namespace EditorHosting
 		/// A new scratch workspace. Each engine takes one and keeps it, so each holds a single
 		/// project with a single document.
 		/// </summary>
-		public AdhocWorkspace GetCancellationToken () => new AdhocWorkspace();
+		public AdhocWorkspace CreateWorkspace () => new AdhocWorkspace();
 
 		public virtual bool IsPrimaFacieOverrideContext () => false;
 	}

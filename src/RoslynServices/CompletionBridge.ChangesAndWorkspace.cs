@@ -122,8 +122,8 @@ namespace RoslynServices
 						null);
 
 					var project = GetWorkspace().AddProject(pi);
-					documentCache = AddDocument2(GetWorkspace(), GetProjectId(project), GetResource(9168), CreateSourceText(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
-					OpenDocument2(GetWorkspace(), GetTextDocumentId(documentCache), false);
+					documentCache = AddDocument(GetWorkspace(), GetProjectId(project), GetResource(9168), CreateSourceText(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
+					OpenDocument(GetWorkspace(), GetTextDocumentId(documentCache), false);
 				}
 
 				return (Document)documentCache;

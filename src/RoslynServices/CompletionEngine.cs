@@ -46,7 +46,7 @@ namespace RoslynServices {
 		internal static bool InsertDocumentText(object a, DocumentModificationType b, int c, object d) => ((ActiproSoftware.SyntaxEditor.Document)a).InsertText(b, c, (string)d);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void ShowMemberList2(object a, MemberListMode requestMode) => ((EditorServices)a).ShowMemberList(requestMode);
+		internal static void ShowMemberList(object a, MemberListMode requestMode) => ((EditorServices)a).ShowMemberList(requestMode);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static bool IsMemberListVisible(object a) => ((IntelliPromptMemberList)a).Visible;
@@ -99,7 +99,7 @@ namespace RoslynServices {
 		/// searched.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static SyntaxToken FindToken2(object a, int b, bool c) => ((SyntaxNode)a).FindToken(b, c);
+		internal static SyntaxToken FindToken(object a, int b, bool c) => ((SyntaxNode)a).FindToken(b, c);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static SymbolInfo GetSymbolInfo(object a, object b, CancellationToken c) {
@@ -131,7 +131,7 @@ namespace RoslynServices {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object GetNestedValue(object a) => ((EditorHosting.EditorHostBase)a).s6CUCURcFJ();
+		internal static object GetNestedValue(object a) => ((EditorHosting.EditorHostBase)a).CreateWorkspace();
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void ReleaseMonitor(object a) {
@@ -150,24 +150,24 @@ namespace RoslynServices {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static VersionStamp CreateVersionStamp() {
 			// Each call gives a fresh VersionStamp, to be used when a project is described before
-			// AddProject2.
+			// AddProject.
 			return VersionStamp.Create();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object AddProject2(object a, object b) => ((AdhocWorkspace)a).AddProject((ProjectInfo)b);
+		internal static object AddProject(object a, object b) => ((AdhocWorkspace)a).AddProject((ProjectInfo)b);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetProjectId(object a) => ((Project)a).Id;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object AddDocument2(object a, object b, object c, object d) => ((AdhocWorkspace)a).AddDocument((ProjectId)b, (string)c, (SourceText)d);
+		internal static object AddDocument(object a, object b, object c, object d) => ((AdhocWorkspace)a).AddDocument((ProjectId)b, (string)c, (SourceText)d);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetTextDocumentId(object a) => ((TextDocument)a).Id;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void OpenDocument2(object a, object b, bool c) => ((Workspace)a).OpenDocument((DocumentId)b, c);
+		internal static void OpenDocument(object a, object b, bool c) => ((Workspace)a).OpenDocument((DocumentId)b, c);
 
 		/// <summary>
 		/// An index outside the string throws IndexOutOfRangeException.

@@ -190,7 +190,7 @@ namespace RoslynServices
 		  var d = TryGetOffset(a);
 		  if(!d.HasValue) return null;
 
-		  return FindReferencedSymbol(FindToken2(((RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root, d.Value, false), b, c);
+		  return FindReferencedSymbol(FindToken(((RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root, d.Value, false), b, c);
 		}
 	}
 }

@@ -750,7 +750,7 @@ namespace RoslynServices
 		/// from the tree's own.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static FileLinePositionSpan GetMappedLineSpan2(object A_0, TextSpan A_1, System.Threading.CancellationToken A_2)
+		internal static FileLinePositionSpan GetMappedLineSpan(object A_0, TextSpan A_1, System.Threading.CancellationToken A_2)
 		{
 			return ((SyntaxTree)A_0).GetMappedLineSpan(A_1, A_2);
 		}

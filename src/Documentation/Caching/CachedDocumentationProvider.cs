@@ -78,7 +78,7 @@ namespace Documentation.Caching
 
 		protected override string GetDocumentationForSymbol(string documentationMemberID, CultureInfo preferredCulture, CancellationToken cancellationToken = default)
 		{
-			var docs = GetDocumentationForSymbol1(documentationMemberID, cancellationToken);
+			var docs = GetOwnDocumentationForSymbol(documentationMemberID, cancellationToken);
 			// An empty string means this file has nothing for the id, so the next file in the
 			// chain is tried.
 			if (docs == "")
@@ -87,7 +87,7 @@ namespace Documentation.Caching
 			return docs;
 		}
 
-		string GetDocumentationForSymbol1(string documentationMemberID, CancellationToken cancellationToken = default)
+		string GetOwnDocumentationForSymbol(string documentationMemberID, CancellationToken cancellationToken = default)
 		{
 			cancellationToken.ThrowIfCancellationRequested();
 

@@ -73,8 +73,8 @@ namespace LINQPad.LanguageServices
 		/// <summary>The expression a power tick follows, when the caret stands just after one.</summary>
 		protected override SyntaxNode GetCurrentNode ()
 		{
-			int caret = Editor2().Caret.Offset;
-			if (caret == 0 || Editor2().Document[caret - 1] != AutocompletionManager.PowerTickCharacter) return null;
+			int caret = GetSyntaxEditor().Caret.Offset;
+			if (caret == 0 || GetSyntaxEditor().Document[caret - 1] != AutocompletionManager.PowerTickCharacter) return null;
 			return TokenBeforeCaret.Parent;
 		}
 
@@ -93,7 +93,7 @@ namespace LINQPad.LanguageServices
 			int overloads = symbol.ContainingType?.GetMembers (symbol.Name).Length ?? 1;
 			var node = GetDescriptionBuilder (0).FormatMethodOrProperty (symbol, argument, overloads, false);
 			if (node == null) return false;
-			Editor2().IntelliPrompt.ParameterInfo.Show (node.ToHtml());
+			GetSyntaxEditor().IntelliPrompt.ParameterInfo.Show (node.ToHtml());
 			return true;
 		}
 
