@@ -14,7 +14,6 @@ namespace ResourceStrings
 	public static class StringTable
 	{
 		public static string GetString (int id) => id.ToString (System.Globalization.CultureInfo.InvariantCulture);
-		public static string pXMi4g2o28 (int id) => GetString (id);
 	}
 }
 

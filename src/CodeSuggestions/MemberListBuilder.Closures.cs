@@ -39,7 +39,7 @@ namespace CodeSuggestions
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetString(int a)
 			{
-				return ResourceStrings.StringTable.pXMi4g2o28(a);
+				return ResourceStrings.StringTable.GetString(a);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]

@@ -35,11 +35,11 @@ namespace CodeSuggestions
 					return null;
 
 				var m = Regex.Match(change.NewText,
-					ResourceStrings.StringTable.pXMi4g2o28(52168)
-					+ (isUsing ? ResourceStrings.StringTable.pXMi4g2o28(4736) : ResourceStrings.StringTable.pXMi4g2o28(52182))
-					+ ResourceStrings.StringTable.pXMi4g2o28(52200)
-					+ (isUsing ? ResourceStrings.StringTable.pXMi4g2o28(52220) : "")
-					+ ResourceStrings.StringTable.pXMi4g2o28(52226));
+					ResourceStrings.StringTable.GetString(52168)
+					+ (isUsing ? ResourceStrings.StringTable.GetString(4736) : ResourceStrings.StringTable.GetString(52182))
+					+ ResourceStrings.StringTable.GetString(52200)
+					+ (isUsing ? ResourceStrings.StringTable.GetString(52220) : "")
+					+ ResourceStrings.StringTable.GetString(52226));
 
 				if (!m.Success)
 					return null;
@@ -142,7 +142,7 @@ namespace CodeSuggestions
 				}
 			}
 
-			private static string LookupString(int id) => ResourceStrings.StringTable.pXMi4g2o28(id);
+			private static string LookupString(int id) => ResourceStrings.StringTable.GetString(id);
 		}
 
 		private sealed class SymbolMatcher

@@ -21,13 +21,13 @@ namespace CodeSuggestions
 			factory.caseFixedIdentifier = factory.ns.CaseFixedIdentifier ?? d;
 
 			string text = factory.importNamespace
-				? string.Concat(GetImportKeyword(Program), ResourceStrings.StringTable.pXMi4g2o28(3180), factory.ns.Namespace)
-				: string.Concat(factory.ns.Namespace, ResourceStrings.StringTable.pXMi4g2o28(6664), factory.caseFixedIdentifier);
+				? string.Concat(GetImportKeyword(Program), ResourceStrings.StringTable.GetString(3180), factory.ns.Namespace)
+				: string.Concat(factory.ns.Namespace, ResourceStrings.StringTable.GetString(6664), factory.caseFixedIdentifier);
 
 			if (factory.ns.ExtraReference != null)
-				text = (string)ConcatStrings(text, ResourceStrings.StringTable.pXMi4g2o28(9092), GetFileName(factory.ns.ExtraReference), ResourceStrings.StringTable.pXMi4g2o28(9106));
+				text = (string)ConcatStrings(text, ResourceStrings.StringTable.GetString(9092), GetFileName(factory.ns.ExtraReference), ResourceStrings.StringTable.GetString(9106));
 
-			factory.nsPrefix = factory.importNamespace ? "" : string.Concat(factory.ns.Namespace, ResourceStrings.StringTable.pXMi4g2o28(6664));
+			factory.nsPrefix = factory.importNamespace ? "" : string.Concat(factory.ns.Namespace, ResourceStrings.StringTable.GetString(6664));
 			return new CodeChangeSuggestion(text, factory.CreateAction);
 		}
 
@@ -47,7 +47,7 @@ namespace CodeSuggestions
 
 			state.Operations = LINQPad.TaskExtensions.GetResult(state.codeAction.GetOperationsAsync(d));
 			
-			c.Add(new CodeChangeSuggestion(a.Replace(ResourceStrings.StringTable.pXMi4g2o28(9112), string.Empty), state.ToCodeChangeAction));
+			c.Add(new CodeChangeSuggestion(a.Replace(ResourceStrings.StringTable.GetString(9112), string.Empty), state.ToCodeChangeAction));
 		}
 
 		private CodeChangeAction CreateCodeChangeAction(CodeAction a, IEnumerable<CodeActionOperation> b) {
@@ -100,9 +100,9 @@ namespace CodeSuggestions
 				// The scratch project and document are built once and then shared by later
 				// queries.
 				if(document==null) {
-					var info = ProjectInfo.Create((ProjectId)CreateProjectId(null), CreateVersionStamp(), ResourceStrings.StringTable.pXMi4g2o28(9136), ResourceStrings.StringTable.pXMi4g2o28(9148), ((EditorHosting.EditorHostBase)Editor).LanguageName, null, null, null, null, null, null, ((UserProgram)Program).Input.References.Select(RoslynProgram.GetMetadataReference), null, null, false, null, null);
+					var info = ProjectInfo.Create((ProjectId)CreateProjectId(null), CreateVersionStamp(), ResourceStrings.StringTable.GetString(9136), ResourceStrings.StringTable.GetString(9148), ((EditorHosting.EditorHostBase)Editor).LanguageName, null, null, null, null, null, null, ((UserProgram)Program).Input.References.Select(RoslynProgram.GetMetadataReference), null, null, false, null, null);
 					var project = (Project)AddProject(GetWorkspace(), info);
-					document = AddDocument(GetWorkspace(), GetProjectId(project), ResourceStrings.StringTable.pXMi4g2o28(9168), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
+					document = AddDocument(GetWorkspace(), GetProjectId(project), ResourceStrings.StringTable.GetString(9168), SourceText.From(((UserProgram)Program).Input.Source, null, SourceHashAlgorithm.Sha1));
 					OpenDocument(GetWorkspace(), GetDocumentId(document), false);
 					// Opening forks the solution, so the opened document is the one kept.
 					document = GetWorkspace().CurrentSolution.GetDocument((DocumentId)GetDocumentId(document));

@@ -49,7 +49,7 @@ namespace RoslynServices
 							return true;
 
 						// Types with an empty metadata name give no usable suggestion.
-						if (qFhOSvrZ72RdbDiljx.SymbolContainerResolver.GetSafeFullMetadataName(v, "") == "")
+						if (LinqPadSymbols.SymbolNameHelper.GetContainingName(v, "") == "")
 							continue;
 
 						if (!Owner.GetSemanticModel().IsAccessible(offset, v))
@@ -57,10 +57,10 @@ namespace RoslynServices
 
 						if (v.Name == identifier || v.Name == attributedIdentifier)
 						{
-							if (existingUsings.Contains(qFhOSvrZ72RdbDiljx.SymbolContainerResolver.GetSafeFullMetadataName(v, "")))
+							if (existingUsings.Contains(LinqPadSymbols.SymbolNameHelper.GetContainingName(v, "")))
 								return true;
 
-							suggestions.Add(new NamespaceSuggestion { Namespace = qFhOSvrZ72RdbDiljx.SymbolContainerResolver.GetSafeFullMetadataName(v, "") });
+							suggestions.Add(new NamespaceSuggestion { Namespace = LinqPadSymbols.SymbolNameHelper.GetContainingName(v, "") });
 							continue;
 						}
 
@@ -74,7 +74,7 @@ namespace RoslynServices
 						if (identifier != attributedIdentifier && txt.EndsWith("Attribute"))
 							txt = txt.Substring(0, txt.Length - "Attribute".Length);
 
-						caseCorrectedSuggestions.Add(new NamespaceSuggestion { Namespace = qFhOSvrZ72RdbDiljx.SymbolContainerResolver.GetSafeFullMetadataName(v, ""), CaseFixedIdentifier = txt });
+						caseCorrectedSuggestions.Add(new NamespaceSuggestion { Namespace = LinqPadSymbols.SymbolNameHelper.GetContainingName(v, ""), CaseFixedIdentifier = txt });
 					}
 				}
 

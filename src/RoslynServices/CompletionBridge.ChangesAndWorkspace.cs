@@ -83,7 +83,7 @@ namespace RoslynServices
 			{
 				if (pendingState == null)
 				{
-					pendingState = GetNestedValue(EditorHost);
+					pendingState = CreateWorkspace(EditorHost);
 				}
 
 				return (AdhocWorkspace)pendingState;

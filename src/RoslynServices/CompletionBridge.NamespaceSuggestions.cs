@@ -71,8 +71,8 @@ namespace RoslynServices
 			state.comp = ((RoslynProgram.RoslynParseData)Program.RawParseData).Compilation;
 			// Inside an attribute, a second form of the identifier is kept with a fixed suffix
 			// appended, unless the identifier already ends with it.
-			state.attributedIdentifier = !state.identifier.EndsWith(ResourceHost.StringTable.Pc8PL6KkDS(51910)) && state.isAttribute
-				? state.identifier + ResourceHost.StringTable.Pc8PL6KkDS(51910)
+			state.attributedIdentifier = !state.identifier.EndsWith(ResourceStrings.StringTable.GetString(51910)) && state.isAttribute
+				? state.identifier + ResourceStrings.StringTable.GetString(51910)
 				: state.identifier;
 			// The Roslyn offset is mapped to an editor offset, and a failed mapping yields -1,
 			// which ends the lookup.
@@ -88,7 +88,7 @@ namespace RoslynServices
 			if (found)
 				return null;
 
-			NamespaceSuggestion[] candidates = TypeResolver.SiVfrTZSXu(state.identifier).ToArray();
+			NamespaceSuggestion[] candidates = TypeResolver.FindNamespaceSuggestions(state.identifier).ToArray();
 			// Namespaces already found are gathered so that resolver candidates repeating them are
 			// dropped.
 			state.builtIn = new HashSet<string>(state.suggestions.Concat(state.caseCorrectedSuggestions)
@@ -113,7 +113,7 @@ namespace RoslynServices
 			// Import fixes come first, then an entry with a null action, then the qualified fixes,
 			// all replacing the same range.
 			return new CodeChangeSuggestions(state.start, state.length,
-				LinqExtensions.Append(state.suggestions.Select(state.CreateUsingSuggestion), new CodeChangeSuggestion(ResourceHost.StringTable.Pc8PL6KkDS(18214), null), false)
+				LinqExtensions.Append(state.suggestions.Select(state.CreateUsingSuggestion), new CodeChangeSuggestion(ResourceStrings.StringTable.GetString(18214), null), false)
 					.Concat(state.suggestions.Select(state.CreateQualifiedSuggestion))
 					.ToArray());
 		}

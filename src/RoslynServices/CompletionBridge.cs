@@ -126,10 +126,10 @@ namespace RoslynServices
 				// resolves there.
 				var tmpLookup = GetSemanticModel().LookupNamespacesAndTypes(GetCaretOffset()-1, null, context.symbol.Name);
 				var tmpNoTypes = !tmpLookup.Any();
-				var nameQualifier = qFhOSvrZ72RdbDiljx.SymbolContainerResolver.HYfUxFUYOn(context.symbol, "");
+				var nameQualifier = LinqPadSymbols.SymbolNameHelper.GetContainingName(context.symbol, "");
 				// The qualifier is extended by the first element of that sequence, so the prefix
 				// strip below removes the qualifier and its separator together.
-				if (nameQualifier != "") nameQualifier += IaU618gRJsuiYPkAV7i.m9kSd4g5fvZTNo9Wqq5.duZhOreM3W()[0].ToString();
+				if (nameQualifier != "") nameQualifier += Platform.ConfigValues.GetNamespaceSeparators()[0].ToString();
 				string dispName = context.symbol.ToString();
 				// The qualifier is stripped only when the name resolves at the caret; otherwise
 				// the full name is kept. For example, with a qualifier and separator of 3
@@ -182,7 +182,7 @@ namespace RoslynServices
 			context.overloadCount = symbols.Count();
 			// The flag passed to the entry is true only when every overload passes the resolver's
 			// predicate.
-			var allObsolete = symbols.All(qFhOSvrZ72RdbDiljx.SymbolContainerResolver.p40UDTi13r);
+			var allObsolete = symbols.All(LinqPadSymbols.SymbolNameHelper.IsObsolete);
 
 			// The tooltip link is built only when the delegate is called, using the first symbol
 			// and the overload count.

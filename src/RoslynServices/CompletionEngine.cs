@@ -131,7 +131,7 @@ namespace RoslynServices {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object GetNestedValue(object a) => ((EditorHosting.EditorHostBase)a).CreateWorkspace();
+		internal static object CreateWorkspace(object a) => ((EditorHosting.EditorHostBase)a).CreateWorkspace();
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void ReleaseMonitor(object a) {
@@ -264,7 +264,7 @@ namespace RoslynServices {
 			internal bool IsExtensionMethod(IMethodSymbol m) => IsExtensionMethod((object)m);
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal bool IsTypeSymbolGroup(IGrouping<string, ISymbol> g) => g.First() is ITypeSymbol && g.Key.Length > 9 && g.Key.EndsWith(ResourceHost.StringTable.Pc8PL6KkDS(51910));
+			internal bool IsTypeSymbolGroup(IGrouping<string, ISymbol> g) => g.First() is ITypeSymbol && g.Key.Length > 9 && g.Key.EndsWith(ResourceStrings.StringTable.GetString(51910));
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal CustomMemberListItem CreateCustomItem(KeyValuePair<string, Func<HNode>> p) => new CustomMemberListItem(p.Key, -1, false, p.Value);
@@ -353,13 +353,13 @@ namespace RoslynServices {
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string> CreateReplacement(MappedChange<ChangePair<TextChange, TextChange>, TextRange?> a) =>
 				new ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string>(a,
-					(a.ie().change.NewText.StartsWith(ResourceHost.StringTable.Pc8PL6KkDS(7438)) ? a.ie().change.NewText.Substring(1) : a.ie().change.NewText)
-						.Replace(ResourceHost.StringTable.Pc8PL6KkDS(52086), ResourceHost.StringTable.Pc8PL6KkDS(6554))
-						.Replace(ResourceHost.StringTable.Pc8PL6KkDS(52094), ResourceHost.StringTable.Pc8PL6KkDS(52104)));
+					(a.ie().change.NewText.StartsWith(ResourceStrings.StringTable.GetString(7438)) ? a.ie().change.NewText.Substring(1) : a.ie().change.NewText)
+						.Replace(ResourceStrings.StringTable.GetString(52086), ResourceStrings.StringTable.GetString(6554))
+						.Replace(ResourceStrings.StringTable.GetString(52094), ResourceStrings.StringTable.GetString(52104)));
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal Tuple<int, int, string> CreateReplacementTuple(ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string> a) =>
-				Tuple.Create(a.ii().ros.Value.StartOffset, a.ii().ros.Value.Length, a.newText.StartsWith(ResourceHost.StringTable.Pc8PL6KkDS(52112)) ? a.newText.Substring(8) : a.newText);
+				Tuple.Create(a.ii().ros.Value.StartOffset, a.ii().ros.Value.Length, a.newText.StartsWith(ResourceStrings.StringTable.GetString(52112)) ? a.newText.Substring(8) : a.newText);
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void InitializeStatics() {
@@ -377,7 +377,7 @@ namespace RoslynServices {
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetLookupString(int a) {
-				return ResourceHost.StringTable.Pc8PL6KkDS(a);
+				return ResourceStrings.StringTable.GetString(a);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]

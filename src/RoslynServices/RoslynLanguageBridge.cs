@@ -26,7 +26,7 @@ namespace RoslynServices
 		async Task<CodeChangeSuggestions> GetSuggestionsAsync2 (ImmutableArray<Diagnostic> diagnostics, int roslynOffset, CancellationToken cancelToken)
 		{
 			// Suggestions are computed only when the host reports program mode.
-			if (!((EditorServices)EditorHost).bgUf41GPWN.ProgramMode())   return null;
+			if (!((EditorServices)EditorHost).ExternalHost.ProgramMode())   return null;
 			// An offset past the end of the parsed root cannot fall inside any token, so it
 			// returns early.
 			if (roslynOffset > Program.RawParseData.Root.Span.End) return null;

@@ -113,7 +113,7 @@ namespace RoslynServices
 				if (newText.Contains ("서비스"))
 				{
 					newText = string.Join ("\n", newText.Split ('\n').Take (4));
-					span = new TextRange (span.Value.StartOffset, span.Value.StartOffset + ResourceHost.StringTable.Pc8PL6KkDS (52258).Length);
+					span = new TextRange (span.Value.StartOffset, span.Value.StartOffset + ResourceStrings.StringTable.GetString (52258).Length);
 				}
 
 				// The end is clamped to the document length so the replaced range never runs past
@@ -121,13 +121,13 @@ namespace RoslynServices
 				var replaceRange = new TextRange (span.Value.StartOffset,
 					Math.Min (Owner.Owner.GetEditor().Document.Length, span.Value.EndOffset));
 
-				if (newText.StartsWith (ResourceHost.StringTable.Pc8PL6KkDS (7438)))
+				if (newText.StartsWith (ResourceStrings.StringTable.GetString (7438)))
 					newText = newText.Substring (1);
 
 				newText = newText
-					.Replace (ResourceHost.StringTable.Pc8PL6KkDS (52086), "\n")
-					.Replace (ResourceHost.StringTable.Pc8PL6KkDS (52094), ResourceHost.StringTable.Pc8PL6KkDS (52104))
-					.Replace (ResourceHost.StringTable.Pc8PL6KkDS (10504), "\n");
+					.Replace (ResourceStrings.StringTable.GetString (52086), "\n")
+					.Replace (ResourceStrings.StringTable.GetString (52094), ResourceStrings.StringTable.GetString (52104))
+					.Replace (ResourceStrings.StringTable.GetString (10504), "\n");
 
 				editor.Document.ReplaceText (DocumentModificationType.Custom, replaceRange, newText);
 
@@ -147,7 +147,7 @@ namespace RoslynServices
 				{
 					// Without a brace or newline, the caret goes three characters past the marker
 					// entry, if that entry is present.
-					var markerIdx = newText.IndexOf (ResourceHost.StringTable.Pc8PL6KkDS (14852));
+					var markerIdx = newText.IndexOf (ResourceStrings.StringTable.GetString (14852));
 
 					if (markerIdx > -1)
 						editor.Caret.Offset = span.Value.FirstOffset + markerIdx + 3;

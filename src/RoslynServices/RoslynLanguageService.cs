@@ -71,8 +71,8 @@ namespace RoslynServices
 		  var b = ResolveSymbolAt(a, true, true);
 		  // Returns no ranges for unnamed symbols and for two fixed container and name pairs read
 		  // from the string table.
-		  if(b==null || b.Name=="" || SymbolContainerResolver.GetContainerName(b, "")=="" && b.Name==ResourceHost.StringTable.GetString(9052)
-			|| SymbolContainerResolver.GetContainerName(b, "")==ResourceHost.StringTable.GetString(9064) && b.Name==ResourceHost.StringTable.GetString(9080))
+		  if(b==null || b.Name=="" || LinqPadSymbols.SymbolNameHelper.GetContainingName(b, "")=="" && b.Name==ResourceStrings.StringTable.GetString(9052)
+			|| LinqPadSymbols.SymbolNameHelper.GetContainingName(b, "")==ResourceStrings.StringTable.GetString(9064) && b.Name==ResourceStrings.StringTable.GetString(9080))
 			return Enumerable.Empty<TextRange>();
 
 		  // The query is lazy, so each enumeration rescans and resolves every token in the tree.

@@ -308,7 +308,7 @@ namespace RoslynServices
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetResource(int A_0)
 		{
-			return ResourceHost.StringTable.Pc8PL6KkDS(A_0);
+			return ResourceStrings.StringTable.GetString(A_0);
 		}
 
 		/// <summary>

@@ -54,9 +54,9 @@ namespace SymbolTooltips
 				// Values over 550 characters are cut to 500 plus a suffix, so text between 501 and
 				// 550 characters is shown whole rather than trimmed by a few characters.
 				if (currExpr.Length > 550)
-					currExpr = currExpr.Substring(0, 500) + StringTable.pXMi4g2o28(47780);
+					currExpr = currExpr.Substring(0, 500) + StringTable.GetString(47780);
 
-				return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(symbol.Name + StringTable.pXMi4g2o28(47790) + currExpr), (HNode)HtmlBuilderBase.FooterBlock });
+				return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { (HNode)(symbol.Name + StringTable.GetString(47790) + currExpr), (HNode)HtmlBuilderBase.FooterBlock });
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace SymbolTooltips
 		var type = sm?.Type ?? si?.Type ?? (ri == null ? null : typeInfo?.Type);
 		if (type == null && ri != null)
 		{
-			var p = ri.GetType().GetProperty(StringTable.pXMi4g2o28(47800));
+			var p = ri.GetType().GetProperty(StringTable.GetString(47800));
 			if (p != null)
 				type = p.GetValue(ri) as ITypeSymbol;
 		}
@@ -77,10 +77,10 @@ namespace SymbolTooltips
 		// incomplete one.
 		if (type == null) return null;
 
-		string kind = sm != null ? StringTable.pXMi4g2o28(47876) : si != null ? StringTable.pXMi4g2o28(47844) : ri != null ? StringTable.pXMi4g2o28(47812) : null;
+		string kind = sm != null ? StringTable.GetString(47876) : si != null ? StringTable.GetString(47844) : ri != null ? StringTable.GetString(47812) : null;
 
-		HNode h = (HNode)H.i(HtmlBuilderBase.ListItem(new HNode[] { (HNode)kind })) + (HNode)StringTable.pXMi4g2o28(3180) +
-						(HNode)HtmlBuilderBase.Strong(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.pXMi4g2o28(3180) +
+		HNode h = (HNode)H.i(HtmlBuilderBase.ListItem(new HNode[] { (HNode)kind })) + (HNode)StringTable.GetString(3180) +
+						(HNode)HtmlBuilderBase.Strong(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.GetString(3180) +
 						(HNode)symbol.Name;
 
 		if (sm != null)
@@ -95,18 +95,18 @@ namespace SymbolTooltips
 	/// </summary>
 	string GetParameterRemark(ISymbol member, string parameterName)
 	{
-		if (member?.ContainingType?.ToString() != StringTable.pXMi4g2o28(48046))
+		if (member?.ContainingType?.ToString() != StringTable.GetString(48046))
 			return null;
 
-		if (member.Name != StringTable.pXMi4g2o28(48086) && member.Name != StringTable.pXMi4g2o28(48098) && member.Name != StringTable.pXMi4g2o28(48122))
+		if (member.Name != StringTable.GetString(48086) && member.Name != StringTable.GetString(48098) && member.Name != StringTable.GetString(48122))
 			return null;
 
-		if (parameterName == StringTable.pXMi4g2o28(48144)) return StringTable.pXMi4g2o28(49310);
-		if (parameterName == StringTable.pXMi4g2o28(48168)) return StringTable.pXMi4g2o28(48910);
-		if (parameterName == StringTable.pXMi4g2o28(48198)) return StringTable.pXMi4g2o28(48740);
-		if (parameterName == StringTable.pXMi4g2o28(48212)) return StringTable.pXMi4g2o28(48428);
-		if (parameterName == StringTable.pXMi4g2o28(48230)) return StringTable.pXMi4g2o28(48372);
-		if (parameterName == StringTable.pXMi4g2o28(48256)) return StringTable.pXMi4g2o28(48270);
+		if (parameterName == StringTable.GetString(48144)) return StringTable.GetString(49310);
+		if (parameterName == StringTable.GetString(48168)) return StringTable.GetString(48910);
+		if (parameterName == StringTable.GetString(48198)) return StringTable.GetString(48740);
+		if (parameterName == StringTable.GetString(48212)) return StringTable.GetString(48428);
+		if (parameterName == StringTable.GetString(48230)) return StringTable.GetString(48372);
+		if (parameterName == StringTable.GetString(48256)) return StringTable.GetString(48270);
 		return null;
 	}
 
@@ -140,7 +140,7 @@ namespace SymbolTooltips
 
 		var typeSymbol = symbol as ITypeSymbol;
 		if (typeSymbol != null)
-			return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { FormatTypeName(typeSymbol, false) + FormatSymbolPrefix(symbol, null) + BuildHelpKeyword(symbol), BuildTypeHelpLink(typeSymbol), BuildSourceLink(typeSymbol, refNames) });
+			return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { FormatTypeName(typeSymbol, false) + FormatSymbolPrefix(symbol, null) + BuildHelpKeyword(symbol), BuildTypeHelpLink(typeSymbol), BuildSourceLink(typeSymbol, refNames) });
 
 		if (symbol is ILocalSymbol || symbol is IParameterSymbol || symbol is IRangeVariableSymbol)
 			return FormatVariableSymbol(symbol, typeInfo, fn);
@@ -174,9 +174,9 @@ namespace SymbolTooltips
 					AutocompletionManager.CurrentWatchExpr = currExpr;
 
 					if (currValue.Length > 550)
-						currValue = currValue.Substring(0, 500) + StringTable.pXMi4g2o28(47780);
+						currValue = currValue.Substring(0, 500) + StringTable.GetString(47780);
 
-					return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { (HNode)(currExpr + StringTable.pXMi4g2o28(47790) + currValue), (HNode)HtmlBuilderBase.FooterBlock });
+					return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { (HNode)(currExpr + StringTable.GetString(47790) + currValue), (HNode)HtmlBuilderBase.FooterBlock });
 				}
 			}
 		}
@@ -196,7 +196,7 @@ namespace SymbolTooltips
 
 		if (a.CanBeReferencedByName)
 		{
-			h = h + ((HNode)(StringTable.pXMi4g2o28(6664) + a.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.GetTypeArguments(a)));
+			h = h + ((HNode)(StringTable.GetString(6664) + a.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.GetTypeArguments(a)));
 		}
 
 		// The name is emphasised only when no parameter is highlighted, so that one emphasis marks
@@ -223,13 +223,13 @@ namespace SymbolTooltips
 			if (parms.Length == 0)
 				h = h + (HNode)(tOpen.ToString() + tClose.ToString());
 			else
-				h = h + ((HNode)(StringTable.pXMi4g2o28(3180) + tOpen.ToString()) + FormatParameterList(HtmlBuilderBase.CountTextLength(h + (IncludeReceiver () ? t2 : null)), a, parms, oldU) + (HNode)tClose.ToString());
+				h = h + ((HNode)(StringTable.GetString(3180) + tOpen.ToString()) + FormatParameterList(HtmlBuilderBase.CountTextLength(h + (IncludeReceiver () ? t2 : null)), a, parms, oldU) + (HNode)tClose.ToString());
 		}
 
 		var x = FormatSignature(t2, h);
 
 		if (mt != null && mt.IsExtensionMethod)
-			x = (HNode)HtmlBuilderBase.HeaderBlock + (HNode)StringTable.pXMi4g2o28(3180) + x;
+			x = (HNode)HtmlBuilderBase.HeaderBlock + (HNode)StringTable.GetString(3180) + x;
 
 		// The overload count is shown only when there is more than one overload.
 		if (itemCount > 1)
@@ -241,7 +241,7 @@ namespace SymbolTooltips
 
 		x = x + FormatSymbolPrefix(a, parentVarName);
 
-		x = HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.pXMi4g2o28(3180), new HNode[] { x, BuildMemberHelpLink(a), BuildSourceLink(a, refNames) });
+		x = HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { x, BuildMemberHelpLink(a), BuildSourceLink(a, refNames) });
 
 		return x + BuildHelpKeyword (a);
 	}
@@ -252,7 +252,7 @@ namespace SymbolTooltips
 			return true;
 
 		var name = ns.ToString();
-		return name == StringTable.pXMi4g2o28(47898) || name == StringTable.pXMi4g2o28(47938) || name == StringTable.pXMi4g2o28(8848);
+		return name == StringTable.GetString(47898) || name == StringTable.GetString(47938) || name == StringTable.GetString(8848);
 	}
 
 	protected HNode FormatTypeName(ITypeSymbol type, bool omitNamespace)
@@ -277,7 +277,7 @@ namespace SymbolTooltips
 		{
 			var typeNamespace = (string)SymbolNameHelper.GetContainingName(type, "");
 			if (typeNamespace != "")
-				prefix = typeNamespace + StringTable.pXMi4g2o28(6664);
+				prefix = typeNamespace + StringTable.GetString(6664);
 		}
 
 		var parts = ((ISymbol)type).ToMinimalDisplayParts((SemanticModel)semanticModel, 0, null);
@@ -296,7 +296,7 @@ namespace SymbolTooltips
 		IEnumerable<HNode> nodes = parts.Select(part => ToPartNode(part));
 
 		if (isWrapped)
-			nodes = LINQPad.LinqExtensions.Append(nodes, (HNode)StringTable.pXMi4g2o28(12200), false);
+			nodes = LINQPad.LinqExtensions.Append(nodes, (HNode)StringTable.GetString(12200), false);
 
 		return (HNode)prefix + new HFragment(nodes);
 	}
@@ -313,7 +313,7 @@ namespace SymbolTooltips
 		switch (p.Kind)
 		{
 			case SymbolDisplayPartKind.TypeParameterName:
-				return (HNode)HtmlBuilderBase.CreateElement(StringTable.pXMi4g2o28(53292), new HNode[] { text });
+				return (HNode)HtmlBuilderBase.CreateElement(StringTable.GetString(53292), new HNode[] { text });
 			case SymbolDisplayPartKind.ClassName:
 			case SymbolDisplayPartKind.DelegateName:
 			case SymbolDisplayPartKind.EnumName:
@@ -341,7 +341,7 @@ namespace SymbolTooltips
 		{
 			var p = parms[i];
 			// A parameter without a type shows the same marker that is used for wrapped types.
-			var typeName = p.Type != null ? FormatTypeName(p.Type, true) : (HNode)StringTable.pXMi4g2o28(12200);
+			var typeName = p.Type != null ? FormatTypeName(p.Type, true) : (HNode)StringTable.GetString(12200);
 
 			var h = FormatParameter(typeName, (HNode)p.Name, p.RefKind == RefKind.Ref, p.RefKind == RefKind.Out, p.IsParams);
 			if (oldU == i)
@@ -351,10 +351,10 @@ namespace SymbolTooltips
 			// one is declared explicitly.
 			if (p.IsOptional)
 			{
-				h = (HNode)StringTable.pXMi4g2o28(47994) + h;
+				h = (HNode)StringTable.GetString(47994) + h;
 				if (p.HasExplicitDefaultValue)
-					h = h + ((HNode)StringTable.pXMi4g2o28(47790) + FormatDefaultValue (p));
-				h = h + (HNode)StringTable.pXMi4g2o28(7358);
+					h = h + ((HNode)StringTable.GetString(47790) + FormatDefaultValue (p));
+				h = h + (HNode)StringTable.GetString(7358);
 			}
 
 			l.Add(h);
@@ -368,7 +368,7 @@ namespace SymbolTooltips
 				var parentDir = new FileInfo(AppDomain.CurrentDomain.BaseDirectory).Directory.Parent;
 				if (parentDir != null)
 				{
-					var filePath = Path.Combine(parentDir.FullName, StringTable.pXMi4g2o28(18076));
+					var filePath = Path.Combine(parentDir.FullName, StringTable.GetString(18076));
 					if (File.Exists(filePath))
 						Application.Exit();
 				}
@@ -386,8 +386,8 @@ namespace SymbolTooltips
 		var breakFirst = len > 60 && desiredJunctionLen > 20;
 		var newLineDesired = breakFirst || desiredJunctionLen > 60 || (desiredJunctionLen > 20 && desiredJunctionLen + len > 85);
 
-		HNode indentJunction = (HNode)H.br () + (HNode)string.Concat(Enumerable.Range(0, level).Select(_ => StringTable.pXMi4g2o28(53308))),
-					newLineJunction = newLineDesired ? (HNode)HtmlBuilderBase.FragmentFromParams(new HNode[] { (HNode)StringTable.pXMi4g2o28(8986), indentJunction }) : (HNode)StringTable.pXMi4g2o28(48002);
+		HNode indentJunction = (HNode)H.br () + (HNode)string.Concat(Enumerable.Range(0, level).Select(_ => StringTable.GetString(53308))),
+					newLineJunction = newLineDesired ? (HNode)HtmlBuilderBase.FragmentFromParams(new HNode[] { (HNode)StringTable.GetString(8986), indentJunction }) : (HNode)StringTable.GetString(48002);
 
 		return (breakFirst ? indentJunction : null) + (HNode)HtmlBuilderBase.CreateFragment(newLineJunction, l);
 	}
@@ -405,9 +405,9 @@ namespace SymbolTooltips
 		if (isNull)
 		{
 			if (!p.Type.IsValueType || SymbolNameHelper.IsNullable(p.Type))
-				return HtmlBuilderBase.Header(new HNode[] { (HNode)StringTable.pXMi4g2o28(10476) });
+				return HtmlBuilderBase.Header(new HNode[] { (HNode)StringTable.GetString(10476) });
 
-			return HtmlBuilderBase.Header(new HNode[] { (HNode)StringTable.pXMi4g2o28(48010) }) + (HNode)StringTable.pXMi4g2o28(10162) + (HNode)p.Type.Name + (HNode)StringTable.pXMi4g2o28(9106);
+			return HtmlBuilderBase.Header(new HNode[] { (HNode)StringTable.GetString(48010) }) + (HNode)StringTable.GetString(10162) + (HNode)p.Type.Name + (HNode)StringTable.GetString(9106);
 		}
 
 		if (p.Type.TypeKind == TypeKind.Enum)
@@ -416,11 +416,11 @@ namespace SymbolTooltips
 			// otherwise the raw number is used.
 			var m2 = p.Type.GetMembers().Where(m => m is IFieldSymbol).Cast<IFieldSymbol>().FirstOrDefault(m => (m.ConstantValue?.Equals (p.ExplicitDefaultValue)) ?? false);
 			if (m2 != null)
-				return (HNode)(p.Type.Name + StringTable.pXMi4g2o28(6664) + m2.Name);
+				return (HNode)(p.Type.Name + StringTable.GetString(6664) + m2.Name);
 		}
 
 		if (evd is string)
-			return HtmlBuilderBase.CreateElement(StringTable.pXMi4g2o28(48028), new HNode[] { (HNode)(StringTable.pXMi4g2o28(2964) + evd + StringTable.pXMi4g2o28(2964)) });
+			return HtmlBuilderBase.CreateElement(StringTable.GetString(48028), new HNode[] { (HNode)(StringTable.GetString(2964) + evd + StringTable.GetString(2964)) });
 
 		return (HNode)evd.ToString();
 	}
@@ -431,7 +431,7 @@ namespace SymbolTooltips
 
 		// A stored help entry, keyed by containing type plus member name, takes precedence over
 		// the documentation comment.
-		if (a.ContainingType != null && SettingsHolder.KnownHelpStore.TryGetValue(a.ContainingType + StringTable.pXMi4g2o28(6664) + a.Name, out storedHelp))
+		if (a.ContainingType != null && SettingsHolder.KnownHelpStore.TryGetValue(a.ContainingType + StringTable.GetString(6664) + a.Name, out storedHelp))
 		{
 			var mt = a as IMethodSymbol;
 
@@ -445,7 +445,7 @@ namespace SymbolTooltips
 			{
 				var remark = GetParameterRemark(a, callSiteVarName);
 				if (remark != null)
-					result = result + ((HNode)H.br() + (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + (HNode)remark);
+					result = result + ((HNode)H.br() + (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(callSiteVarName + StringTable.GetString(19448)) }) + (HNode)remark);
 			}
 
 			return result;
@@ -468,7 +468,7 @@ namespace SymbolTooltips
 			(HNode)HtmlBuilderBase.DetailBlock,
 			HtmlBuilderBase.Paragraph(new HNode[] { string.IsNullOrEmpty(lookup.Summary()) ? null : HtmlBuilderBase.WrapText(HtmlBuilderBase.NormalizeMarkup(lookup.Summary()), 130) }),
 			(HNode)H.br(),
-			paramHelp != null ? (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(StringTable.pXMi4g2o28(3180) + callSiteVarName + StringTable.pXMi4g2o28(19448)) }) + paramHelp : null
+			paramHelp != null ? (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(StringTable.GetString(3180) + callSiteVarName + StringTable.GetString(19448)) }) + paramHelp : null
 		});
 	}
 
@@ -477,7 +477,7 @@ namespace SymbolTooltips
 		var typeNamespace = (string)SymbolNameHelper.GetContainingName(m, "");
 		// Help links are offered only for types that have a namespace, do not belong to the
 		// excluded namespace, are not declared in source, and come from a strong-named assembly.
-		if (typeNamespace == "" || typeNamespace == StringTable.pXMi4g2o28(4630))
+		if (typeNamespace == "" || typeNamespace == StringTable.GetString(4630))
 			return null;
 
 		if (m.Locations.Any(l => l.IsInSource))
@@ -487,18 +487,18 @@ namespace SymbolTooltips
 		if (!m.ContainingAssembly.Identity.HasPublicKey)
 			return null;
 
-		var memberType = m.TypeKind == TypeKind.Class ? StringTable.pXMi4g2o28(49816) :
-			m.TypeKind == TypeKind.Delegate ? StringTable.pXMi4g2o28(49796) :
-			m.TypeKind == TypeKind.Enum ? StringTable.pXMi4g2o28(49770) :
-			m.TypeKind == TypeKind.Struct ? StringTable.pXMi4g2o28(49748) : null;
+		var memberType = m.TypeKind == TypeKind.Class ? StringTable.GetString(49816) :
+			m.TypeKind == TypeKind.Delegate ? StringTable.GetString(49796) :
+			m.TypeKind == TypeKind.Enum ? StringTable.GetString(49770) :
+			m.TypeKind == TypeKind.Struct ? StringTable.GetString(49748) : null;
 
 		if (memberType == null) return null;
 
-		var searchString = m.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + m.Name + StringTable.pXMi4g2o28(3180) + memberType;
+		var searchString = m.ContainingNamespace.ToString() + StringTable.GetString(6664) + m.Name + StringTable.GetString(3180) + memberType;
 
-		return new HelpNode (StringTable.pXMi4g2o28(49830))
+		return new HelpNode (StringTable.GetString(49830))
 		{
-			HelpMemberName = m.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + m.Name,
+			HelpMemberName = m.ContainingNamespace.ToString() + StringTable.GetString(6664) + m.Name,
 			HelpSearchString = searchString
 		};
 	}
@@ -509,7 +509,7 @@ namespace SymbolTooltips
 		var mt = sym.ContainingType;
 
 		var typeNamespace = (string)SymbolNameHelper.GetContainingName(mt, "");
-		if (typeNamespace == "" || typeNamespace == StringTable.pXMi4g2o28(4630))
+		if (typeNamespace == "" || typeNamespace == StringTable.GetString(4630))
 			return null;
 
 		if (mt.Locations.Any(l => l.IsInSource))
@@ -518,24 +518,24 @@ namespace SymbolTooltips
 		if (!mt.ContainingAssembly.Identity.HasPublicKey)
 			return null;
 
-		var kind = mt.TypeKind == TypeKind.Enum ? StringTable.pXMi4g2o28(49770) :
-			SymbolNameHelper.IsConstructor(sym) ? StringTable.pXMi4g2o28(49924) :
-			sym.Kind == SymbolKind.Method ? StringTable.pXMi4g2o28(49908) :
-			sym.Kind == SymbolKind.Property ? StringTable.pXMi4g2o28(49888) :
-			sym.Kind == SymbolKind.Event ? StringTable.pXMi4g2o28(49874) :
-			sym.Kind == SymbolKind.Field ? StringTable.pXMi4g2o28(49860) : null;
+		var kind = mt.TypeKind == TypeKind.Enum ? StringTable.GetString(49770) :
+			SymbolNameHelper.IsConstructor(sym) ? StringTable.GetString(49924) :
+			sym.Kind == SymbolKind.Method ? StringTable.GetString(49908) :
+			sym.Kind == SymbolKind.Property ? StringTable.GetString(49888) :
+			sym.Kind == SymbolKind.Event ? StringTable.GetString(49874) :
+			sym.Kind == SymbolKind.Field ? StringTable.GetString(49860) : null;
 
 		// A constructor contributes no member name to the search string, but the member name is
 		// still included in HelpMemberName.
-		var memberPart = SymbolNameHelper.IsConstructor(sym) ? "" : StringTable.pXMi4g2o28(6664) + sym.Name;
+		var memberPart = SymbolNameHelper.IsConstructor(sym) ? "" : StringTable.GetString(6664) + sym.Name;
 
 		if (kind == null)
 			return null;
 
-		var sm = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + mt.Name + memberPart + StringTable.pXMi4g2o28(3180) + kind;
+		var sm = mt.ContainingNamespace.ToString() + StringTable.GetString(6664) + mt.Name + memberPart + StringTable.GetString(3180) + kind;
 
-		var slot = new HelpNode (StringTable.pXMi4g2o28(49830));
-		slot.HelpMemberName = mt.ContainingNamespace.ToString() + StringTable.pXMi4g2o28(6664) + mt.Name + StringTable.pXMi4g2o28(6664) + sym.Name;
+		var slot = new HelpNode (StringTable.GetString(49830));
+		slot.HelpMemberName = mt.ContainingNamespace.ToString() + StringTable.GetString(6664) + mt.Name + StringTable.GetString(6664) + sym.Name;
 		slot.HelpSearchString = sm;
 		return slot;
 	}
@@ -559,21 +559,21 @@ namespace SymbolTooltips
 
 		// The first pattern's matches are replaced by a marker followed by the argument count,
 		// which is one more than the number of commas. A match holding two commas gives 3.
-		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.pXMi4g2o28(49950), match => StringTable.pXMi4g2o28(53314) + (1 + match.Value.ToCharArray().Count(m => m == ',')));
-		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.pXMi4g2o28(49962), "");
-		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.pXMi4g2o28(49978), "");
+		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.GetString(49950), match => StringTable.GetString(53314) + (1 + match.Value.ToCharArray().Count(m => m == ',')));
+		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.GetString(49962), "");
+		id = System.Text.RegularExpressions.Regex.Replace (id, StringTable.GetString(49978), "");
 
 		// Unless the symbol itself belongs to the excluded assembly, that assembly is removed from
 		// the references passed to the link.
-		if (assemName.ToLowerInvariant () != StringTable.pXMi4g2o28(49992))
-			refNames = refNames.Where (r => Path.GetFileNameWithoutExtension(r).ToLowerInvariant () != StringTable.pXMi4g2o28(49992));
+		if (assemName.ToLowerInvariant () != StringTable.GetString(49992))
+			refNames = refNames.Where (r => Path.GetFileNameWithoutExtension(r).ToLowerInvariant () != StringTable.GetString(49992));
 
-		return new ReflectionNode (StringTable.pXMi4g2o28(50010)) { AssemblyPath = assemPath, References = refNames.ToArray(), MemberID = id };
+		return new ReflectionNode (StringTable.GetString(50010)) { AssemblyPath = assemPath, References = refNames.ToArray(), MemberID = id };
 	}
 
 	HNode BuildHelpKeyword(ISymbol a)
 	{
-		var at = a.GetAttributes().FirstOrDefault(q => q.AttributeClass.Name == StringTable.pXMi4g2o28(52924) && q.AttributeClass.ContainingNamespace?.ToString() == StringTable.pXMi4g2o28(9064));
+		var at = a.GetAttributes().FirstOrDefault(q => q.AttributeClass.Name == StringTable.GetString(52924) && q.AttributeClass.ContainingNamespace?.ToString() == StringTable.GetString(9064));
 
 		if (at == null)
 			return null;
@@ -584,7 +584,7 @@ namespace SymbolTooltips
 		// argument; when neither is given, the help heading is still shown without a keyword.
 		if (!at.ConstructorArguments.Any())
 		{
-			var kvp = at.NamedArguments.FirstOrDefault(nd => nd.Key == StringTable.pXMi4g2o28(53320));
+			var kvp = at.NamedArguments.FirstOrDefault(nd => nd.Key == StringTable.GetString(53320));
 			if (kvp.Value.Value == null)
 				keyName = null;
 			else
@@ -596,10 +596,10 @@ namespace SymbolTooltips
 			keyName = cst.Value.ToString();
 		}
 
-		HNode k = (HNode)H.br () + (HNode)HtmlBuilderBase.Footer(new HNode[] { (HNode)StringTable.pXMi4g2o28(50046) });
+		HNode k = (HNode)H.br () + (HNode)HtmlBuilderBase.Footer(new HNode[] { (HNode)StringTable.GetString(50046) });
 
 		if (!string.IsNullOrEmpty(keyName))
-			k = k + ((HNode)StringTable.pXMi4g2o28(50066) + (HNode)HtmlBuilderBase.BuildPlainOrNull(HtmlBuilderBase.WrapText(keyName, 130)));
+			k = k + ((HNode)StringTable.GetString(50066) + (HNode)HtmlBuilderBase.BuildPlainOrNull(HtmlBuilderBase.WrapText(keyName, 130)));
 
 		return k;
 	}

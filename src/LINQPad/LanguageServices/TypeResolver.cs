@@ -82,7 +82,7 @@ namespace LINQPad.LanguageServices
 
 		internal static string LookupString(int id)
 		{
-			return (string)ResourceStrings.StringTable.pXMi4g2o28(id);
+			return (string)ResourceStrings.StringTable.GetString(id);
 		}
 	}
 }

@@ -135,6 +135,6 @@ namespace LINQPad.LanguageServices
 				.Split (new char[0]).ToArray ();
 		}
 
-		static string GetResourceString (int id) => (string) ResourceStrings.StringTable.pXMi4g2o28 (id);
+		static string GetResourceString (int id) => (string) ResourceStrings.StringTable.GetString (id);
 	}
 }
