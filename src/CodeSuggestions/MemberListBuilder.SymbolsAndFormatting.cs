@@ -24,18 +24,18 @@ namespace CodeSuggestions
         protected virtual bool AllowsEmptyPrefix() { return false; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool IsTypeIncluded(ITypeSymbol a) {
+        private bool IsTypeIncluded(ITypeSymbol type) {
             // A type is dropped when both its name and the value from GetSymbolName match
             // fixed strings, or when its name is in the editor's excluded namespace set.
-            string name = SymbolNameHelper.GetContainingName(a, "");
-            if (StringEquals(name, GetResourceString(4630)) && StringEquals(GetSymbolName(a), GetResourceString(8962))) {
+            string name = SymbolNameHelper.GetContainingName(type, "");
+            if (StringEquals(name, GetResourceString(4630)) && StringEquals(GetSymbolName(type), GetResourceString(8962))) {
                 return false;
             }
             return !LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(name);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool IsNamespaceIncluded(INamespaceSymbol a) {
-            return !(LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(a.ToString()));
+        private bool IsNamespaceIncluded(INamespaceSymbol namespaceSymbol) {
+            return !(LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(namespaceSymbol.ToString()));
         }
         #region Extra Members
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -48,19 +48,19 @@ namespace CodeSuggestions
         }
         // Get the type of a local, field, property or parameter.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ITypeSymbol GetSymbolType(object a)
+        public static ITypeSymbol GetSymbolType(object symbol)
         {
-            if (a is ILocalSymbol) {
-                return (ITypeSymbol)GetLocalType((ILocalSymbol)a);
+            if (symbol is ILocalSymbol) {
+                return (ITypeSymbol)GetLocalType((ILocalSymbol)symbol);
             }
-            if (a is IFieldSymbol) {
-                return (ITypeSymbol)GetFieldType((IFieldSymbol)a);
+            if (symbol is IFieldSymbol) {
+                return (ITypeSymbol)GetFieldType((IFieldSymbol)symbol);
             }
-            if (a is IPropertySymbol) {
-                return (ITypeSymbol)GetPropertyType((IPropertySymbol)a);
+            if (symbol is IPropertySymbol) {
+                return (ITypeSymbol)GetPropertyType((IPropertySymbol)symbol);
             }
-            if (a is IParameterSymbol) {
-                return (ITypeSymbol)GetParameterType((IParameterSymbol)a);
+            if (symbol is IParameterSymbol) {
+                return (ITypeSymbol)GetParameterType((IParameterSymbol)symbol);
             }
             return null;
         }
@@ -146,9 +146,9 @@ namespace CodeSuggestions
         /// Get the source text range of the symbol at the given offset.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public TextRange? GetSymbolTextRange(int a)
+        public TextRange? GetSymbolTextRange(int offset)
         {
-            var symbol = ResolveSymbolAt(a, true, true);
+            var symbol = ResolveSymbolAt(offset, true, true);
             // Null is returned when no symbol resolves or when the symbol has no source location,
             // as with metadata symbols.
             if (symbol == null) return (TextRange?)null;
@@ -160,11 +160,11 @@ namespace CodeSuggestions
             return MappedSpanToTextRange(loc.GetMappedLineSpan());
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public IEnumerable<TextChange> FormatTextChanges(int a, int b)
+        public IEnumerable<TextChange> FormatTextChanges(int offset, int length)
         {
             var fr = new FormatContext();
-            fr.offset = a;
-            fr.length = b;
+            fr.offset = offset;
+            fr.length = length;
             // Selection formatting is assumed only when the view has a selection and a non-empty
             // length was passed in.
             fr.selectionFormat = GetSyntaxEditor().SelectedView.Selection.Length > 0 && fr.length > 0;
@@ -221,15 +221,15 @@ namespace CodeSuggestions
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Hyperlinq.HNode CreateSymbolNode(int a, Func<string, string> b = null)
+        public Hyperlinq.HNode CreateSymbolNode(int position, Func<string, string> evaluate = null)
         {
             var context = new NodeContext();
             context.owner = this;
             // Negative offsets are rejected before any parsing takes place.
-            if (a < 0) return null;
+            if (position < 0) return null;
 
             var syntaxRoot = ((RoslynProgram)Program).RawParseData.Root;
-            var offset = TryToOffset(a);
+            var offset = TryToOffset(position);
             if (!offset.HasValue) return null;
             context.node = syntaxRoot.FindNode(new TextSpan(offset.Value, 0), false, true);
             if (context.node == null) return null;
@@ -248,14 +248,14 @@ namespace CodeSuggestions
             // Only range variables get type info, passed on to the description builder; all other
             // symbols use the default TypeInfo.
             if (symbol is IRangeVariableSymbol) typeInfo = GetSemanticModel().GetTypeInfo(context.node);
-            return GetDescriptionBuilder(5).FormatSymbol(symbol, typeInfo, null, b, context.GetNodeName, ((UserProgram)Program).Input.References);
+            return GetDescriptionBuilder(5).FormatSymbol(symbol, typeInfo, null, evaluate, context.GetNodeName, ((UserProgram)Program).Input.References);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int GetSymbolSortOrder(object a)
+        public static int GetSymbolSortOrder(object symbol)
         {
             string kind;
-            var symbolKind = GetSymbolKind(a);
+            var symbolKind = GetSymbolKind(symbol);
             // Named and array types share one kind, as do range variables and locals; every other
             // kind ranks under its SymbolKind name.
             if (symbolKind == SymbolKind.NamedType || symbolKind == SymbolKind.ArrayType)
@@ -265,20 +265,20 @@ namespace CodeSuggestions
             else
                 kind = symbolKind.ToString();
 
-            var namedType = a as INamedTypeSymbol;
+            var namedType = symbol as INamedTypeSymbol;
             // Enums override the generic named-type kind so they are ranked separately from other
             // types.
             if (namedType != null && GetTypeKind(namedType) == TypeKind.Enum)
                 kind = (string)GetResourceString(9006);
 
-            var accessibility = GetAccessibility(a);
+            var accessibility = GetAccessibility(symbol);
             // All three internal-style accessibilities share one ranking bucket; every other
             // accessibility ranks by its own name.
             var access = accessibility == Accessibility.Internal || accessibility == Accessibility.ProtectedAndInternal || accessibility == Accessibility.ProtectedOrInternal
                 ? (string)GetResourceString(9032)
                 : accessibility.ToString();
 
-            return MatchHelper.ComputeRank(kind, access, a is IMethodSymbol && IsExtensionMethod((IMethodSymbol)a));
+            return MatchHelper.ComputeRank(kind, access, symbol is IMethodSymbol && IsExtensionMethod((IMethodSymbol)symbol));
         }
         #endregion
     }

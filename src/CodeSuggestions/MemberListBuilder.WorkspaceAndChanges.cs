@@ -12,13 +12,13 @@ namespace CodeSuggestions
 {
     internal abstract partial class MemberListBuilder
     {
-		private CodeChangeSuggestion CreateNamespaceSuggestion(NamespaceSuggestion a, int b, int c, string d, bool e) {
+		private CodeChangeSuggestion CreateNamespaceSuggestion(NamespaceSuggestion suggestion, int offset, int length, string identifier, bool importNamespace) {
 			var factory = new NamespaceImportFactory();
-			factory.offset = b;
-			factory.length = c;
-			factory.importNamespace = e;
-			factory.ns = a;
-			factory.caseFixedIdentifier = factory.ns.CaseFixedIdentifier ?? d;
+			factory.offset = offset;
+			factory.length = length;
+			factory.importNamespace = importNamespace;
+			factory.ns = suggestion;
+			factory.caseFixedIdentifier = factory.ns.CaseFixedIdentifier ?? identifier;
 
 			string text = factory.importNamespace
 				? string.Concat(GetImportKeyword(Program), ResourceStrings.StringTable.GetString(3180), factory.ns.Namespace)
@@ -31,37 +31,37 @@ namespace CodeSuggestions
 			return new CodeChangeSuggestion(text, factory.CreateAction);
 		}
 
-		private IEnumerable<INamedTypeSymbol> GetAllNamedTypes(INamespaceSymbol a) {
+		private IEnumerable<INamedTypeSymbol> GetAllNamedTypes(INamespaceSymbol namespaceSymbol) {
 			// A null namespace gives an empty sequence, so the recursion can end on missing
 			// namespaces.
-			if (a == null) return new INamedTypeSymbol[0];
-			return a.GetTypeMembers().Concat(a.GetNamespaceMembers().SelectMany(GetAllNamedTypes));
+			if (namespaceSymbol == null) return new INamedTypeSymbol[0];
+			return namespaceSymbol.GetTypeMembers().Concat(namespaceSymbol.GetNamespaceMembers().SelectMany(GetAllNamedTypes));
 		}
 
-        private void AddSuggestion(string a, CodeAction b, List<CodeChangeSuggestion> c, CancellationToken d) {
+        private void AddSuggestion(string title, CodeAction codeAction, List<CodeChangeSuggestion> suggestions, CancellationToken cancelToken) {
 			var state = new CodeActionState();
 			state.Suggester = this;
-			state.codeAction = b;
+			state.codeAction = codeAction;
 			// Checked before GetOperationsAsync so a cancelled request adds no suggestion.
-			if (d.IsCancellationRequested) return;
+			if (cancelToken.IsCancellationRequested) return;
 
-			state.Operations = LINQPad.TaskExtensions.GetResult(state.codeAction.GetOperationsAsync(d));
+			state.Operations = LINQPad.TaskExtensions.GetResult(state.codeAction.GetOperationsAsync(cancelToken));
 			
-			c.Add(new CodeChangeSuggestion(a.Replace(ResourceStrings.StringTable.GetString(9112), string.Empty), state.ToCodeChangeAction));
+			suggestions.Add(new CodeChangeSuggestion(title.Replace(ResourceStrings.StringTable.GetString(9112), string.Empty), state.ToCodeChangeAction));
 		}
 
-		private CodeChangeAction CreateCodeChangeAction(CodeAction a, IEnumerable<CodeActionOperation> b) {
+		private CodeChangeAction CreateCodeChangeAction(CodeAction codeAction, IEnumerable<CodeActionOperation> operations) {
 			var state = new ChangeActionState();
 			state.Suggester = this;
 			var original = GetDocument();
 			state.oldSource = original.GetTextAsync().Result.ToString();
 
-			foreach (var op in b)
+			foreach (var op in operations)
 				op.Apply(GetWorkspace(), CancellationToken.None);
 
 			// Only a final ApplyChangesOperation yields a changed solution to diff; any other kind
 			// gives no action.
-			var xd = b.LastOrDefault() as ApplyChangesOperation;
+			var xd = operations.LastOrDefault() as ApplyChangesOperation;
 			if (xd == null) return null;
 			// Single() throws unless the scratch workspace holds exactly one project with one
 			// document.
@@ -116,37 +116,37 @@ namespace CodeSuggestions
     	/// span, so only the differing tail is replaced. Example: span (10,5) and new text
     	/// "System.Linq" over source "Systx" at 10 gives span (14,1) with "m.Linq".
     	/// </summary>
-    	public static TextChange GetMinimalPrefixChange(TextChange a, object b) {
-			int x = 0, y = a.Span.Start;
-			for(; x < a.Span.Length && x < a.NewText.Length && y < ((string)b).Length; x++, y++)
-				if(GetStringChar(a.NewText, x) != GetStringChar(b, y))
+    	public static TextChange GetMinimalPrefixChange(TextChange change, object source) {
+			int x = 0, y = change.Span.Start;
+			for(; x < change.Span.Length && x < change.NewText.Length && y < ((string)source).Length; x++, y++)
+				if(GetStringChar(change.NewText, x) != GetStringChar(source, y))
 					break;
-			if(x == 0) return a;
+			if(x == 0) return change;
 			// After the loop, y equals the span start plus x, so the new span starts past the
 			// matched prefix and is x shorter.
-			return new TextChange(new TextSpan(y, a.Span.Length - x), a.NewText.Substring(x));
+			return new TextChange(new TextSpan(y, change.Span.Length - x), change.NewText.Substring(x));
 		}
 
 		/// <summary>
 		/// Trims characters that the end of the new text shares with the source near the span end.
-		/// When c is set, only a matching whitespace tail is trimmed.
+		/// When whitespaceOnly is set, only a matching whitespace tail is trimmed.
 		/// </summary>
-		public static TextChange GetMinimalSuffixChange(TextChange a, object b, bool c = false) {
+		public static TextChange GetMinimalSuffixChange(TextChange change, object source, bool whitespaceOnly = false) {
 			// An empty span or empty text leaves nothing to trim, so the change is returned as is.
-			if(a.Span.IsEmpty || a.NewText.Length == 0) return a;
+			if(change.Span.IsEmpty || change.NewText.Length == 0) return change;
 			int x = 0;
-			for(; x < a.NewText.Length; x++) {
-				var y = a.Span.End - x - 1;
+			for(; x < change.NewText.Length; x++) {
+				var y = change.Span.End - x - 1;
 				// Stops before reading before the start of the source or trimming more than the
 				// span covers.
-				if(y < 0 || x >= a.Span.Length) break;
-				if(GetStringChar(a.NewText, a.NewText.Length - x - 1) != GetStringChar(b, y))
+				if(y < 0 || x >= change.Span.Length) break;
+				if(GetStringChar(change.NewText, change.NewText.Length - x - 1) != GetStringChar(source, y))
 					break;
-				if(c && !IsWhiteSpace(GetStringChar(b, y)))
+				if(whitespaceOnly && !IsWhiteSpace(GetStringChar(source, y)))
 					break;
 			}
-			if(x == 0) return a;
-			return new TextChange(new TextSpan(a.Span.Start, a.Span.Length - x), a.NewText.Substring(0, a.NewText.Length - x));
+			if(x == 0) return change;
+			return new TextChange(new TextSpan(change.Span.Start, change.Span.Length - x), change.NewText.Substring(0, change.NewText.Length - x));
 		}
 	}
 }

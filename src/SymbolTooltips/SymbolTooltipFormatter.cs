@@ -40,11 +40,11 @@ namespace SymbolTooltips
 
 	protected abstract bool IncludeReceiver();
 
-	public HNode FormatVariableSymbol(ISymbol symbol, TypeInfo? typeInfo, Func<string, string> fn)
+	public HNode FormatVariableSymbol(ISymbol symbol, TypeInfo? typeInfo, Func<string, string> evaluate)
 	{
-		if (fn != null)
+		if (evaluate != null)
 		{
-			var currExpr = fn(symbol.Name);
+			var currExpr = evaluate(symbol.Name);
 			if (!string.IsNullOrEmpty(currExpr))
 			{
 				// Records which name the watch value came from, so the live value shown here
@@ -131,7 +131,7 @@ namespace SymbolTooltips
 	/// labels or aliases, yields null.
 	/// </summary>
 	internal HNode FormatSymbol(ISymbol symbol, TypeInfo? typeInfo = null, int? itemCount = null,
-		Func<string, string> fn = null,
+		Func<string, string> evaluate = null,
 		Func<string> fixExpr = null,
 		IEnumerable<string> refNames = null)
 	{
@@ -143,31 +143,31 @@ namespace SymbolTooltips
 			return HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { FormatTypeName(typeSymbol, false) + FormatSymbolPrefix(symbol, null) + BuildHelpKeyword(symbol), BuildTypeHelpLink(typeSymbol), BuildSourceLink(typeSymbol, refNames) });
 
 		if (symbol is ILocalSymbol || symbol is IParameterSymbol || symbol is IRangeVariableSymbol)
-			return FormatVariableSymbol(symbol, typeInfo, fn);
+			return FormatVariableSymbol(symbol, typeInfo, evaluate);
 
 		if (symbol is IFieldSymbol || symbol is IMethodSymbol || symbol is IPropertySymbol || symbol is IEventSymbol)
-			return FormatMethodOrProperty(symbol, null, itemCount ?? 0, false, fn, fixExpr, refNames);
+			return FormatMethodOrProperty(symbol, null, itemCount ?? 0, false, evaluate, fixExpr, refNames);
 
 		return null;
 	}
 
-	public HNode FormatMethodOrProperty(ISymbol a, int? oldU, int itemCount, bool usingLinq,
-		Func<string, string> fn = null,
+	public HNode FormatMethodOrProperty(ISymbol symbol, int? oldU, int itemCount, bool usingLinq,
+		Func<string, string> evaluate = null,
 		Func<string> fixExpr = null,
 		IEnumerable<string> refNames = null)
 	{
-		var mt = a as IMethodSymbol;
-		var pt = a as IPropertySymbol;
+		var mt = symbol as IMethodSymbol;
+		var pt = symbol as IPropertySymbol;
 
 		// A live value is shown instead of the signature only when both callbacks are supplied and
 		// the symbol is a field or property; methods always get the signature.
-		if (fn != null && fixExpr != null && (a is IFieldSymbol || a is IPropertySymbol))
+		if (evaluate != null && fixExpr != null && (symbol is IFieldSymbol || symbol is IPropertySymbol))
 		{
 			var currExpr = fixExpr();
 
 			if (!string.IsNullOrEmpty(currExpr))
 			{
-				var currValue = fn(currExpr);
+				var currValue = evaluate(currExpr);
 
 				if (!string.IsNullOrEmpty(currValue))
 				{
@@ -186,7 +186,7 @@ namespace SymbolTooltips
 		// later lookups in range.
 		if (parms.Length == 0) oldU = null;
 
-		var s = a.ContainingType;
+		var s = symbol.ContainingType;
 		if (s == null)
 			return null;
 
@@ -194,9 +194,9 @@ namespace SymbolTooltips
 		// parameter.
 		HNode h = FormatTypeName(s, ((mt != null && mt.IsExtensionMethod) && !oldU.HasValue) == false);
 
-		if (a.CanBeReferencedByName)
+		if (symbol.CanBeReferencedByName)
 		{
-			h = h + ((HNode)(StringTable.GetString(6664) + a.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.GetTypeArguments(a)));
+			h = h + ((HNode)(StringTable.GetString(6664) + symbol.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.GetTypeArguments(symbol)));
 		}
 
 		// The name is emphasised only when no parameter is highlighted, so that one emphasis marks
@@ -204,7 +204,7 @@ namespace SymbolTooltips
 		if (!oldU.HasValue)
 			h = HtmlBuilderBase.Strong(new HNode[] { h });
 
-		ITypeSymbol s2 = SymbolNameHelper.GetReturnType(a);
+		ITypeSymbol s2 = SymbolNameHelper.GetReturnType(symbol);
 		var t2 = s2 == null ? null : FormatTypeName(s2, IsImplicitNamespace(s2.ContainingNamespace));
 
 		var tOpen = '(';
@@ -223,7 +223,7 @@ namespace SymbolTooltips
 			if (parms.Length == 0)
 				h = h + (HNode)(tOpen.ToString() + tClose.ToString());
 			else
-				h = h + ((HNode)(StringTable.GetString(3180) + tOpen.ToString()) + FormatParameterList(HtmlBuilderBase.CountTextLength(h + (IncludeReceiver () ? t2 : null)), a, parms, oldU) + (HNode)tClose.ToString());
+				h = h + ((HNode)(StringTable.GetString(3180) + tOpen.ToString()) + FormatParameterList(HtmlBuilderBase.CountTextLength(h + (IncludeReceiver () ? t2 : null)), symbol, parms, oldU) + (HNode)tClose.ToString());
 		}
 
 		var x = FormatSignature(t2, h);
@@ -239,11 +239,11 @@ namespace SymbolTooltips
 		// parameter name instead of an exception.
 		var parentVarName = oldU.HasValue && oldU.Value < parms.Length ? parms[oldU.Value].Name : null;
 
-		x = x + FormatSymbolPrefix(a, parentVarName);
+		x = x + FormatSymbolPrefix(symbol, parentVarName);
 
-		x = HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { x, BuildMemberHelpLink(a), BuildSourceLink(a, refNames) });
+		x = HtmlBuilderBase.FragmentWithSeparator((HNode)StringTable.GetString(3180), new HNode[] { x, BuildMemberHelpLink(symbol), BuildSourceLink(symbol, refNames) });
 
-		return x + BuildHelpKeyword (a);
+		return x + BuildHelpKeyword (symbol);
 	}
 
 	bool IsImplicitNamespace(INamespaceSymbol ns)
@@ -425,15 +425,15 @@ namespace SymbolTooltips
 		return (HNode)evd.ToString();
 	}
 
-	public HNode FormatSymbolPrefix(ISymbol a, string callSiteVarName = null)
+	public HNode FormatSymbolPrefix(ISymbol symbol, string callSiteVarName = null)
 	{
 		object storedHelp;
 
 		// A stored help entry, keyed by containing type plus member name, takes precedence over
 		// the documentation comment.
-		if (a.ContainingType != null && SettingsHolder.KnownHelpStore.TryGetValue(a.ContainingType + StringTable.GetString(6664) + a.Name, out storedHelp))
+		if (symbol.ContainingType != null && SettingsHolder.KnownHelpStore.TryGetValue(symbol.ContainingType + StringTable.GetString(6664) + symbol.Name, out storedHelp))
 		{
-			var mt = a as IMethodSymbol;
+			var mt = symbol as IMethodSymbol;
 
 			var helpNode = storedHelp as HNode;
 			if (helpNode == null)
@@ -443,7 +443,7 @@ namespace SymbolTooltips
 
 			if (mt != null && callSiteVarName != null && mt.Parameters.Length > 0)
 			{
-				var remark = GetParameterRemark(a, callSiteVarName);
+				var remark = GetParameterRemark(symbol, callSiteVarName);
 				if (remark != null)
 					result = result + ((HNode)H.br() + (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(callSiteVarName + StringTable.GetString(19448)) }) + (HNode)remark);
 			}
@@ -451,7 +451,7 @@ namespace SymbolTooltips
 			return result;
 		}
 
-		var lookup = SymbolNameHelper.GetDocumentation(a, (System.Globalization.CultureInfo)null, false, default(CancellationToken));
+		var lookup = SymbolNameHelper.GetDocumentation(symbol, (System.Globalization.CultureInfo)null, false, default(CancellationToken));
 		if (lookup == null)
 			return null;
 
@@ -571,9 +571,9 @@ namespace SymbolTooltips
 		return new ReflectionNode (StringTable.GetString(50010)) { AssemblyPath = assemPath, References = refNames.ToArray(), MemberID = id };
 	}
 
-	HNode BuildHelpKeyword(ISymbol a)
+	HNode BuildHelpKeyword(ISymbol symbol)
 	{
-		var at = a.GetAttributes().FirstOrDefault(q => q.AttributeClass.Name == StringTable.GetString(52924) && q.AttributeClass.ContainingNamespace?.ToString() == StringTable.GetString(9064));
+		var at = symbol.GetAttributes().FirstOrDefault(q => q.AttributeClass.Name == StringTable.GetString(52924) && q.AttributeClass.ContainingNamespace?.ToString() == StringTable.GetString(9064));
 
 		if (at == null)
 			return null;
