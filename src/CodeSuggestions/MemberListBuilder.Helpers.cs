@@ -51,8 +51,6 @@ namespace CodeSuggestions
         }
 
 
-		#region Generated stubs
-
         /// <summary>
         /// Every helper below takes its receiver as object and casts it. The wrong type throws
         /// InvalidCastException, and a null receiver for a member access throws
@@ -465,6 +463,5 @@ namespace CodeSuggestions
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetLength(object ex) => ((Document)ex).Length;
 
-        #endregion
     }
 }

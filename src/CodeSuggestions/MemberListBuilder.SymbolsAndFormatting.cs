@@ -37,7 +37,6 @@ namespace CodeSuggestions
         private bool IsNamespaceIncluded(INamespaceSymbol namespaceSymbol) {
             return !(LINQPad.LanguageServices.EditorServices.ExcludedNamespaces.Contains(namespaceSymbol.ToString()));
         }
-        #region Extra Members
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ISymbol FindSingleNamedType() {
             // The lookup uses the position just before the caret, which is where the symbol just
@@ -280,6 +279,5 @@ namespace CodeSuggestions
 
             return MatchHelper.ComputeRank(kind, access, symbol is IMethodSymbol && IsExtensionMethod((IMethodSymbol)symbol));
         }
-        #endregion
     }
 }
