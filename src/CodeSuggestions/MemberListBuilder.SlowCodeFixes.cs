@@ -26,7 +26,7 @@ namespace CodeSuggestions
 			if (!((EditorServices) Editor).ExternalHost.ProgramMode())
 				return null;
 
-			if (roslynOffset > ((RoslynParseData) ((RoslynProgram) Program).RawParseData).Root.Span.End)
+			if (roslynOffset > ((RoslynProgram) Program).RawParseData.Root.Span.End)
 				return null;
 
 			// Filter to only those within 1 char of the cursor.
@@ -67,7 +67,7 @@ namespace CodeSuggestions
 			if (suggestions.Count == 0)
 				return null;
 
-			var root = ((RoslynParseData) ((RoslynProgram) Program).RawParseData).Root;
+			var root = ((RoslynProgram) Program).RawParseData.Root;
 
 			// Suggestions are tied to the token at the caret, not to the diagnostic spans; a token
 			// with empty text yields nothing even when fixes exist.

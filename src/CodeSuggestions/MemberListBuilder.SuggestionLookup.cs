@@ -29,14 +29,14 @@ namespace CodeSuggestions
 			/// </summary>
 			void IAsyncStateMachine.MoveNext()
 			{
-				int num = this.state;
+				int currentState = this.state;
 				CodeChangeSuggestions result;
 				try
 				{
-					if (num != 1)
+					if (currentState != 1)
 					{
 						ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter firstAwaiter;
-						if (num != 0)
+						if (currentState != 0)
 						{
 							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetCodeFixes(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
 							firstAwaiter = configuredTaskAwaitable.GetAwaiter();
@@ -45,7 +45,7 @@ namespace CodeSuggestions
 								// Saving the state before suspending lets the next MoveNext call
 								// resume at the diagnostic-fix result instead of starting the
 								// request again.
-								num = (this.state = 0);
+								currentState = (this.state = 0);
 								this.awaiter = firstAwaiter;
 								MemberListBuilder.CodeChangeStateMachine stateMachine = this;
 								this.builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter, MemberListBuilder.CodeChangeStateMachine>(ref firstAwaiter, ref stateMachine);
@@ -58,7 +58,7 @@ namespace CodeSuggestions
 							// The stored awaiter is cleared once taken so a finished await does
 							// not stay held by the state machine.
 							this.awaiter = default(ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter);
-							num = (this.state = -1);
+							currentState = (this.state = -1);
 						}
 						this.fetchedSuggestions = firstAwaiter.GetResult();
 						this.resultSuggestions = this.fetchedSuggestions;
@@ -81,7 +81,7 @@ namespace CodeSuggestions
 							ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter secondAwaiter = configuredTaskAwaitable.GetAwaiter();
 							if (!secondAwaiter.IsCompleted)
 							{
-								num = (this.state = 1);
+								currentState = (this.state = 1);
 								this.awaiter = secondAwaiter;
 								MemberListBuilder.CodeChangeStateMachine stateMachine = this;
 								this.builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter, MemberListBuilder.CodeChangeStateMachine>(ref secondAwaiter, ref stateMachine);
@@ -95,7 +95,7 @@ namespace CodeSuggestions
 					{
 						ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter secondAwaiter = this.awaiter;
 						this.awaiter = default(ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter);
-						num = (this.state = -1);
+						currentState = (this.state = -1);
 						this.currentSuggestions = secondAwaiter.GetResult();
 						result = this.currentSuggestions;
 					}
@@ -199,8 +199,7 @@ namespace CodeSuggestions
 								// through to the case-corrected list.
 								if (namedTypeSymbol.Name == this.identifier || namedTypeSymbol.Name == this.attributedIdentifier)
 								{
-									bool flag = this.existingUsings.Contains(SymbolNameHelper.GetContainingName(namedTypeSymbol, ""));
-									if (flag)
+									if (this.existingUsings.Contains(SymbolNameHelper.GetContainingName(namedTypeSymbol, "")))
 									{
 										return true;
 									}
