@@ -28,12 +28,12 @@ namespace CodeSuggestions
 			ctx.cancelToken = cancelToken;
 
 			var prog = (RoslynProgram)Program;
-			var root = ((RoslynProgram.RoslynParseData)prog.RawParseData).Root;
+			var root = prog.RawParseData.Root;
 
 			// An offset past the end of the tree has no node to inspect.
 			if (ctx.roslynOffset > root.Span.End) return null;
 
-			var node = (SyntaxNode)root.FindNode(new TextSpan(ctx.roslynOffset, 0), false, true);
+			var node = root.FindNode(new TextSpan(ctx.roslynOffset, 0), false, true);
 			if (node == null) return null;
 
 			ctx.identifier = node.ToString();
@@ -59,7 +59,7 @@ namespace CodeSuggestions
 
 			ctx.suggestions = new List<NamespaceSuggestion>();
 			ctx.caseCorrectedSuggestions = new List<NamespaceSuggestion>();
-			ctx.comp = ((RoslynProgram.RoslynParseData)prog.RawParseData).Compilation;
+			ctx.comp = prog.RawParseData.Compilation;
 
 			ctx.attributedIdentifier = ctx.isAttribute && !ctx.identifier.EndsWith("") ? ctx.identifier + "" : ctx.identifier;
 

@@ -105,7 +105,7 @@ namespace CodeSuggestions
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal string GetCaptureValue( Capture c) => (string)GetCaptureText( c);
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal bool IsNamedType( INamedTypeSymbol i) => AreEqual(((object)i).ToString(), GetLiteral( 52022));
+			internal bool IsNamedType( INamedTypeSymbol i) => AreEqual(i.ToString(), GetLiteral( 52022));
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal bool IsBlankChar( char c) => CheckWhiteSpace( c);
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -84,7 +84,7 @@ namespace CodeSuggestions
 			var diagnosticCandidate =
 				(from diag in diags.OrderBy(d => d.Location.SourceSpan.Start)
 				 where diag.Location.SourceSpan.Start > roslynOffset
-				 select (TextRange?)SpanToTextRange(diag.Location.SourceSpan)).FirstOrDefault();
+				 select SpanToTextRange(diag.Location.SourceSpan)).FirstOrDefault();
 
 			if (diagnosticCandidate != null)
 				return diagnosticCandidate.Value.StartOffset;

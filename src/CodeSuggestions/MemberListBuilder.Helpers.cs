@@ -397,7 +397,7 @@ namespace CodeSuggestions
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static FileLinePositionSpan GetMappedLineSpan(object ex, TextSpan span, CancellationToken cancelToken) => ((SyntaxTree)ex).GetMappedLineSpan(
-                (TextSpan)span, cancelToken);
+                span, cancelToken);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetLineText(object ex) => ((DocumentLine)ex).Text;

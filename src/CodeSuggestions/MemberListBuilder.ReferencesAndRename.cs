@@ -47,7 +47,7 @@ namespace CodeSuggestions {
 			// For example, with uses at 10, 40 and 70, offset 75 and occurrence 2 gives 40. If
 			// none qualifies, the earliest use is returned.
 			var selection = tokens.Where(t => t.EndOffset < offset).Skip(occurrence - 1).Take(1).ToArray();
-			return selection.Length != 0 ? (TextRange?) selection[0] : tokens.Any() ? tokens.LastOrDefault() : (TextRange?) null;
+			return selection.Length != 0 ? selection[0] : tokens.Any() ? tokens.LastOrDefault() : null;
 		}
 		// Returns the reference range that starts after the given offset, counting on by occurrence.
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -56,7 +56,7 @@ namespace CodeSuggestions {
 			// The next use is the one starting after the offset, stepping on by occurrence. If
 			// none qualifies, the last use in document order is returned.
 			var selection = tokens.Where(t => t.StartOffset > offset).Skip(occurrence - 1).Take(1).ToArray();
-			return selection.Length != 0 ? (TextRange?) selection[0] : tokens.Any() ? tokens.LastOrDefault() : (TextRange?) null;
+			return selection.Length != 0 ? selection[0] : tokens.Any() ? tokens.LastOrDefault() : null;
 		}
 		// Returns the document text of the symbol at the given offset.
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -121,7 +121,7 @@ namespace CodeSuggestions {
 			if (offset < 0)
 				return null;
 			int? position = TryToOffset(offset);
-			return position.HasValue ? ResolveSymbolForToken(FindToken(((RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root, position.Value, false), acceptAnyCandidate, includeDeclared) : (Microsoft.CodeAnalysis.ISymbol)null;
+			return position.HasValue ? ResolveSymbolForToken(FindToken(((RoslynProgram.RoslynParseData)GetRawParseData(Program)).Root, position.Value, false), acceptAnyCandidate, includeDeclared) : null;
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private Microsoft.CodeAnalysis.ISymbol ResolveSymbolForToken(Microsoft.CodeAnalysis.SyntaxToken token, bool acceptAnyCandidate, bool includeDeclared) {

@@ -150,10 +150,10 @@ namespace CodeSuggestions
             var symbol = ResolveSymbolAt(offset, true, true);
             // Null is returned when no symbol resolves or when the symbol has no source location,
             // as with metadata symbols.
-            if (symbol == null) return (TextRange?)null;
+            if (symbol == null) return null;
             var p = DelegateCache.LocationPredicate ?? (DelegateCache.LocationPredicate = new Func<Location, bool>(DelegateCache.Instance.IsSourceLocation));
             var loc = symbol.Locations.FirstOrDefault(p);
-            if (loc == null) return (TextRange?)null;
+            if (loc == null) return null;
             // The mapped span is used so that #line directives are respected when the range is
             // converted for the editor.
             return MappedSpanToTextRange(loc.GetMappedLineSpan());

@@ -45,7 +45,7 @@ namespace InlineMarkup
 
 		protected static object NoteBlock = H.i(ListItem((HNode)GetString(47598)));
 
-		public static object PageTemplate = (HNode)H.br() + CreateElement(GetString(47622),
+		public static object PageTemplate = H.br() + CreateElement(GetString(47622),
 			(HNode)GetString(47640),
 			BuildElementOrNull((HNode)GetString(47656)),
 			(HNode)GetString(47666),
@@ -136,12 +136,12 @@ namespace InlineMarkup
 
 		protected static HElement BuildElementOrNull(params HNode[] content)
 		{
-			return IsEmptyContent(content) ? null : H.b((object[])content);
+			return IsEmptyContent(content) ? null : H.b(content);
 		}
 
 		protected static HElement BuildPlainOrNull(params HNode[] content)
 		{
-			return IsEmptyContent(content) ? null : H.i((object[])content);
+			return IsEmptyContent(content) ? null : H.i(content);
 		}
 
 		protected static HElement SpanWithStyle(object style, params HNode[] content)
@@ -151,7 +151,7 @@ namespace InlineMarkup
 
 			// Appends the terminator string only if the style does not already end with it, so
 			// concatenated styles are not doubled.
-			return H.span(s => s.style(css + (css.EndsWith(GetString(52220)) ? "" : GetString(52220))), (object[])content);
+			return H.span(s => s.style(css + (css.EndsWith(GetString(52220)) ? "" : GetString(52220))), content);
 		}
 
 		protected static HElement CreateElement(object style, params HNode[] content)
@@ -159,7 +159,7 @@ namespace InlineMarkup
 			// In high-contrast mode this returns an unstyled span even when the content is empty,
 			// unlike the null from SpanWithStyle.
 			if (SystemInformation.HighContrast)
-				return H.span((object[])content);
+				return H.span(content);
 
 			return SpanWithStyle(GetString(46986) + (string)style, content);
 		}

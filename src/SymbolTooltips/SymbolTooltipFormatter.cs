@@ -79,12 +79,12 @@ namespace SymbolTooltips
 
 		string kind = sm != null ? StringTable.GetString(47876) : si != null ? StringTable.GetString(47844) : ri != null ? StringTable.GetString(47812) : null;
 
-		HNode h = (HNode)H.i(HtmlBuilderBase.ListItem(new HNode[] { (HNode)kind })) + (HNode)StringTable.GetString(3180) +
-						(HNode)HtmlBuilderBase.Strong(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.GetString(3180) +
+		HNode h = H.i(HtmlBuilderBase.ListItem(new HNode[] { (HNode)kind })) + (HNode)StringTable.GetString(3180) +
+						HtmlBuilderBase.Strong(new HNode[] { FormatTypeName(type, false) }) + (HNode)StringTable.GetString(3180) +
 						(HNode)symbol.Name;
 
 		if (sm != null)
-			h = HtmlBuilderBase.FragmentWithSeparator((HNode)H.br(), new HNode[] { h, FormatParameterDeclaration(sm) });
+			h = HtmlBuilderBase.FragmentWithSeparator(H.br(), new HNode[] { h, FormatParameterDeclaration(sm) });
 
 		return h;
 	}
@@ -117,7 +117,7 @@ namespace SymbolTooltips
 		if (!string.IsNullOrEmpty(remark))
 			return HtmlBuilderBase.Paragraph(new HNode[] { HtmlBuilderBase.WrapText(remark, 130) });
 
-		var lookup = param.ContainingSymbol == null ? null : SymbolNameHelper.GetDocumentation(param.ContainingSymbol, (System.Globalization.CultureInfo)null, false, default(CancellationToken));
+		var lookup = param.ContainingSymbol == null ? null : SymbolNameHelper.GetDocumentation(param.ContainingSymbol, null, false, default(CancellationToken));
 		var doc = lookup == null ? null : lookup.GetParameter(param.Name);
 
 		if (string.IsNullOrWhiteSpace(doc))
@@ -196,7 +196,7 @@ namespace SymbolTooltips
 
 		if (symbol.CanBeReferencedByName)
 		{
-			h = h + ((HNode)(StringTable.GetString(6664) + symbol.Name) + BuildTypeArgumentList((IEnumerable<ITypeSymbol>)SymbolNameHelper.GetTypeArguments(symbol)));
+			h = h + ((HNode)(StringTable.GetString(6664) + symbol.Name) + BuildTypeArgumentList(SymbolNameHelper.GetTypeArguments(symbol)));
 		}
 
 		// The name is emphasised only when no parameter is highlighted, so that one emphasis marks
@@ -233,7 +233,7 @@ namespace SymbolTooltips
 
 		// The overload count is shown only when there is more than one overload.
 		if (itemCount > 1)
-			x = x + (HNode)HtmlBuilderBase.BuildPageLinks(itemCount);
+			x = x + HtmlBuilderBase.BuildPageLinks(itemCount);
 
 		// The index is checked against the parameter count, so an out-of-range value gives no
 		// parameter name instead of an exception.
@@ -266,7 +266,7 @@ namespace SymbolTooltips
 		// The wrapped type is unwrapped for display, and a marker is appended at the end to show
 		// the wrapping.
 		if (isWrapped)
-			type = (ITypeSymbol)SymbolNameHelper.GetNullableUnderlyingType(type);
+			type = SymbolNameHelper.GetNullableUnderlyingType(type);
 
 		// Anonymous types have no useful minimal form, so their ToString text is used unchanged.
 		if (type.IsAnonymousType)
@@ -275,12 +275,12 @@ namespace SymbolTooltips
 		string prefix = null;
 		if (!omitNamespace)
 		{
-			var typeNamespace = (string)SymbolNameHelper.GetContainingName(type, "");
+			var typeNamespace = SymbolNameHelper.GetContainingName(type, "");
 			if (typeNamespace != "")
 				prefix = typeNamespace + StringTable.GetString(6664);
 		}
 
-		var parts = ((ISymbol)type).ToMinimalDisplayParts((SemanticModel)semanticModel, 0, null);
+		var parts = type.ToMinimalDisplayParts((SemanticModel)semanticModel, 0, null);
 
 		// Keywords and type parameters never take a namespace prefix.
 		if (parts.Any() && (parts[0].Kind == SymbolDisplayPartKind.Keyword || parts[0].Kind == SymbolDisplayPartKind.TypeParameterName))
@@ -313,15 +313,15 @@ namespace SymbolTooltips
 		switch (p.Kind)
 		{
 			case SymbolDisplayPartKind.TypeParameterName:
-				return (HNode)HtmlBuilderBase.CreateElement(StringTable.GetString(53292), new HNode[] { text });
+				return HtmlBuilderBase.CreateElement(StringTable.GetString(53292), new HNode[] { text });
 			case SymbolDisplayPartKind.ClassName:
 			case SymbolDisplayPartKind.DelegateName:
 			case SymbolDisplayPartKind.EnumName:
 			case SymbolDisplayPartKind.InterfaceName:
 			case SymbolDisplayPartKind.StructName:
-				return (HNode)HtmlBuilderBase.Section(new HNode[] { text });
+				return HtmlBuilderBase.Section(new HNode[] { text });
 			case SymbolDisplayPartKind.Keyword:
-				return (HNode)HtmlBuilderBase.Header(new HNode[] { text });
+				return HtmlBuilderBase.Header(new HNode[] { text });
 			default:
 				return text;
 		}
@@ -386,10 +386,10 @@ namespace SymbolTooltips
 		var breakFirst = len > 60 && desiredJunctionLen > 20;
 		var newLineDesired = breakFirst || desiredJunctionLen > 60 || (desiredJunctionLen > 20 && desiredJunctionLen + len > 85);
 
-		HNode indentJunction = (HNode)H.br () + (HNode)string.Concat(Enumerable.Range(0, level).Select(_ => StringTable.GetString(53308))),
-					newLineJunction = newLineDesired ? (HNode)HtmlBuilderBase.FragmentFromParams(new HNode[] { (HNode)StringTable.GetString(8986), indentJunction }) : (HNode)StringTable.GetString(48002);
+		HNode indentJunction = H.br () + (HNode)string.Concat(Enumerable.Range(0, level).Select(_ => StringTable.GetString(53308))),
+					newLineJunction = newLineDesired ? HtmlBuilderBase.FragmentFromParams(new HNode[] { (HNode)StringTable.GetString(8986), indentJunction }) : (HNode)StringTable.GetString(48002);
 
-		return (breakFirst ? indentJunction : null) + (HNode)HtmlBuilderBase.CreateFragment(newLineJunction, l);
+		return (breakFirst ? indentJunction : null) + HtmlBuilderBase.CreateFragment(newLineJunction, l);
 	}
 
 
@@ -439,19 +439,19 @@ namespace SymbolTooltips
 			if (helpNode == null)
 				helpNode = (HNode)storedHelp.ToString();
 
-			HNode result = (HNode)H.br() + (HNode)HtmlBuilderBase.DetailBlock + HtmlBuilderBase.Paragraph(new HNode[] { helpNode });
+			HNode result = H.br() + (HNode)HtmlBuilderBase.DetailBlock + HtmlBuilderBase.Paragraph(new HNode[] { helpNode });
 
 			if (mt != null && callSiteVarName != null && mt.Parameters.Length > 0)
 			{
 				var remark = GetParameterRemark(symbol, callSiteVarName);
 				if (remark != null)
-					result = result + ((HNode)H.br() + (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(callSiteVarName + StringTable.GetString(19448)) }) + (HNode)remark);
+					result = result + (H.br() + HtmlBuilderBase.Strong(new HNode[] { (HNode)(callSiteVarName + StringTable.GetString(19448)) }) + (HNode)remark);
 			}
 
 			return result;
 		}
 
-		var lookup = SymbolNameHelper.GetDocumentation(symbol, (System.Globalization.CultureInfo)null, false, default(CancellationToken));
+		var lookup = SymbolNameHelper.GetDocumentation(symbol, null, false, default(CancellationToken));
 		if (lookup == null)
 			return null;
 
@@ -464,17 +464,17 @@ namespace SymbolTooltips
 
 		return HtmlBuilderBase.FragmentFromParams(new HNode[]
 		{
-			(HNode)H.br(),
+			H.br(),
 			(HNode)HtmlBuilderBase.DetailBlock,
 			HtmlBuilderBase.Paragraph(new HNode[] { string.IsNullOrEmpty(lookup.Summary()) ? null : HtmlBuilderBase.WrapText(HtmlBuilderBase.NormalizeMarkup(lookup.Summary()), 130) }),
-			(HNode)H.br(),
-			paramHelp != null ? (HNode)HtmlBuilderBase.Strong(new HNode[] { (HNode)(StringTable.GetString(3180) + callSiteVarName + StringTable.GetString(19448)) }) + paramHelp : null
+			H.br(),
+			paramHelp != null ? HtmlBuilderBase.Strong(new HNode[] { (HNode)(StringTable.GetString(3180) + callSiteVarName + StringTable.GetString(19448)) }) + paramHelp : null
 		});
 	}
 
 	HNode BuildTypeHelpLink(ITypeSymbol m)
 	{
-		var typeNamespace = (string)SymbolNameHelper.GetContainingName(m, "");
+		var typeNamespace = SymbolNameHelper.GetContainingName(m, "");
 		// Help links are offered only for types that have a namespace, do not belong to the
 		// excluded namespace, are not declared in source, and come from a strong-named assembly.
 		if (typeNamespace == "" || typeNamespace == StringTable.GetString(4630))
@@ -508,7 +508,7 @@ namespace SymbolTooltips
 	{
 		var mt = sym.ContainingType;
 
-		var typeNamespace = (string)SymbolNameHelper.GetContainingName(mt, "");
+		var typeNamespace = SymbolNameHelper.GetContainingName(mt, "");
 		if (typeNamespace == "" || typeNamespace == StringTable.GetString(4630))
 			return null;
 
@@ -596,10 +596,10 @@ namespace SymbolTooltips
 			keyName = cst.Value.ToString();
 		}
 
-		HNode k = (HNode)H.br () + (HNode)HtmlBuilderBase.Footer(new HNode[] { (HNode)StringTable.GetString(50046) });
+		HNode k = H.br () + HtmlBuilderBase.Footer(new HNode[] { (HNode)StringTable.GetString(50046) });
 
 		if (!string.IsNullOrEmpty(keyName))
-			k = k + ((HNode)StringTable.GetString(50066) + (HNode)HtmlBuilderBase.BuildPlainOrNull(HtmlBuilderBase.WrapText(keyName, 130)));
+			k = k + ((HNode)StringTable.GetString(50066) + HtmlBuilderBase.BuildPlainOrNull(HtmlBuilderBase.WrapText(keyName, 130)));
 
 		return k;
 	}

@@ -153,12 +153,12 @@ namespace XmlFragmentReading
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override int Read()
             {
-                throw new InvalidOperationException((string)ResourceStrings.StringTable.GetString(53092));
+                throw new InvalidOperationException(ResourceStrings.StringTable.GetString(53092));
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override int Peek()
             {
-                throw new InvalidOperationException((string)ResourceStrings.StringTable.GetString(53092));
+                throw new InvalidOperationException(ResourceStrings.StringTable.GetString(53092));
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public WrappedTextReader()
@@ -173,11 +173,11 @@ namespace XmlFragmentReading
                 RuntimeBootstrap.BootstrapHelper.Initialize();
                 // A fresh GUID per process makes the wrapper names unlikely to collide with names
                 // inside the content.
-                outerLocalName=(string)ResourceStrings.StringTable.GetString(7444)+Guid.NewGuid().ToString((string)ResourceStrings.StringTable.GetString(53118));
-                rootLocalName=(string)ResourceStrings.StringTable.GetString(7444)+Guid.NewGuid().ToString((string)ResourceStrings.StringTable.GetString(53118));
-                outerStartTag=(string)ResourceStrings.StringTable.GetString(6618)+outerLocalName+(string)ResourceStrings.StringTable.GetString(6624);
-                rootStartTag=(string)ResourceStrings.StringTable.GetString(6618)+rootLocalName+(string)ResourceStrings.StringTable.GetString(6624);
-                rootEndTag=(string)ResourceStrings.StringTable.GetString(53124)+rootLocalName+(string)ResourceStrings.StringTable.GetString(6624);
+                outerLocalName=ResourceStrings.StringTable.GetString(7444)+Guid.NewGuid().ToString(ResourceStrings.StringTable.GetString(53118));
+                rootLocalName=ResourceStrings.StringTable.GetString(7444)+Guid.NewGuid().ToString(ResourceStrings.StringTable.GetString(53118));
+                outerStartTag=ResourceStrings.StringTable.GetString(6618)+outerLocalName+ResourceStrings.StringTable.GetString(6624);
+                rootStartTag=ResourceStrings.StringTable.GetString(6618)+rootLocalName+ResourceStrings.StringTable.GetString(6624);
+                rootEndTag=ResourceStrings.StringTable.GetString(53124)+rootLocalName+ResourceStrings.StringTable.GetString(6624);
             }
         }
     }

@@ -114,7 +114,7 @@ namespace Documentation.Caching
 				// Any I/O or XML failure reads as "not found" and returns an empty string.
 				try
 				{
-					using (var fs = (FileStream)File.OpenRead((string)PrimaryPath))
+					using (var fs = File.OpenRead((string)PrimaryPath))
 					{
 						// The offset is the byte position of the member's '<'. Fragment
 						// conformance allows reading to start mid-document.

@@ -89,7 +89,7 @@ namespace LINQPad.LanguageServices
 
 		static string GetStringByKey (int key)
 		{
-			return (string)ResourceStrings.StringTable.GetString (key);
+			return ResourceStrings.StringTable.GetString (key);
 		}
 		
 		#region Parse	

@@ -82,7 +82,7 @@ namespace LINQPad.LanguageServices
 
 		internal static string LookupString(int id)
 		{
-			return (string)ResourceStrings.StringTable.GetString(id);
+			return ResourceStrings.StringTable.GetString(id);
 		}
 	}
 }

@@ -135,6 +135,6 @@ namespace LINQPad.LanguageServices
 				.Split (new char[0]).ToArray ();
 		}
 
-		static string GetResourceString (int id) => (string) ResourceStrings.StringTable.GetString (id);
+		static string GetResourceString (int id) => ResourceStrings.StringTable.GetString (id);
 	}
 }

@@ -43,7 +43,7 @@ namespace Runtime.Hosting
 			global::LINQPad.LanguageServices.IClrMetaHost clrMetaHost = CreateMetaHost<global::LINQPad.LanguageServices.IClrMetaHost>();
 			// GetSystemVersion reports the runtime this process is running on, so the runtime
 			// interface returned belongs to the current runtime.
-			return (T)((object)clrMetaHost.GetRuntime(global::System.Runtime.InteropServices.RuntimeEnvironment.GetSystemVersion(), RuntimeInfoInterfaceId));
+			return (T)clrMetaHost.GetRuntime(global::System.Runtime.InteropServices.RuntimeEnvironment.GetSystemVersion(), RuntimeInfoInterfaceId);
 		}
 
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
