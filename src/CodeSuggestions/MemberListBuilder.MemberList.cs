@@ -162,8 +162,8 @@ internal abstract partial class MemberListBuilder
 		{
 			AddSymbolItem(items, (ISymbol)GetSymbolUnderCaretOf(this));
 		}
-		// (int)mode <= 1 covers the first two enum values as well as Enum.
-		if (mode == MemberListMode.Enum || (int)mode <= 1)
+		// Up to KeyChar covers CtrlSpace and KeyChar as well as Enum.
+		if (mode == MemberListMode.Enum || mode <= MemberListMode.KeyChar)
 		{
 			AddSymbolItem(items, FindSingleNamedType());
 		}
