@@ -38,7 +38,7 @@ namespace CodeSuggestions
 						ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter firstAwaiter;
 						if (currentState != 0)
 						{
-							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetCodeFixes(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
+							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.owner.GetCodeFixes(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
 							firstAwaiter = configuredTaskAwaitable.GetAwaiter();
 							if (!firstAwaiter.IsCompleted)
 							{
@@ -77,7 +77,7 @@ namespace CodeSuggestions
 						{
 							// Reached only when diagnostic fixes returned null; an empty non-null
 							// result is passed back unchanged and suppresses this second request.
-							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.abs.GetSuggestionsSlow(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
+							ConfiguredTaskAwaitable<CodeChangeSuggestions> configuredTaskAwaitable = this.owner.GetSuggestionsSlow(this.diagnostics, this.roslynOffset, this.cancelToken).CAF();
 							ConfiguredTaskAwaitable<CodeChangeSuggestions>.ConfiguredTaskAwaiter secondAwaiter = configuredTaskAwaitable.GetAwaiter();
 							if (!secondAwaiter.IsCompleted)
 							{

@@ -25,7 +25,7 @@ namespace CodeSuggestions
 		{
 			var stateMachine = new CodeChangeStateMachine
 			{
-				abs = this, diagnostics = diagnostics, roslynOffset = roslynOffset, cancelToken = cancelToken,
+				owner = this, diagnostics = diagnostics, roslynOffset = roslynOffset, cancelToken = cancelToken,
 				builder = AsyncTaskMethodBuilder<CodeChangeSuggestions>.Create(), state = -1
 			};
 			stateMachine.builder.Start (ref stateMachine);
@@ -36,7 +36,7 @@ namespace CodeSuggestions
 		{
 			public int state;
 			public AsyncTaskMethodBuilder<CodeChangeSuggestions> builder;
-			public MemberListBuilder abs;
+			public MemberListBuilder owner;
 			public ImmutableArray<Diagnostic> diagnostics;
 			public int roslynOffset;
 			public CancellationToken cancelToken;

@@ -41,9 +41,9 @@ namespace CodeSuggestions
         public ISymbol FindSingleNamedType() {
             // The lookup uses the position just before the caret, which is where the symbol just
             // typed ends.
-            var tlns = ((System.Collections.IEnumerable)GetSymbolsAtOf(this, GetCaretOffset() - 1)).OfType<INamedTypeSymbol>().ToArray();
+            var namedTypes = ((System.Collections.IEnumerable)GetSymbolsAtOf(this, GetCaretOffset() - 1)).OfType<INamedTypeSymbol>().ToArray();
             // Only one unambiguous named type is returned; zero or several matches give null.
-            return tlns.Length == 1 && GetEnumUnderlyingType(tlns[0]) != null ? tlns[0] : null;
+            return namedTypes.Length == 1 && GetEnumUnderlyingType(namedTypes[0]) != null ? namedTypes[0] : null;
         }
         // Get the type of a local, field, property or parameter.
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -61,11 +61,11 @@ namespace CodeSuggestions
 
 			// Only a final ApplyChangesOperation yields a changed solution to diff; any other kind
 			// gives no action.
-			var xd = operations.LastOrDefault() as ApplyChangesOperation;
-			if (xd == null) return null;
+			var applyChanges = operations.LastOrDefault() as ApplyChangesOperation;
+			if (applyChanges == null) return null;
 			// Single() throws unless the scratch workspace holds exactly one project with one
 			// document.
-			var doc = xd.ChangedSolution.Projects.Single().Documents.Single();
+			var doc = applyChanges.ChangedSolution.Projects.Single().Documents.Single();
 
 			var diff = LINQPad
 						.TaskExtensions
@@ -93,7 +93,7 @@ namespace CodeSuggestions
     	/// <summary>
     	/// The workspace is created lazily under the lock and reused after that.
     	/// </summary>
-    	protected AdhocWorkspace GetWorkspace(){lock(syncLock) return (AdhocWorkspace)(pendingState ?? (pendingState = CreateWorkspace(Editor)));}
+    	protected AdhocWorkspace GetWorkspace(){lock(syncLock) return (AdhocWorkspace)(scratchWorkspace ?? (scratchWorkspace = CreateWorkspace(Editor)));}
     	
 		protected Document GetDocument(){
 			lock(syncLock) {

@@ -20,7 +20,7 @@ namespace CodeSuggestions
 
 		internal static object SharedState;
 		private static readonly string[] IgnoredDiagnosticIds;
-		private object pendingState;
+		private object scratchWorkspace;
 		private object document;
 
 		protected abstract CompletionProvider OverrideCompletionProvider { get; }
