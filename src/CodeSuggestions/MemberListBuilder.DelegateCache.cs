@@ -73,9 +73,9 @@ namespace CodeSuggestions
 			public static Func<Diagnostic, TextSpan> DiagnosticSpanSelector;
 			public static Func<ImportMatch<TextChange, Match>, bool> ImportMatchPredicate;
 			public static Func<ImportMatch<TextChange, Match>, string> ImportNameSelector;
-			public static Func<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, bool> RosPredicate;
-			public static Func<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, ImportChange<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, string>> ImportChangeSelector;
-			public static Func<ImportChange<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, string>, Tuple<int, int, string>> ImportTupleSelector;
+			public static Func<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, bool> ReplacementFilter;
+			public static Func<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string>> ReplacementCreator;
+			public static Func<ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string>, Tuple<int, int, string>> ReplacementTupleSelector;
 			/// <summary>
 			/// NoInlining keeps every helper below as a separate call frame instead of merging it
 			/// into the caller.
@@ -147,11 +147,11 @@ namespace CodeSuggestions
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal string GetImportName( ImportMatch<TextChange, Match> a) => a.import.Groups[1].Value;
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal bool HasRosValue( RosEntry<ChangePair<TextChange, TextChange>, TextRange?> a) => a.ros != null;
+			internal bool HasReplacementRange( MappedChange<ChangePair<TextChange, TextChange>, TextRange?> a) => a.ros != null;
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal ImportChange<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, string> BuildImportChange( RosEntry<ChangePair<TextChange, TextChange>, TextRange?> a) => new ImportChange<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, string>(a, (a.GetPair().change.NewText.StartsWith(ResourceStrings.StringTable.GetString( 7438)) ? a.GetPair().change.NewText.Substring(1) : a.GetPair().change.NewText).Replace(ResourceStrings.StringTable.GetString( 52086), ResourceStrings.StringTable.GetString( 6554)).Replace(ResourceStrings.StringTable.GetString( 52094), ResourceStrings.StringTable.GetString( 52104)));
+			internal ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string> CreateReplacement( MappedChange<ChangePair<TextChange, TextChange>, TextRange?> a) => new ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string>(a, (a.GetPair().change.NewText.StartsWith(ResourceStrings.StringTable.GetString( 7438)) ? a.GetPair().change.NewText.Substring(1) : a.GetPair().change.NewText).Replace(ResourceStrings.StringTable.GetString( 52086), ResourceStrings.StringTable.GetString( 6554)).Replace(ResourceStrings.StringTable.GetString( 52094), ResourceStrings.StringTable.GetString( 52104)));
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal System.Tuple<int, int, string> CreateImportTuple( ImportChange<RosEntry<ChangePair<TextChange, TextChange>, TextRange?>, string> a) => Tuple.Create<int, int, string>(a.GetEntry().ros.Value.StartOffset, a.GetEntry().ros.Value.Length, a.newText.StartsWith(ResourceStrings.StringTable.GetString( 52112)) ? a.newText.Substring(8) : a.newText);
+			internal System.Tuple<int, int, string> CreateReplacementTuple( ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string> a) => Tuple.Create<int, int, string>(a.GetEntry().ros.Value.StartOffset, a.GetEntry().ros.Value.Length, a.newText.StartsWith(ResourceStrings.StringTable.GetString( 52112)) ? a.newText.Substring(8) : a.newText);
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal static object ReadSymbolName( object a) => ((ISymbol)a).Name;
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

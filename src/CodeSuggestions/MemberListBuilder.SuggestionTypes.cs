@@ -59,8 +59,8 @@ namespace CodeSuggestions
 			internal ChangePair<TextChange, TextChange> PairChange (TextChange change) =>
 				new ChangePair<TextChange, TextChange> (change, GetMinimalPrefixChange (change, oldSource));
 
-			internal RosEntry<ChangePair<TextChange, TextChange>, TextRange?> RangeChange (ChangePair<TextChange, TextChange> pair) =>
-				new RosEntry<ChangePair<TextChange, TextChange>, TextRange?> (pair, Suggester.SpanToTextRange (pair.change.Span));
+			internal MappedChange<ChangePair<TextChange, TextChange>, TextRange?> RangeChange (ChangePair<TextChange, TextChange> pair) =>
+				new MappedChange<ChangePair<TextChange, TextChange>, TextRange?> (pair, Suggester.SpanToTextRange (pair.change.Span));
 		}
 
 		/// <summary>A code action with its operations, turned into a CodeChangeAction when chosen.</summary>
@@ -122,17 +122,17 @@ namespace CodeSuggestions
 		public ChangePair (TOriginal original, TChange change) { this.original = original; this.change = change; }
 	}
 
-	internal sealed class RosEntry<TPair, TRange>
+	internal sealed class MappedChange<TPair, TRange>
 	{
 		readonly TPair pair; public readonly TRange ros;
-		public RosEntry (TPair pair, TRange ros) { this.pair = pair; this.ros = ros; }
+		public MappedChange (TPair pair, TRange ros) { this.pair = pair; this.ros = ros; }
 		public TPair GetPair () => pair;
 	}
 
-	internal sealed class ImportChange<TEntry, TText>
+	internal sealed class ReplacementEdit<TEntry, TText>
 	{
 		readonly TEntry entry; public readonly TText newText;
-		public ImportChange (TEntry entry, TText newText) { this.entry = entry; this.newText = newText; }
+		public ReplacementEdit (TEntry entry, TText newText) { this.entry = entry; this.newText = newText; }
 		public TEntry GetEntry () => entry;
 	}
 }

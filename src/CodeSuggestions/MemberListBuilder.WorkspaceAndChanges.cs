@@ -82,9 +82,9 @@ namespace CodeSuggestions
 				TextReplacements = diff
 					.Select(state.PairChange)
 					.Select(state.RangeChange)
-					.Where(DelegateCache.Instance.HasRosValue)
-					.Select(DelegateCache.Instance.BuildImportChange)
-					.Select(DelegateCache.Instance.CreateImportTuple)
+					.Where(DelegateCache.Instance.HasReplacementRange)
+					.Select(DelegateCache.Instance.CreateReplacement)
+					.Select(DelegateCache.Instance.CreateReplacementTuple)
 					.ToArray(),
 				LeaveCaret = true
 			};

@@ -353,13 +353,13 @@ namespace RoslynServices {
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string> CreateReplacement(MappedChange<ChangePair<TextChange, TextChange>, TextRange?> a) =>
 				new ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string>(a,
-					(a.ie().change.NewText.StartsWith(ResourceStrings.StringTable.GetString(7438)) ? a.ie().change.NewText.Substring(1) : a.ie().change.NewText)
+					(a.GetPair().change.NewText.StartsWith(ResourceStrings.StringTable.GetString(7438)) ? a.GetPair().change.NewText.Substring(1) : a.GetPair().change.NewText)
 						.Replace(ResourceStrings.StringTable.GetString(52086), ResourceStrings.StringTable.GetString(6554))
 						.Replace(ResourceStrings.StringTable.GetString(52094), ResourceStrings.StringTable.GetString(52104)));
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal Tuple<int, int, string> CreateReplacementTuple(ReplacementEdit<MappedChange<ChangePair<TextChange, TextChange>, TextRange?>, string> a) =>
-				Tuple.Create(a.ii().ros.Value.StartOffset, a.ii().ros.Value.Length, a.newText.StartsWith(ResourceStrings.StringTable.GetString(52112)) ? a.newText.Substring(8) : a.newText);
+				Tuple.Create(a.GetEntry().ros.Value.StartOffset, a.GetEntry().ros.Value.Length, a.newText.StartsWith(ResourceStrings.StringTable.GetString(52112)) ? a.newText.Substring(8) : a.newText);
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void InitializeStatics() {
