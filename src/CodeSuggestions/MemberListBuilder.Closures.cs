@@ -84,7 +84,7 @@ namespace CodeSuggestions
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object InvokeNodeName(object a, object b)
 			{
-				return ((MemberListBuilder)a).GetXmlQuotesUsed((Microsoft.CodeAnalysis.SyntaxNode)b);
+				return ((MemberListBuilder)a).GetNodeName((Microsoft.CodeAnalysis.SyntaxNode)b);
 			}
 		}
 

@@ -55,7 +55,7 @@ namespace CodeSuggestions
 				replacementRange = SpanToTextRange(genName.Identifier.Span);
 			}
 
-			ctx.existingUsings = new HashSet<string>(GetKeywords());
+			ctx.existingUsings = new HashSet<string>(GetImportedNamespaces());
 
 			ctx.suggestions = new List<NamespaceSuggestion>();
 			ctx.caseCorrectedSuggestions = new List<NamespaceSuggestion>();

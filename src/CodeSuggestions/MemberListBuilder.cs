@@ -35,8 +35,8 @@ namespace CodeSuggestions
 		public abstract bool ShowParams();
 		protected abstract bool IsWordChar(char c);
 		protected abstract bool IsMatchAt(int position);
-		protected abstract string GetXmlQuotesUsed(SyntaxNode node);
-		protected abstract string[] GetKeywords();
+		protected abstract string GetNodeName(SyntaxNode node);
+		protected abstract string[] GetImportedNamespaces();
 
 		public SyntaxEditor GetSyntaxEditor()
 		{

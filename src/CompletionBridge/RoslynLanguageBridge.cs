@@ -59,7 +59,7 @@ namespace CompletionBridge {
 
         protected abstract string GetNodeName(Microsoft.CodeAnalysis.SyntaxNode node);
 
-        protected abstract string[] GetProgramKeywords();
+        protected abstract string[] GetImportedNamespaces();
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]

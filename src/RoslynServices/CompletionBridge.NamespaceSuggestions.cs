@@ -65,7 +65,7 @@ namespace RoslynServices
 				selectionRange = SpanToTextRange(genericName.Identifier.Span);
 			}
 
-			state.existingUsings = new HashSet<string>(GetProgramKeywords());
+			state.existingUsings = new HashSet<string>(GetImportedNamespaces());
 			state.suggestions = new List<NamespaceSuggestion>();
 			state.caseCorrectedSuggestions = new List<NamespaceSuggestion>();
 			state.comp = ((RoslynProgram.RoslynParseData)Program.RawParseData).Compilation;

@@ -108,10 +108,10 @@ namespace LINQPad.LanguageServices
 			return token.IsKind (SyntaxKind.DotToken);
 		}
 
-		protected override string GetXmlQuotesUsed (SyntaxNode node) => (node as ExpressionSyntax)?.ToString();
+		protected override string GetNodeName (SyntaxNode node) => (node as ExpressionSyntax)?.ToString();
 
 		/// <summary>The namespaces the program imports.</summary>
-		protected override string[] GetKeywords () =>
+		protected override string[] GetImportedNamespaces () =>
 			ParseData().Root.DescendantNodes().OfType<SimpleImportsClauseSyntax>().Select (c => c.Name.ToString()).ToArray();
 
 		/// <summary>Tooltips in Visual Basic's own syntax.</summary>
