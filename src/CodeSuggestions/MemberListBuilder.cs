@@ -26,7 +26,7 @@ namespace CodeSuggestions
 		protected abstract CompletionProvider OverrideCompletionProvider { get; }
 		protected abstract CompletionService CreateCompletionService(params CompletionProvider[] completionProviders);
 		protected abstract CodeFixProvider[] GetCodeFixProviders();
-		public abstract SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder(int position);
+		public abstract SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder(int level);
 		protected abstract ISymbol[] GetSymbols();
 		public abstract ISymbol[] GetSymbolsAt(int position);
 		public abstract ISymbol GetSymbolUnderCaret();

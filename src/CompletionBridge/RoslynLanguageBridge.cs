@@ -39,7 +39,7 @@ namespace CompletionBridge {
 
         protected abstract Microsoft.CodeAnalysis.CodeFixes.CodeFixProvider[] GetCodeFixProviders();
 
-        public abstract CompletionModels.CompletionEntry GetDescriptionBuilder(int offset);
+        public abstract SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder(int level);
 
         protected abstract Microsoft.CodeAnalysis.ISymbol[] GetSymbols();
 

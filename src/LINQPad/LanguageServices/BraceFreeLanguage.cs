@@ -54,7 +54,7 @@ namespace LINQPad.LanguageServices
 
 		protected override CodeFixProvider[] GetCodeFixProviders () => codeFixProviders.Value;
 
-		public override SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder (int position) => new VBTooltipFormatter (position, GetSemanticModel());
+		public override SymbolTooltips.SymbolTooltipFormatter GetDescriptionBuilder (int level) => new VBTooltipFormatter (level, GetSemanticModel());
 
 		protected override ISymbol[] GetSymbols () => PresetSymbols;
 
