@@ -214,8 +214,7 @@ namespace CodeSuggestions
 		internal static object ConcatStrings( object a, object b, object c, object d) { return string.Concat((string)a, (string)b, (string)c, (string)d); }
 
 		/// <summary>
-		/// Gets the cancellation token from the host so long semantic queries can stop when the
-		/// editor state moves on.
+		/// A new scratch workspace from the editor host.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal static object CreateWorkspace( object a) {
